@@ -1,0 +1,14 @@
+using EvsaNex.Core.Domain;
+
+namespace EvsaNex.Core.Manifest;
+
+/// <summary>
+/// Mod-list file for one season.
+/// </summary>
+public sealed record ModSet(
+    string Id,
+    string Label,
+    Season Season,
+    string WorkshopCollectionId,
+    IReadOnlyList<ModEntry> Mods
+);
