@@ -65,8 +65,12 @@ public static class ApiMapping
             ServerType: 'd',
             Environment: 'w',
             IsPasswordProtected: false,
-            IsSecure: false,
-            Version: string.Empty);
+            IsVacSecured: false,
+            Version: string.Empty,
+            GamePort: null,
+            SteamId: null,
+            Keywords: string.Empty,
+            GameId: null);
         var mods = server.Mods.Select(m =>
             {
                 // A failed parse leaves workshop at 0. NumberStyles.None also rejects signs and
@@ -91,8 +95,9 @@ public static class ApiMapping
         var players = server.PlayerNames
             .Select(p => new A2sPlayer(p.Name, 0, TimeSpan.FromSeconds(Math.Max(0, p.Seconds))))
             .ToList();
-        // A rebuilt card is always online here, and SearchId is passed through unchanged.
-        return new ServerStatus(true, info, mods, players, server.SearchId);
+        // A rebuilt card is always online here, and SearchId is passed through unchanged. The card
+        // carries no round trip, so none is given.
+        return new ServerStatus(true, info, mods, players, server.SearchId, null, ServerFailure.None);
     }
 
     /// <summary>Converts the frozen Community wire into a <see cref="ApiStatus"/> (ADR 0045).</summary>

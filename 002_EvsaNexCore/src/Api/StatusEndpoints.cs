@@ -1,9 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using EvsaNex.Core.HoursOfService;
 using EvsaNex.Core.Journal;
-using EvsaNex.Core.Protocol;
-using EvsaNex.Core.Session;
 using EvsaNex.Core.Settings;
 using EvsaNex.Core.Telemetry;
 namespace EvsaNex.Core.Api;

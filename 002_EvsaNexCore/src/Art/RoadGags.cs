@@ -3,18 +3,6 @@ using EvsaNex.Core.Localization;
 
 namespace EvsaNex.Core.Art;
 
-public enum RoadGag
-{
-    FenderBender,
-    TowAway,
-    MooseCrossing,
-    Jackknife,
-    SpeedTrap,
-    LampPost,
-    LostTrailer,
-    Honk,
-}
-
 /// <summary>How often the road is interrupted.</summary>
 public sealed record RoadGagTiming(
     TimeSpan FirstMin, TimeSpan FirstMax, TimeSpan GapMin, TimeSpan GapMax)
@@ -22,24 +10,6 @@ public sealed record RoadGagTiming(
     public static RoadGagTiming Default { get; } = new(
         FirstMin: TimeSpan.FromMinutes(2.5), FirstMax: TimeSpan.FromMinutes(5),
         GapMin: TimeSpan.FromMinutes(4), GapMax: TimeSpan.FromMinutes(9));
-}
-
-/// <summary>Which panel a <see cref="GagLine" /> belongs to.</summary>
-public enum GagCue
-{
-    SceneStart,
-    CarArrives,
-    OtherCarArrives,
-    DispatcherCheck,
-    DispatcherResult,
-    TrafficRolls,
-    Verdict,
-    Checkered,
-    DispatcherTalks,
-    ToyCar,
-    Sleep,
-    Dispatcher,
-    Duck,
 }
 
 public sealed record GagLine(GagCue Cue, string Text);

@@ -410,14 +410,14 @@ public sealed class CheckRunner(
         }
 
         return new(
-            id: "config.renderer",
-            title: "DirectX 12 expérimental",
-            status: CheckStatus.Info,
-            detail:
+            Id: "config.renderer",
+            Title: "DirectX 12 expérimental",
+            Status: CheckStatus.Info,
+            Detail:
                 "Le jeu est réglé en DirectX 12, que SCS ne supporte pas encore. "
                     + "Si quelque chose cloche, reviens à DirectX 11.",
-            required: false,
-            fix: new FixAction.RestoreDirectX11("Revenir à DirectX 11", configPath)
+            IsRequired: false,
+            Fix: new FixAction.RestoreDirectX11("Revenir à DirectX 11", configPath)
         );
     }
 
@@ -437,12 +437,12 @@ public sealed class CheckRunner(
         }
 
         return new(
-            id: "mods.stray",
-            title: "Vieilles copies d'Overdrive dans le dossier mod",
-            status: CheckStatus.Warning,
-            detail: Messages.StrayModsFound(stray, StrayModFiles.AsideRootFor(modFolder!)),
-            required: false,
-            fix: new FixAction.MoveStrayMods(
+            Id: "mods.stray",
+            Title: "Vieilles copies d'Overdrive dans le dossier mod",
+            Status: CheckStatus.Warning,
+            Detail: Messages.StrayModsFound(stray, StrayModFiles.AsideRootFor(modFolder!)),
+            IsRequired: false,
+            Fix: new FixAction.MoveStrayMods(
                 "Mettre de côté",
                 modFolder!,
                 stray
@@ -475,12 +475,12 @@ public sealed class CheckRunner(
         }
 
         return new(
-            id: "workshop.retired",
-            title: "Vieux mods du Workshop",
-            status: CheckStatus.Warning,
-            detail: Messages.RetiredWorkshopFound(subscribed),
-            required: false,
-            fix: new FixAction.OpenUri(
+            Id: "workshop.retired",
+            Title: "Vieux mods du Workshop",
+            Status: CheckStatus.Warning,
+            Detail: Messages.RetiredWorkshopFound(subscribed),
+            IsRequired: false,
+            Fix: new FixAction.OpenUri(
                 "Ouvrir mes abonnements",
                 AtsConstants.WorkshopSubscriptionsUri
             )

@@ -30,7 +30,7 @@ public sealed record AccessChecklist(
         {
             return new AccessChecklist(
                 [
-                    new AccessStep(AccessStepKind.Steam, "Connecté avec Steam", Done: false, Detail: "Connecte-toi avec Steam pour recevoir les mises à jour d'Overdrive."),
+                    new AccessStep(AccessStepKind.Steam, "Connecté avec Steam", Done: false, Hint: "Connecte-toi avec Steam pour recevoir les mises à jour d'Overdrive."),
                     new AccessStep(AccessStepKind.Discord, "Discord lié au lanceur", Done: false),
                     new AccessStep(AccessStepKind.Role, "Membre du Bunker QC avec le rôle American Truck", Done: false),
                     new AccessStep(AccessStepKind.Terms, "Conditions d'utilisation acceptées", Done: false),
@@ -71,19 +71,19 @@ public sealed record AccessChecklist(
                 Kind: AccessStepKind.Steam,
                 Label: "Connecté avec Steam",
                 Done: view.Reason != "access_banned",
-                Detail: view.Reason == "access_banned"
+                Hint: view.Reason == "access_banned"
                     ? "Ton accès aux mises à jour d'Overdrive est suspendu. Écris au staff sur Discord."
                     : null),
             new(
                 Kind: AccessStepKind.Discord,
                 Label: "Discord lié au lanceur",
                 Done: view.Discord.Linked,
-                Detail: view.Discord.Linked ? null : "Clique sur « Lier mon Discord », copie le code, puis colle-le dans Le Bunker QC (bouton « Lier mon compte Overdrive », ou /lier)."),
+                Hint: view.Discord.Linked ? null : "Clique sur « Lier mon Discord », copie le code, puis colle-le dans Le Bunker QC (bouton « Lier mon compte Overdrive », ou /lier)."),
             new(
                 Kind: AccessStepKind.Role,
                 Label: "Membre du Bunker QC avec le rôle American Truck",
                 Done: roleOk,
-                Detail: roleOk || !view.Discord.Linked
+                Hint: roleOk || !view.Discord.Linked
                     ? null
                     : view.Discord.RoleOk
                         ? "On n'a pas pu vérifier ton rôle Discord récemment. Réessaie dans un moment."
@@ -92,7 +92,7 @@ public sealed record AccessChecklist(
                 Kind: AccessStepKind.Terms,
                 Label: "Conditions d'utilisation acceptées",
                 Done: termsAccepted,
-                Detail: termsAccepted
+                Hint: termsAccepted
                     ? null
                     : view.Terms.Required > 3
                         ? "De nouvelles conditions demandent la dernière version du lanceur : mets-le à jour, puis accepte-les."

@@ -10,10 +10,10 @@ public sealed record CommunityResponse<T>(
 ) where T : class
 {
     /// <summary>
-    /// An Answered response with a null Value still counts as not ok, so Value is non-null whenever
+    /// An Ok response with a null Value still counts as not ok, so Value is non-null whenever
     /// IsOk holds.
     /// </summary>
-    public bool IsOk => Outcome == CommunityOutcome.Answered && Value is not null;
+    public bool IsOk => Outcome == CommunityOutcome.Ok && Value is not null;
 
     /// <summary>
     /// The API's own error code (<c>human_pass_required</c>,

@@ -1,5 +1,4 @@
 using EvsaNex.Core.Localization;
-using EvsaNex.Core.Mp;
 using EvsaNex.Core.Telemetry;
 
 namespace EvsaNex.Core.Community;

@@ -1,17 +1,5 @@
 namespace EvsaNex.Core.Game;
 
-public enum ProfileStorage
-{
-    Plain,
-    Googled
-}
-
-public enum ProfileSiiFormat
-{
-    Text,
-    Binary
-}
-
 public sealed record AtsProfile(
     string Name,
     string FolderName,

@@ -29,8 +29,8 @@ public sealed class ConfigCfgService
             return new ConvoySizeCheck(ConvoySizeState.NotSet, null);
 
         var applied = int.TryParse(raw, NumberStyles.None, CultureInfo.InvariantCulture, out var parsed) && parsed == required
-            ? ConvoySizeState.Set
-            : ConvoySizeState.WrongValue;
+            ? ConvoySizeState.Ok
+            : ConvoySizeState.Different;
         return new ConvoySizeCheck(applied, raw);
     }
 
@@ -48,7 +48,7 @@ public sealed class ConfigCfgService
     public ConfigFixResult SetValue(string configPath, string cvar, string value)
     {
         var result = ConfigCfgEditor.SetValue(ReadForEdit(configPath), cvar, value);
-        if (result.Kind == CvarEditKind.Unchanged)
+        if (result.Kind == CvarEditKind.AlreadySet)
             return new ConfigFixResult(false, null);
 
         var backup = BackUp(configPath);

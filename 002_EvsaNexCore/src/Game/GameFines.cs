@@ -1,5 +1,3 @@
-using EvsaNex.Core.Diagnostics;
-
 namespace EvsaNex.Core.Game;
 
 /// <summary>
@@ -46,7 +44,7 @@ public static class GameFines
         var changed = false;
         foreach (var (profile, fingerprint) in readings)
         {
-            changed |= Observe(kept, profile, fingerprint.Fines, now, readAgain);
+            changed |= Observe(kept, profile, fingerprint.Fines ?? FinesState.Unknown, now, readAgain);
         }
         return changed;
     }
@@ -140,7 +138,7 @@ public static class GameFines
         var atStart = Find(run.AtStart, profile);
         if (atStart is not null)
         {
-            states.Add(atStart.Fines);
+            states.Add(atStart.Fines ?? FinesState.Unknown);
         }
         // The during-run readings count too: the game rewrites the file while it runs, so a
         // change in the window must not read as the ON each endpoint still carries.
@@ -150,7 +148,7 @@ public static class GameFines
         var atEnd = Find(run.AfterExit, profile);
         if (atEnd is not null)
         {
-            states.Add(atEnd.Fines);
+            states.Add(atEnd.Fines ?? FinesState.Unknown);
         }
 
         // Any off among the collected states decides the run, whatever the endpoints show.

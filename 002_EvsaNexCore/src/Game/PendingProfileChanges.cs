@@ -42,7 +42,7 @@ public sealed class PendingProfileChanges
             var applied = Presets.Apply(preset, files);
 
             return new(
-                applied ? ProfileChangeOutcome.Applied : ProfileChangeOutcome.Unchanged,
+                applied ? ProfileChangeOutcome.Applied : ProfileChangeOutcome.AlreadyInPlace,
                 Update(settings, files.ProfileConfig, change => change with { Preset = null }));
         }
         catch (GameRunningException)
@@ -69,7 +69,7 @@ public sealed class PendingProfileChanges
             var applied = Presets.SetOption(option, isOn, files);
 
             return new(
-                applied ? ProfileChangeOutcome.Applied : ProfileChangeOutcome.Unchanged,
+                applied ? ProfileChangeOutcome.Applied : ProfileChangeOutcome.AlreadyInPlace,
                 Update(settings, files.ProfileConfig,
                        change => change.WithOption(option, null)));
         }
@@ -99,7 +99,7 @@ public sealed class PendingProfileChanges
             var changed = Convoy.Align(wanted, files);
 
             return new(
-                changed ? ProfileChangeOutcome.Applied : ProfileChangeOutcome.Unchanged,
+                changed ? ProfileChangeOutcome.Applied : ProfileChangeOutcome.AlreadyInPlace,
                 Update(settings, files.ProfileConfig,
                        change => change with { TimeZones = false, Convoy = null }));
         }
@@ -115,7 +115,7 @@ public sealed class PendingProfileChanges
 
             // Nothing left to align is reported as Unchanged rather than Pending, and the convoy
             // intent is cleared.
-            return new(waiting.Count == 0 ? ProfileChangeOutcome.Unchanged : ProfileChangeOutcome.Pending,
+            return new(waiting.Count == 0 ? ProfileChangeOutcome.AlreadyInPlace : ProfileChangeOutcome.Pending,
                        Update(settings, files.ProfileConfig,
                               change => change with
                               {

@@ -31,7 +31,7 @@ public static class UpscaleModes
     /// </summary>
     public static double Ratio(UpscaleMode mode) => mode switch
     {
-        UpscaleMode.Native => 1,
+        UpscaleMode.Dlaa => 1,
         UpscaleMode.Quality => 1.5,
         UpscaleMode.Balanced => 1.7,
         UpscaleMode.Performance => 2,

@@ -138,7 +138,7 @@ public static partial class UpscalingGuide
     public static UpscalingPath PathFor(GpuInfo? gpu) => gpu?.Vendor switch
     {
         GpuVendor.Nvidia => FamilyOf(gpu) is GpuFamily.Gtx10To16 or GpuFamily.Older
-            ? UpscalingPath.NvidiaOther : UpscalingPath.NvidiaRtx,
+            ? UpscalingPath.NvidiaGtx : UpscalingPath.NvidiaRtx,
         GpuVendor.Intel => UpscalingPath.Intel,
         _ => UpscalingPath.Amd,
     };

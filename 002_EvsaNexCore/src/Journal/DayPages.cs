@@ -21,7 +21,7 @@ public static class DayPages
 
     /// <summary>Current game day, or <c>0</c> if nothing observed. <paramref name="profile"/> targets the pages of this profile.</summary>
     public static long Today(JournalState state, string? profile = null) =>
-        NowMinute(state, profile) / MinutesPerDay;
+        NowMinute(state, profile) / Logbook.MinutesPerDay;
 
     /// <summary>EMCC day pages of a profile. <c>null</c> (or <c>?</c>) = unnamed pages (the file which needs migration). A named profile only sees its own pages (empty if it has none), so the unnamed pages are not shared by every new game.</summary>
     public static DayLogState PagesOf(JournalState state, string? profile)
@@ -58,8 +58,8 @@ public static class DayPages
     {
         var state = logbook.State;
         var log = PagesOf(state, profile);
-        var start = day * MinutesPerDay;
-        var end = start + MinutesPerDay;
+        var start = day * Logbook.MinutesPerDay;
+        var end = start + Logbook.MinutesPerDay;
         // Only today's page gets the elapsed minutes, the open trip and the current hours; past
         // days stay closed.
         var today = day == Today(state, profile);
@@ -106,9 +106,9 @@ public static class DayPages
         {
             var current = monday + offset;
             var duty = DutySegment.OfDay(log.Duty, current);
-            var start = current * MinutesPerDay;
+            var start = current * Logbook.MinutesPerDay;
             // The day's range is half-open: a remark at exactly midnight belongs to the next day.
-            var remarked = log.Remarks.Any(remark => remark.GameMinute >= start && remark.GameMinute < start + MinutesPerDay);
+            var remarked = log.Remarks.Any(remark => remark.GameMinute >= start && remark.GameMinute < start + Logbook.MinutesPerDay);
             return new WeekDay(
                 current,
                 DutyTotals.Of(duty).Driving,

@@ -213,12 +213,12 @@ internal sealed class DayRecorder
         // A stop marked on duty (toll, refuel) only lasts until the next tick.
         page.IsStopOnDuty = false;
 
-        var day = sample.GameMinutes / MinutesPerDay;
+        var day = sample.GameMinutes / Logbook.MinutesPerDay;
         this.FiguresOf(day).Add(previous, sample, this._rules);
         page.Trip?.Figures.Add(previous, sample, this._rules);
 
         // Old days are only trimmed when the game day changes, not on every tick.
-        if (day != previous.GameMinutes / MinutesPerDay)
+        if (day != previous.GameMinutes / Logbook.MinutesPerDay)
         {
             Trim(day);
         }
@@ -247,7 +247,7 @@ internal sealed class DayRecorder
             // gain over the gap.
             return sample.RestMinutes - previous.RestMinutes >= this._rules.DayPage.SleepRestGainMinutes
                 ? DutyStatus.Sleeper
-                : DutyStatus.OffDuty;
+                : DutyStatus.Rest;
         }
 
         if (hos.IsMoving(sample.SpeedMs))
@@ -257,7 +257,7 @@ internal sealed class DayRecorder
 
         // Stopped: off duty with the engine off, no trip and no on-duty stop ; otherwise on duty.
         return !sample.IsEngineOn && this.Log.Trip is null && !this.Log.IsStopOnDuty
-            ? DutyStatus.OffDuty
+            ? DutyStatus.Rest
             : DutyStatus.OnDuty;
     }
 
@@ -294,7 +294,7 @@ internal sealed class DayRecorder
         // Trimming keeps DaysKept days counting today: with 8 days kept on day 20, days 13 to 20
         // stay.
         var firstDay = today - this._rules.DayPage.DaysKept + 1;
-        var firstMinute = firstDay * MinutesPerDay;
+        var firstMinute = firstDay * Logbook.MinutesPerDay;
         // Duty segments are dropped only when they end before the first kept minute, so one that
         // crosses it survives.
         log.Duty.RemoveAll(segment => segment.End < firstMinute);

@@ -1,7 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using EvsaNex.Core;
-using EvsaNex.Core.Search;
 using EvsaNex.Core.Telemetry;
 
 namespace EvsaNex.Core.Journal;

@@ -35,9 +35,9 @@ public static class DutyButtons
             DutyAction.WeighStation => phase == DayPhase.WeighStation,
             _ => false,
         };
-        // The inspection button takes its alternate label in Half and DailyStop, and other buttons
-        // take it while their phase is active.
-        var alternate = action == DutyAction.StartInspection ? phase is DayPhase.Half or DayPhase.DailyStop : active;
+        // The inspection button takes its alternate label while an inspection is under way
+        // (Mechanical and Visual), and other buttons take it while their phase is active.
+        var alternate = action == DutyAction.StartInspection ? phase is DayPhase.Mechanical or DayPhase.Visual : active;
         var label = Messages.DutyButtonLabel(action, alternate);
 
         if (!isModeOn)

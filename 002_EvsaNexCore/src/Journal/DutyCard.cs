@@ -164,7 +164,7 @@ public static class DutyCard
         // is Warn. Example: with a 30-minute margin, 25 left is Warn and 0 is Bad.
         DutyLevel level = left <= 0
             ? DutyLevel.Bad
-            : leftMinutes <= rules.WarnBeforeMinutes ? DutyLevel.Warn : DutyLevel.Good;
+            : leftMinutes <= rules.WarnBeforeMinutes ? DutyLevel.Watch : DutyLevel.Good;
         // Fraction of the binding limit used, clamped to 0..1; a zero or negative limit reads as
         // unused instead of dividing by zero. Example: 90 left of 660 gives 1 - 90/660, about
         // 0.86.

@@ -53,7 +53,7 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
     /// <summary>What the logbook says of this reading. A truck moving off duty is being driven.</summary>
     public DutyStatus StatusOf(DayPhase phase, DutyReading reading) => phase switch
     {
-        DayPhase.OffDuty or DayPhase.PersonalUse => Hours.IsMoving(reading.SpeedMs) ? DutyStatus.Driving : DutyStatus.OffDuty,
+        DayPhase.OffDuty or DayPhase.PersonalUse => Hours.IsMoving(reading.SpeedMs) ? DutyStatus.Driving : DutyStatus.Rest,
         DayPhase.Pause => DutyStatus.Rest,
         DayPhase.Sleeper => DutyStatus.Sleeper,
         DayPhase.Driving => Hours.IsMoving(reading.SpeedMs) || (reading.IsEngineOn && !State.IdleOnDuty) ? DutyStatus.Driving : DutyStatus.OnDuty,
@@ -62,6 +62,9 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
 
     /// <summary>What the logbook says right now, also without any reading to hand.</summary>
     public DutyStatus Status => State.Last is { } last ? StatusOf(State.Phase, last) : DutyStatus.Rest;
+
+    /// <summary>Whether a duty day is open: started and not yet ended.</summary>
+    public bool IsDayStarted => State.DayStartedAt is not null;
 
     /// <summary>Takes a reading; only a reading that was accepted notes the fines and the status.</summary>
     public void Take(DutyReading reading)
@@ -80,7 +83,7 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
         if (IsDayStarted && !State.FinesOffToday && !IsFinesOn)
         {
             State.FinesOffToday = true;
-            AddLine(reading, DutyLineKind.FinesOff, FinesNow?.State == EvsaNex.Core.Game.FinesState.Off ? DutyReason.GameFinesOff : DutyReason.GameFinesUnknown);
+            AddLine(reading, DutyLineKind.FinesOff, FinesNow?.State == EvsaNex.Core.Game.FinesState.Off ? DutyReason.FinesOff : DutyReason.FinesUnknown);
         }
     }
 
@@ -168,7 +171,7 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
         if (State.Phase is DayPhase.Pause or DayPhase.Sleeper) State.RestSeconds += seconds;
 
         // A closure as long as a break ends the day; one as long as a pause counts as a pause.
-        if (seconds >= Hours.BreakRealMinutes * 60) { EndDay(reading, State.Phase == DayPhase.Sleeper ? DutyReason.GameClosedAsSleeper : DutyReason.GameClosed); return; }
+        if (seconds >= Hours.BreakRealMinutes * 60) { EndDay(reading, State.Phase == DayPhase.Sleeper ? DutyReason.SleeperReset : DutyReason.GameClosed); return; }
         // PauseCounted is cleared again because no pause phase is open; the next pause the driver
         // declares starts a fresh count.
         if (State.Phase is not DayPhase.Pause and not DayPhase.Sleeper && seconds >= Hours.PauseRealMinutes * 60) { CountPause(reading, DutyReason.GameClosed); State.PauseCounted = false; }
@@ -195,7 +198,7 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
         else
         {
             if (State.Phase is DayPhase.Pause or DayPhase.Sleeper) State.RestSeconds += seconds;
-            EndDay(stopped, State.Phase == DayPhase.Sleeper ? DutyReason.GameClosedAsSleeper : DutyReason.GameClosed);
+            EndDay(stopped, State.Phase == DayPhase.Sleeper ? DutyReason.SleeperReset : DutyReason.GameClosed);
         }
 
         // NoteStatus is called directly because no reading was taken, so Take did not note the
@@ -358,7 +361,7 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
         }
 
         State.Phase = DayPhase.Driving;
-        AddLine(reading, DutyLineKind.Departure, State.InspectionDone ? DutyReason.None : DutyReason.InspectionSkipped);
+        AddLine(reading, DutyLineKind.Departure, State.InspectionDone ? DutyReason.None : DutyReason.InspectionNotDone);
     }
 
     void FollowMechanical(DutyReading previous, DutyReading reading, double seconds, bool isMoving)
@@ -381,7 +384,7 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
             }
             else if (State.EngineOffSeconds > 0)
             {
-                AddLine(reading, DutyLineKind.EngineOffTooShort, reading.IsEngineOn ? DutyReason.EngineRestarted : DutyReason.ParkingBrakeReleased, value: Math.Round(State.EngineOffSeconds));
+                AddLine(reading, DutyLineKind.EngineOffTooShort, reading.IsEngineOn ? DutyReason.EngineStarted : DutyReason.ParkingBrakeOff, value: Math.Round(State.EngineOffSeconds));
                 State.EngineOffSeconds = 0;
             }
             return;
@@ -394,7 +397,7 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
         if (reading.AirPressurePsi is not { } pressure || (reading.AirWarningPsi is { } warning && pressure > warning && pressure >= previous.AirPressurePsi.GetValueOrDefault()))
         {
             State.AirOk = true;
-            AddLine(reading, DutyLineKind.AirPressureOk, reading.AirPressurePsi is null ? DutyReason.AirPressureUnknown : DutyReason.None, value: reading.AirPressurePsi ?? 0);
+            AddLine(reading, DutyLineKind.AirPressureOk, reading.AirPressurePsi is null ? DutyReason.AirNotRead : DutyReason.None, value: reading.AirPressurePsi ?? 0);
             AddLine(reading, DutyLineKind.MechanicalDone);
             State.Phase = DayPhase.Visual;
             State.LightsSeen = TruckSwitches.None;
@@ -541,7 +544,7 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
             if (defect.ChargedDay == State.DayNumber) continue;
             defect.ChargedDay = State.DayNumber;
             State.DefectiveVehicleToday++;
-            AddOffence(reading, "defective_vehicle", defect.Severity == DefectSeverity.Major ? DutyReason.MajorDefect : DutyReason.MinorDefect, defect.Part, defect.Wear);
+            AddOffence(reading, "defective_vehicle", defect.Severity == DefectSeverity.Major ? DutyReason.MajorDefect : DutyReason.MinorDefectOverdue, defect.Part, defect.Wear);
         }
     }
 
@@ -559,7 +562,7 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
         // A pause already counted is kept when the truck leaves, and only one that was cut short
         // writes a line.
         if (!State.PauseCounted)
-            AddLine(reading, DutyLineKind.PauseTooShort, isMoving ? DutyReason.RestInMotion : DutyReason.EngineRestarted, value: Math.Round(State.RestSeconds / 60d, 1));
+            AddLine(reading, DutyLineKind.PauseTooShort, isMoving ? DutyReason.Moved : DutyReason.EngineStarted, value: Math.Round(State.RestSeconds / 60d, 1));
 
         Resume(reading, isMoving);
     }
@@ -573,7 +576,7 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
         // earns no extension.
         var earned = Hours.HasPauses && State.HasRolled && State.PausesTaken < Hours.PausesPerBreak;
         if (earned) State.PausesTaken++;
-        var why = earned ? reason : !State.HasRolled ? DutyReason.NotRolledYet : DutyReason.PauseSpent;
+        var why = earned ? reason : !State.HasRolled ? DutyReason.NotRolledYet : DutyReason.NoPauseLeft;
         AddLine(reading, DutyLineKind.PauseCounted, why, value: earned ? Hours.PauseExtendsMinutes : 0);
     }
 
@@ -588,7 +591,7 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
             return;
         }
 
-        AddLine(reading, DutyLineKind.SleeperTooShort, isMoving ? DutyReason.RestInMotion : reading.IsEngineOn ? DutyReason.EngineRestarted : DutyReason.ParkingBrakeReleased, value: Math.Round(State.RestSeconds / 60d, 1));
+        AddLine(reading, DutyLineKind.SleeperTooShort, isMoving ? DutyReason.Moved : reading.IsEngineOn ? DutyReason.EngineStarted : DutyReason.ParkingBrakeOff, value: Math.Round(State.RestSeconds / 60d, 1));
         Resume(reading, isMoving);
     }
 
@@ -608,8 +611,8 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
     {
         // Speed is checked before distance, so a line gives the speed as the reason when both
         // limits are passed.
-        var reason = reading.AbsoluteKmh > Hours.YardMaxKmh ? DutyReason.YardSpeed
-                   : reading.OdometerKm - State.YardStartKm > Hours.YardMaxKm ? DutyReason.YardDistance
+        var reason = reading.AbsoluteKmh > Hours.YardMaxKmh ? DutyReason.Speed
+                   : reading.OdometerKm - State.YardStartKm > Hours.YardMaxKm ? DutyReason.Distance
                    : DutyReason.None;
         if (reason == DutyReason.None) return;
 
@@ -633,8 +636,8 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
         // distance.
         if (isMoving) State.PersonalUseKm += Math.Max(0, reading.OdometerKm - previous.OdometerKm);
 
-        var reason = reading.IsTrailerConnected || reading.HasJob ? DutyReason.PersonalUseTrailer
-                   : State.PersonalUseKm > Hours.PersonalUseKmPerDay ? DutyReason.PersonalUseQuota
+        var reason = reading.IsTrailerConnected || reading.HasJob ? DutyReason.PersonalUseLaden
+                   : State.PersonalUseKm > Hours.PersonalUseKmPerDay ? DutyReason.PersonalUseOverKm
                    : DutyReason.None;
         if (reason == DutyReason.None) return;
 
@@ -972,16 +975,16 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
         var phase = State.Phase;
         return action switch
         {
-            DutyAction.StartDay => IsDayStarted ? DutyRefusal.DayStarted : DutyRefusal.None,
+            DutyAction.StartDay => IsDayStarted ? DutyRefusal.DayUnderWay : DutyRefusal.None,
             DutyAction.PersonalUse when phase is DayPhase.PersonalUse => DutyRefusal.None,
-            DutyAction.PersonalUse when IsDayStarted => DutyRefusal.DayStarted,
-            DutyAction.PersonalUse when reading.IsTrailerConnected || reading.HasJob => DutyRefusal.PersonalUseUnfit,
-            DutyAction.PersonalUse => phase is DayPhase.OffDuty ? DutyRefusal.None : DutyRefusal.WrongPhase,
+            DutyAction.PersonalUse when IsDayStarted => DutyRefusal.DayUnderWay,
+            DutyAction.PersonalUse when reading.IsTrailerConnected || reading.HasJob => DutyRefusal.Laden,
+            DutyAction.PersonalUse => phase is DayPhase.OffDuty ? DutyRefusal.None : DutyRefusal.NotNow,
             _ when !IsDayStarted => DutyRefusal.NoDay,
-            DutyAction.StartInspection => phase is DayPhase.Arrived or DayPhase.Mechanical or DayPhase.Visual or DayPhase.Ready ? DutyRefusal.None : DutyRefusal.WrongPhase,
-            DutyAction.WeighStation => phase is DayPhase.Ready or DayPhase.Driving ? DutyRefusal.None : DutyRefusal.WrongPhase,
-            DutyAction.Pause or DutyAction.Sleeper => phase is not (DayPhase.Pause or DayPhase.Sleeper or DayPhase.Yard) ? DutyRefusal.None : DutyRefusal.WrongPhase,
-            DutyAction.Yard => phase is not (DayPhase.WeighStation or DayPhase.Pause or DayPhase.Sleeper) ? DutyRefusal.None : DutyRefusal.WrongPhase,
+            DutyAction.StartInspection => phase is DayPhase.Arrived or DayPhase.Mechanical or DayPhase.Visual or DayPhase.Ready ? DutyRefusal.None : DutyRefusal.NotNow,
+            DutyAction.WeighStation => phase is DayPhase.Ready or DayPhase.Driving ? DutyRefusal.None : DutyRefusal.NotNow,
+            DutyAction.Pause or DutyAction.Sleeper => phase is not (DayPhase.Pause or DayPhase.Sleeper or DayPhase.Yard) ? DutyRefusal.None : DutyRefusal.NotNow,
+            DutyAction.Yard => phase is not (DayPhase.WeighStation or DayPhase.Pause or DayPhase.Sleeper) ? DutyRefusal.None : DutyRefusal.NotNow,
             _ => DutyRefusal.None,
         };
     }

@@ -1,5 +1,3 @@
-using EvsaNex.Core.Rules;
-
 namespace EvsaNex.Core.Journal;
 
 /// <summary>

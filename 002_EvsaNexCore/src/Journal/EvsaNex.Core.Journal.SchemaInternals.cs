@@ -72,7 +72,7 @@ public sealed class JournalState
         DutyDayState? open = DutyDay;
         // A day left open with a recorded start is taken to be under way and moved to the driving
         // phase; an open day with no start stays open.
-        if (open is not null && open.Phase is DayPhase.Open)
+        if (open is not null && open.Phase is DayPhase.OffDuty)
         {
             if (open.DayStartedAt is not null)
                 DutyDay!.Phase = DayPhase.Driving;

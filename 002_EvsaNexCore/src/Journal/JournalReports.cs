@@ -102,7 +102,7 @@ public static class JournalReports
                 ProfileTimeline.DrivenIn(state, runs, run, now) is { } prefix ? keys.Profile(prefix) : null)).ToList();
         var fines = (state.Fines ?? []).OrderBy(pair => pair.Key, StringComparer.OrdinalIgnoreCase)
             .Select(pair => new FinesReport(keys.Profile(pair.Key), GameFines.Word(pair.Value.State),
-                pair.Value.State == GameFines.None ? null : pair.Value.Since)).ToList();
+                pair.Value.State == FinesState.Unknown ? null : pair.Value.Since)).ToList();
         // A main profile of "?" is never sent, and no main profile is sent without ranking-profile
         // consent.
         MainProfileReport? main = withProfile && state.MainProfile is { } mainProfile && mainProfile != "?"
@@ -121,7 +121,7 @@ public static class JournalReports
         var pair = readings.FirstOrDefault(pair => string.Equals(pair.Key, profile, StringComparison.OrdinalIgnoreCase));
         return pair.Value is null ? null :
             new SettingsReading(pair.Value.Hash, DrivingLevel.OfFiles(pair.Value),
-                pair.Value.IsNonSynchronized, GameFines.Word(pair.Value.Fines));
+                pair.Value.IsNonSynchronized, GameFines.Word(pair.Value.Fines ?? FinesState.Unknown));
     }
 }
 

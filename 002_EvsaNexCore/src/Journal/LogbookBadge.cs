@@ -141,5 +141,6 @@ public static class LogbookBadge
     /// <param name="record">Current record with an SDK word and optional status first-observed instant.</param>
     /// <returns>Null for Off or an indeterminate word, otherwise the Since instant.</returns>
     public static DateTimeOffset? FinesCountFrom(FinesRecord? record) =>
-        FinesRule.ShownFrom(record is null ? null : GameFines.Word(record.State), record?.Since);
+        FinesRule.ShownFrom(record is null ? FinesRule.Off : GameFines.Word(record.State), record?.Since,
+            stateChangedAt: null, launchAt: null, delay: TimeSpan.Zero);
 }

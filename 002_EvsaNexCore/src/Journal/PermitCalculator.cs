@@ -95,7 +95,7 @@ public static class PermitCalculator
                 var fine = followsExcess ? row.Fourth ?? row.Fine : row.Fine;
                 // Only "speedGrid" carries points; "speedGridFineOnly" prices the fine with zero
                 // points.
-                return new Ticket(rule.Rule == "speedGrid" ? row.Points : 0, fine, fine, excess > zone.UpToExcessKmh ? TicketNote.Hundredths : TicketNote.None, greatExcess, followsExcess, excess);
+                return new Ticket(rule.Rule == "speedGrid" ? row.Points : 0, fine, fine, excess > zone.UpToExcessKmh ? TicketNote.BeyondGrid : TicketNote.None, greatExcess, followsExcess, excess);
 
             case "always":
                 return new Ticket(rule.Points, rule.FineMin, rule.FineMax, TicketNote.None, false, false, null);
@@ -105,7 +105,7 @@ public static class PermitCalculator
                 // The window is open at its start: a fine exactly RepeatWindowMonths earlier no
                 // longer counts.
                 var repeat = before.Any(item => item.Type == type && item.At > windowStart);
-                return new Ticket(repeat ? rule.Points : 0, rule.FineMin, rule.FineMax, repeat ? TicketNote.None : TicketNote.Repeat, false, false, null);
+                return new Ticket(repeat ? rule.Points : 0, rule.FineMin, rule.FineMax, repeat ? TicketNote.None : TicketNote.FirstOfKind, false, false, null);
 
             default:
                 return Ticket.Nothing(TicketNote.NotMapped);

@@ -80,8 +80,8 @@ public static class SampleJournal
 
     /// <summary>L'usure du camion fictif.</summary>
     private static readonly WearSnapshot SampleWear = new(
-        Tyre: .062, Engine: .031, Transmission: .012, Suspension: .094, Cabin: .147,
-        TrailerBody: .021, TrailerLegs: .018, Caution: .066, TrailerCount: 0);
+        Engine: .031, Transmission: .012, Cabin: .147, Chassis: .094, Wheels: .062,
+        TrailerBody: .021, TrailerChassis: .018, TrailerWheels: 0, Cargo: .066);
 
     /// <summary>
     /// Le registre complet de l'exemple: l'historique rejoué au moteur, les infractions, la journée de
@@ -268,12 +268,12 @@ public static class SampleJournal
 
         // Le voyage en cours compte déjà 41 minutes réelles.
         state.Active.RealSeconds = 2460;
-        // The speeds are in km/h, and 29.06 is the same limit value used in the replayed fines, so
+        // The speeds are in m/s, and 29.06 is the same limit value used in the replayed fines, so
         // the live state stays consistent with the history.
-        state.LastSample = new DriveSample(now, Session, 594_370, ParkingBrake: false,
-            GameSpeedKmh: 26.4, SpeedLimitKmh: 29.06,
-            OdometerKm: 184_212, AutoParkUsed: true,
-            DashboardFuelLitres: 356, LoadFraction: 0);
+        state.LastSample = new DriveSample(now, Session, 594_370, IsPaused: false,
+            SpeedMs: 26.4, LimitMs: 29.06,
+            OdometerKm: 184_212, IsEngineOn: true,
+            FuelLitres: 356);
 
         // La journée de service en cours, en minutes depuis le début du jour. En temps réel, les
         // segments sont ramenés à la durée déjà écoulée du jour.
@@ -328,8 +328,8 @@ public static class SampleJournal
             Switches = [new ProfileSwitch { At = now.AddDays(-12), Profile = ProfileLocator.EncodeFolderName("Essais(qc)") }],
         });
         logbook.ApplyCompany(new CompanySnapshot(
-            PolledAt: poll, Profile: SampleProfile, PlayerJobsCompleted: 3, JobsCompleted: 3,
-            GarageTrucks: new SaveGarage[] { new("montreal", 3), new("boise", 2), new("reno", 0) },
+            At: poll, Profile: SampleProfile, Trucks: 5, Trailers: 4,
+            Garages: new SaveGarage[] { new("montreal", 3), new("boise", 2), new("reno", 0) },
             Loans: new SaveLoan[] { new(252_300, 400_000, 0.12, 70), new(38_400, 50_000, 0.20, 42) },
             Drivers: new SaveDriver[]
             {
@@ -346,9 +346,9 @@ public static class SampleJournal
     /// <summary>Les membres de l'entreprise fictive, dont le camionneur de l'exemple.</summary>
     public static IReadOnlyList<CompanyMemberView> CompanyMembers(DateTimeOffset now) =>
     [
-        new("exemple-2", "La Grande Ourse", now.AddDays(-60), Online: true),
-        new(SamplePublicId, "Camionneur Démo", now.AddDays(-21)),
-        new("exemple-8", "Ti-Loup du Nord", now.AddDays(-9)),
+        new("exemple-2", "La Grande Ourse", now.AddDays(-60), IsCreator: true),
+        new(SamplePublicId, "Camionneur Démo", now.AddDays(-21), IsCreator: false),
+        new("exemple-8", "Ti-Loup du Nord", now.AddDays(-9), IsCreator: false),
     ];
 
     public static TelemetrySnapshot Live(JournalState state, bool isStopped = false)
@@ -360,50 +360,51 @@ public static class SampleJournal
         const bool pauseOn = false;
         var sample = state.LastSample;
         var game = sample?.GameMinutes ?? 0;
-        const double localLimitKmh = 20;
-        const double accelerationZ = -98_214.3;
-        const double adblue = 48.1;
-        const double accelerationX = -41_877.9;
-        const double currentRatio = .12;
+        const double timeScale = 20;
+        const double x = -98_214.3;
+        const double y = 48.1;
+        const double z = -41_877.9;
+        const double heading = .12;
         var speed = isStopped ? 0 : 26.4;
         const double speedLimit = 29.06;
         var cruise = isStopped ? 0 : 26.4;
         const double odometer = 184_212;
         const double fuelLitres = 356;
-        const double fuelTrip = 568;
-        const double fuelItems = 862;
-        const double fuel = .413;
-        const double offset = 112_400;
-        const double simulationSeconds = 4_260;
-        const int drivingMinutes = 212;
-        const int trailerCount = 0;
-        var switches = TruckSwitches.Electric | TruckSwitches.IgnitionKey | TruckSwitches.LowBeam
-            | (isStopped ? TruckSwitches.ParkingBrake : (TruckSwitches.Engine | TruckSwitches.CruiseControl));
+        const double fuelCapacity = 568;
+        const double fuelRangeKm = 862;
+        const double fuelPerKm = .413;
+        const double navigationMetres = 112_400;
+        const double navigationSeconds = 4_260;
+        const int restStopMinutes = 212;
+        const int multiplayerOffset = 0;
+        // The cruise control shows in the cruise speed; the switches carry no bit for it.
+        var switches = TruckSwitches.Electric | TruckSwitches.LowBeam
+            | (isStopped ? TruckSwitches.ParkingBrake : TruckSwitches.Engine);
 
-        // The active job is shown as already delivered, with nothing remaining and no payout yet;
-        // there is none when no job is active.
-        return new TelemetrySnapshot(session, number, pauseOn, game, localLimitKmh, accelerationZ, adblue, accelerationX, currentRatio,
-            speed, speedLimit, cruise, odometer, fuelLitres, fuelTrip, fuelItems, fuel, offset, simulationSeconds,
-            SampleWear, drivingMinutes, trailerCount, switches,
-            Active: state.Active is { } active ? new JobSnapshot(
+        // The active job is shown with its cargo loaded, on its own deadline; there is none when
+        // no job is active.
+        return new TelemetrySnapshot(session, number, pauseOn, game, timeScale, x, y, z, heading,
+            speed, speedLimit, cruise, odometer, fuelLitres, fuelCapacity, fuelRangeKm, fuelPerKm, navigationMetres, navigationSeconds,
+            SampleWear, restStopMinutes, multiplayerOffset, switches,
+            Job: state.Active is { } active ? new JobSnapshot(
                 active.Cargo, active.MassKg, active.SourceCity, active.SourceCompany, active.DestinationCity,
-                active.DestinationCompany, active.Income, active.PlannedKm, Remaining: 0, active.Market,
-                Delivered: true,
-                Late: false, Invalid: string.Empty, Payout: 0, TrailerCount: 0) : null,
-            Game: "ats", GameStamp: 65_543, GameVersion: 1, Brand: "Kenworth", Model: "W900", Duty: SampleDuty.Details());
+                active.DestinationCompany, active.Income, active.PlannedKm,
+                (uint)Math.Clamp(active.DeadlineGameMinutes, 0, uint.MaxValue), active.Market,
+                IsCargoLoaded: true, IsSpecial: false, CargoId: active.CargoId) : null,
+            GameId: "ats", GameVersion: 65_543, PluginVersion: 1, TruckBrand: "Kenworth", TruckName: "W900", Details: SampleDuty.Details());
     }
 
     /// <summary>
-    /// Reserve points never go below zero. A distance of zero or less gives a rate of zero rather
-    /// than a division by zero. Spared fees are 250 per point lost, and only an account with no
+    /// Points left never go below zero. A distance of zero or less gives a rate of zero rather
+    /// than a division by zero. Community fines are 250 per point lost, and only an account with no
     /// points lost earns the clean-week bonus.
     /// </summary>
     private static BoardEntry Driver(string id, string name, string? tag, int deliveries, double km, long revenue,
         int offences, int pointsLost, double longest, string route, JournalRules rules) => new(
-        UserId: id, DisplayName: name, Tag: tag, Deliveries: deliveries, DistanceKm: km, Revenue: revenue,
-        Offences: offences, PointsLost: pointsLost, ReservePoints: Math.Max(0, rules.Saaq.Threshold - pointsLost),
+        PublicId: id, Name: name, CompanyTag: tag ?? string.Empty, Deliveries: deliveries, DistanceKm: km, Revenue: revenue,
+        Offences: offences, PointsLost: pointsLost, Points: Math.Max(0, rules.Saaq.Threshold - pointsLost),
         OffencesPer1000Km: km <= 0 ? 0 : Math.Round(offences / km * 1000, 2),
-        FeesSpared: pointsLost * 250, BonusEarned: pointsLost == 0 ? rules.Permit.CleanWeekBonus : 0, LongestKm: longest, LongestRoute: route);
+        CommunityFines: pointsLost * 250, Bonus: pointsLost == 0 ? rules.Permit.CleanWeekBonus : 0, LongestKm: longest, LongestRoute: route);
 
     /// <summary>Une entreprise de l'exemple, par le cumul de ses membres et le même taux d'infractions
     /// aux mille kilomètres qu'un compte.</summary>
@@ -443,14 +444,14 @@ public static class SampleJournal
         // individual board lists only drivers with offences, highest rate first. Each list keeps
         // at most five.
         return new CommunityLeaderboard(
-            WeekLabel: rules.WeekOf(now), GeneratedAt: now,
-            Group: board.OrderBy(driver => driver.OffencesPer1000Km).ThenByDescending(driver => driver.DistanceKm).Take(5).ToArray(),
-            Individual: board.Where(driver => driver.Offences > 0).OrderByDescending(driver => driver.OffencesPer1000Km).Take(5).ToArray(),
-            Revenue: board.OrderByDescending(driver => driver.Revenue).Take(5).ToArray(),
-            Distance: board.OrderByDescending(driver => driver.DistanceKm).Take(5).ToArray(),
-            Longest: board.OrderByDescending(driver => driver.LongestKm).Take(5).ToArray(),
-            CompanyGroup: companies.OrderBy(company => company.OffencesPer1000Km).ToArray(),
-            CompanyRevenue: companies.OrderByDescending(company => company.Revenue).ToArray(),
-            CompanyDistance: companies.OrderByDescending(company => company.DistanceKm).ToArray());
+            Week: rules.WeekOf(now), GeneratedAt: now,
+            BestHabits: board.OrderBy(driver => driver.OffencesPer1000Km).ThenByDescending(driver => driver.DistanceKm).Take(5).ToArray(),
+            WorstHabits: board.Where(driver => driver.Offences > 0).OrderByDescending(driver => driver.OffencesPer1000Km).Take(5).ToArray(),
+            TopEarners: board.OrderByDescending(driver => driver.Revenue).Take(5).ToArray(),
+            TopDistance: board.OrderByDescending(driver => driver.DistanceKm).Take(5).ToArray(),
+            LongestHauls: board.OrderByDescending(driver => driver.LongestKm).Take(5).ToArray(),
+            CompanyBestHabits: companies.OrderBy(company => company.OffencesPer1000Km).ToArray(),
+            CompanyTopEarners: companies.OrderByDescending(company => company.Revenue).ToArray(),
+            CompanyTopDistance: companies.OrderByDescending(company => company.DistanceKm).ToArray());
     }
 }

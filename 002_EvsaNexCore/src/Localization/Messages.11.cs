@@ -1,13 +1,9 @@
 using System.Net;
 
 using EvsaNex.Core.Community;
-using EvsaNex.Core.Events;
 using EvsaNex.Core.Game;
 using EvsaNex.Core.Graphics;
-using EvsaNex.Core.Multiplayer;
 using EvsaNex.Core.Saves;
-using EvsaNex.Core.Servers;
-using EvsaNex.Core.Setup;
 
 namespace EvsaNex.Core.Localization;
 

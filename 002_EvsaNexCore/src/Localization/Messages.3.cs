@@ -429,13 +429,13 @@ public static partial class Messages
     /// unsynchronised gearbox.
     /// </summary>
     public static string DrivingOptionName(DrivingOption option) =>
-        option == DrivingOption.ShowSteeringWheel ? "Afficher le volant dans la cabine" : "Boîte non synchronisée (double débrayage, comme un vrai camion)";
+        option == DrivingOption.SteeringWheel ? "Afficher le volant dans la cabine" : "Boîte non synchronisée (double débrayage, comme un vrai camion)";
 
     /// <summary>
     /// What the option is for, in one line.
     /// </summary>
     public static string DrivingOptionExplanation(DrivingOption option) =>
-        option == DrivingOption.ShowSteeringWheel
+        option == DrivingOption.SteeringWheel
             ? "Décoche si ton propre volant cache déjà celui du jeu à l'écran."
             : "Pour qui joue avec un levier en H et une pédale d'embrayage : pour passer une vitesse, il faut accorder le régime du moteur.";
 
@@ -444,7 +444,7 @@ public static partial class Messages
     /// </summary>
     public static string DrivingOptionApplied(DrivingOption option, bool isOn) => "C'est fait : " + (option switch
     {
-        DrivingOption.ShowSteeringWheel => isOn ? "le volant est affiché dans la cabine." : "le volant est caché dans la cabine.",
+        DrivingOption.SteeringWheel => isOn ? "le volant est affiché dans la cabine." : "le volant est caché dans la cabine.",
         _ => isOn ? "boîte non synchronisée, accorde le régime pour passer tes vitesses." : "boîte synchronisée, comme le jeu de base.",
     });
 

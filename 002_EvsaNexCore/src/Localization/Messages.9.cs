@@ -188,10 +188,10 @@ public static partial class Messages
     // The page's numbers come from the rules the app is loaded with, including its own
     // fallbacks, so the prose below cannot drift from what the server decides.
     public static RankingsFacts RankingsFactsOf(JournalRules rules, WeekHighlights week, SeasonsView seasons) => new(
-        BadgeThresholdHours: rules.HoursOfService.BadgeDays * 24,
-        PermitDistanceKm: rules.Saaq.Threshold,
+        BookHours: rules.HoursOfService.BadgeDays * 24,
+        PermitThreshold: rules.Saaq.Threshold,
         WeekMinimumKm: week?.MinimumKm,
-        WeekNeedsGreenBook: week?.NeedsGreenBook ?? seasons?.NeedsGreenBook ?? true,
+        NeedsGreenBook: week?.NeedsGreenBook ?? seasons?.NeedsGreenBook ?? true,
         SeasonMinimumKm: seasons?.MinimumKm);
 
     public static string RewardsRuleLine(int qualifyingSeconds) =>

@@ -1,4 +1,3 @@
-using EvsaNex.Core.Domain;
 using EvsaNex.Core.Game;
 
 namespace EvsaNex.Core.Manifest;

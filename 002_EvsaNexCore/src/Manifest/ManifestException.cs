@@ -6,6 +6,9 @@ namespace EvsaNex.Core.Manifest;
 /// <summary>Raised when a meet manifest cannot be obtained or is unusable.</summary>
 public sealed class ManifestException : Exception
 {
+    public ManifestException(IReadOnlyList<string> errors)
+        : base(string.Join(Environment.NewLine, errors)) => Errors = errors;
+
     /// <summary>
     /// The messages shown to the user, one per problem; parse errors arrive here as a list.
     /// </summary>

@@ -83,7 +83,7 @@ public sealed class ManifestLoader
         catch (ManifestException ex) when (kept is not null)
         {
             return new LoadedManifest(kept,
-                ex.IsUnreachable ? ManifestOrigin.KeptOverUnreachable : ManifestOrigin.KeptOverInvalid,
+                ex.IsUnreachable ? ManifestOrigin.KeptOffline : ManifestOrigin.KeptOverInvalid,
                 ex.Message)
             { IsSigned = isSigned };
         }

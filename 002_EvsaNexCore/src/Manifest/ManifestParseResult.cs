@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace EvsaNex.Core.Manifest
 {
     public sealed record ManifestParseResult(
-        CommunityManifest Manifest,
+        CommunityManifest? Manifest,
         IReadOnlyList<string> Errors)
     {
         /// <summary>

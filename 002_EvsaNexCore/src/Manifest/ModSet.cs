@@ -1,4 +1,3 @@
-using EvsaNex.Core.Domain;
 
 namespace EvsaNex.Core.Manifest;
 

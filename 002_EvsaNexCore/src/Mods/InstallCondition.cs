@@ -24,7 +24,7 @@ public static partial class InstallCondition
         // The manifest's name for the partner is preferred; otherwise a label built from its
         // Workshop id is shown.
         string name = manifest.Mods.FirstOrDefault(entry =>
-            entry.Source == ModSources.Workshop && entry.WorkshopId == condition.WorkshopId)?.Name
+            entry.Source == ModSource.Workshop && entry.WorkshopId == condition.WorkshopId)?.Name
             ?? $"Workshop {condition.WorkshopId}";
         // Without a library path the partner cannot be located, so it is reported absent rather
         // than skipped.
@@ -59,9 +59,9 @@ public static partial class InstallCondition
         // Workshop mods last active.
         return new InstallConditionResult(
             lastGame is null || lastGame.Mods.Any(active
-                => active.Source == ModSources.Workshop && active.Id == condition.WorkshopId)
+                => active.Source == ActiveModSource.Workshop && active.Id == condition.WorkshopId)
                 ? InstallConditionState.Holds
-                : InstallConditionState.Inactive, name);
+                : InstallConditionState.PartnerInactive, name);
     }
 
     public static IReadOnlyList<string> PackageFolders(string item)

@@ -35,8 +35,8 @@ public sealed class ModFileChecker
         string sha256 = await GetHashAsync(file, progress, cancellation).ConfigureAwait(false);
         // Hash comparison ignores case, so upper- and lower-case hex digests match.
         return string.Equals(sha256, mod.Sha256, StringComparison.OrdinalIgnoreCase)
-            ? ModFileState.Valid
-            : ModFileState.SizeOkHashBad;
+            ? ModFileState.Ok
+            : ModFileState.WrongHash;
     }
 
     public Task<string> HashOfAsync(string path, IProgress<long>? progress, CancellationToken cancellation)

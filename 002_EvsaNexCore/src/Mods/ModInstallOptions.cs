@@ -21,6 +21,10 @@ public sealed record ModInstallOptions
     /// <summary>Where a patch is fetched and applied.</summary>
     public string PatchFolder { get; init; } = "";
 
+    /// <summary>Other addresses of the same file, tried last, without a grant,
+    /// when the given ones fail. Empty: none.</summary>
+    public IReadOnlyList<Uri> AlternateSources { get; init; } = Array.Empty<Uri>();
+
     /// <summary>How many times the whole operation is tried, with a pause in
     /// between.</summary>
     public int Attempts { get; init; } = 3;

@@ -23,7 +23,7 @@ public static class ModOrderRules
         findings.AddRange(Outdated(ours, active));
 
         // A copy of one of the team's mods is named once here, and the lists below leave it out.
-        findings.AddRange(copies.Select(copy => new ModOrderFinding(ModOrderRule.Duplicate, ModOrderSeverity.Warning, copy.Of.Name, Advice: copy.Mod.Id)));
+        findings.AddRange(copies.Select(copy => new ModOrderFinding(ModOrderRule.Duplicate, ModOrderSeverity.Warning, copy.Of.Name, Note: copy.Mod.Id)));
         var unexplained = copies.Select(copy => copy.Mod).ToHashSet();
 
         // Under the listed-only rule every unlisted mod is a warning. Otherwise an unlisted mod is
@@ -66,7 +66,7 @@ public static class ModOrderRules
             // findings.
             if (partner is null || PositionOf(partner, active) < 0)
             {
-                yield return new ModOrderFinding(ModOrderRule.PartnerInactive, ModOrderSeverity.Warning, mod.Name, Advice: partner?.Name ?? $"Workshop {mod.InstallWhen!.WorkshopId}");
+                yield return new ModOrderFinding(ModOrderRule.PartnerInactive, ModOrderSeverity.Warning, mod.Name, Note: partner?.Name ?? $"Workshop {mod.InstallWhen!.WorkshopId}");
             }
 
             // Among the team mods that should load earlier but appear later in the list, this
@@ -122,7 +122,7 @@ public static class ModOrderRules
             .Where(mod => mod.Required && PositionOf(mod, active) < 0)
             .Select(mod => new ModOrderFinding(
                 ModOrderRule.Missing,
-                mod.Source == ModSource.Direct ? ModOrderSeverity.Critical : ModOrderSeverity.Warning,
+                mod.Source == ModSource.Direct ? ModOrderSeverity.Danger : ModOrderSeverity.Warning,
                 mod.Name));
 
     private static IEnumerable<ModOrderFinding> RiskyAbove(CommunityManifest manifest, List<ModEntry> ours, IReadOnlyList<ActiveMod> active)
@@ -145,7 +145,7 @@ public static class ModOrderRules
 
             if (module is not null)
             {
-                yield return new ModOrderFinding(ModOrderRule.RiskyAbove, risky.OrderRisk == ModOrderRisk.Crash ? ModOrderSeverity.Critical : ModOrderSeverity.Warning, risky.Name, Module: module.Name, Advice: risky.OrderNote);
+                yield return new ModOrderFinding(ModOrderRule.RiskyAbove, risky.OrderRisk == ModOrderRisk.Crash ? ModOrderSeverity.Danger : ModOrderSeverity.Warning, risky.Name, Above: module.Name, Note: risky.OrderNote);
             }
         }
     }
@@ -153,7 +153,7 @@ public static class ModOrderRules
     private static IEnumerable<ModOrderFinding> Retired(CommunityManifest manifest, IReadOnlyList<ActiveMod> active) =>
         manifest.RetiredMods
             .Where(retired => active.Any(mod => mod.Source == ActiveModSource.Local && retired.Matches(mod.Id)))
-            .Select(retired => new ModOrderFinding(retired.IsTest ? ModOrderRule.TestModRemains : ModOrderRule.Retired, ModOrderSeverity.Warning, retired.Name, Advice: retired.Note));
+            .Select(retired => new ModOrderFinding(retired.IsTest ? ModOrderRule.TestActive : ModOrderRule.RetiredActive, ModOrderSeverity.Warning, retired.Name, Note: retired.Note));
 
     private static IEnumerable<ModOrderFinding> Outdated(List<ModEntry> ours, IReadOnlyList<ActiveMod> active)
     {
@@ -164,7 +164,7 @@ public static class ModOrderRules
             // active copy is not reported.
             if (at >= 0 && GameVersion.IsOlder(active[at].Version, mine.Version))
             {
-                yield return new ModOrderFinding(ModOrderRule.Outdated, ModOrderSeverity.Warning, mine.Name, Actual: active[at].Version, Expected: mine.Version);
+                yield return new ModOrderFinding(ModOrderRule.Outdated, ModOrderSeverity.Warning, mine.Name, Loaded: active[at].Version, Expected: mine.Version);
             }
         }
     }
@@ -240,7 +240,7 @@ public static class ModOrderRules
 
             if (below.Count > 0)
             {
-                yield return new ModOrderFinding(ModOrderRule.UnknownAbove, ModOrderSeverity.Info, mod.Name, Module: below.MaxBy(pair => pair.position).mine.Name);
+                yield return new ModOrderFinding(ModOrderRule.UnknownAbove, ModOrderSeverity.Info, mod.Name, Above: below.MaxBy(pair => pair.position).mine.Name);
             }
         }
     }
@@ -251,7 +251,7 @@ public static class ModOrderRules
     private static IEnumerable<ModOrderFinding> ObsoleteStub(List<ModEntry> ours, IReadOnlyList<ActiveMod> active) =>
         ours
             .Where(mine => !mine.Required && !mine.InstallByDefault && PositionOf(mine, active) >= 0)
-            .Select(mine => new ModOrderFinding(ModOrderRule.ObsoleteStub, ModOrderSeverity.Warning, mine.Name, Advice: mine.FileName ?? $"{mine.LogId}.scs"));
+            .Select(mine => new ModOrderFinding(ModOrderRule.ObsoleteStub, ModOrderSeverity.Warning, mine.Name, Note: mine.FileName ?? $"{mine.LogId}.scs"));
 
     private static IEnumerable<ModOrderFinding> Foreign(CommunityManifest manifest, IReadOnlyList<ActiveMod> active, HashSet<ActiveMod> copies) =>
         active

@@ -53,7 +53,7 @@ public static class OptionalMods
         var hash = await Sha256File.ComputeAsync(path, null, cancellation).ConfigureAwait(false);
         // Hex digests compared without case, as in Allowed.
         return string.Equals(hash, mod.Sha256, StringComparison.OrdinalIgnoreCase)
-            ? OptionalModState.Installed
+            ? OptionalModState.UpToDate
             : OptionalModState.Different;
     }
 }

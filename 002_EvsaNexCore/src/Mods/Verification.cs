@@ -23,4 +23,7 @@ public sealed class ModVerificationException(ModVerificationFailure failure, str
 public sealed class ModAccessDeniedException(string message, string code) : Exception(message)
 {
     public string Code { get; } = code;
+
+    /// <summary>The name of the file the access was refused for, once known.</summary>
+    public string? WebName { get; set; }
 }

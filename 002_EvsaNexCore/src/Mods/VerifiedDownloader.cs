@@ -128,6 +128,68 @@ public sealed class VerifiedDownloader
     }
 
     /// <summary>
+    /// Downloads, resumably, the first of <paramref name="addresses"/> that delivers the file,
+    /// then the first of <paramref name="alternateSources"/>; the whole is tried again as
+    /// <paramref name="retry"/> says while a failure is worth another try.
+    /// </summary>
+    /// <param name="worthAnotherTry">What is worth another try; null means
+    /// <see cref="IsWorthAnotherTry"/>.</param>
+    /// <param name="grant">Sent to the one address of <paramref name="addresses"/> only; the
+    /// alternate sources never receive it.</param>
+    /// <param name="grants">Asked once for a renewed grant when the held one is refused.</param>
+    public async Task DownloadAcrossAsync(
+        IReadOnlyList<Uri> addresses,
+        string target,
+        long sizeBytes,
+        string sha256,
+        IProgress<DownloadProgress>? progress,
+        Retry retry,
+        Func<Exception, CancellationToken, bool>? worthAnotherTry,
+        AuthenticationHeaderValue? grant = null,
+        IReadOnlyList<Uri>? alternateSources = null,
+        ModGrantSource? grants = null,
+        CancellationToken cancellation = default)
+    {
+        worthAnotherTry ??= IsWorthAnotherTry;
+        var renewed = false;
+        for (var attempt = 1; ; attempt++)
+        {
+            try
+            {
+                try
+                {
+                    await this.DownloadFirstAsync(
+                        addresses, target, sizeBytes, sha256, progress, cancellation, grant, resumable: true)
+                        .ConfigureAwait(false);
+                }
+                catch (Exception exception) when (
+                    alternateSources is { Count: > 0 } && IsWorthAnotherAddress(exception, cancellation))
+                {
+                    await this.DownloadFirstAsync(
+                        alternateSources, target, sizeBytes, sha256, progress, cancellation, null, resumable: true)
+                        .ConfigureAwait(false);
+                }
+
+                return;
+            }
+            catch (ModAccessDeniedException) when (grant is not null && grants is not null && !renewed)
+            {
+                // The grant is named by the last segment of the one address it is bound to.
+                renewed = true;
+                grant = await grants(addresses[0].Segments[^1], sha256, true, cancellation).ConfigureAwait(false);
+                if (grant is null)
+                {
+                    throw;
+                }
+            }
+            catch (Exception exception) when (attempt < retry.Attempts && worthAnotherTry(exception, cancellation))
+            {
+                await Task.Delay(retry.Delay, cancellation).ConfigureAwait(false);
+            }
+        }
+    }
+
+    /// <summary>
     /// Is the failure of an address worth trying another one.
     /// </summary>
     /// <remarks>
@@ -397,7 +459,8 @@ public sealed class VerifiedDownloader
         {
             // A grant that is refused — 401, 403 or 409 — is met as a value rather than as a
             // string to parse: the code stamped in the body of the answer, if any.
-            throw new ModAccessDeniedException(await ErrorCodeAsync(response, stall).ConfigureAwait(false));
+            var code = await ErrorCodeAsync(response, stall).ConfigureAwait(false);
+            throw new ModAccessDeniedException($"The download of {name} was refused ({code}).", code);
         }
 
         var start = kept;

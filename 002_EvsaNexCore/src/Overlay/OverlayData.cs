@@ -60,9 +60,9 @@ public static class OverlayData
             Status: status,
             Speed: Messages.OverlaySpeed(System.Math.Abs(live.SpeedKmh)),
             // A limit of 0 means no posted limit is known.
-            Limit: live.SpeedLimitMs > 0 ? Messages.OverlaySpeed(live.SpeedLimitKmh) : None,
+            SpeedLimit: live.SpeedLimitMs > 0 ? Messages.OverlaySpeed(live.SpeedLimitKmh) : None,
             // Speeding is judged against the limit plus the tolerance.
-            IsSpeeding: live.SpeedLimitMs > 0
+            IsOverLimit: live.SpeedLimitMs > 0
                 && System.Math.Abs(live.SpeedKmh) > live.SpeedLimitKmh + speedingToleranceKmh,
             Cargo: contract is null ? None : CargoText(contract.Cargo, contract.MassKg),
             Destination: contract is null ? None : Text(contract.DestinationCity),
@@ -70,11 +70,11 @@ public static class OverlayData
             Distance: live.NavigationMetres > 0 ? Messages.FormatKm(live.NavigationMetres / 1000.0) : None,
             Eta: live.NavigationSeconds > 0 ? Messages.FormatGameDuration((long)(live.NavigationSeconds / 60.0)) : None,
             Fuel: live.FuelLitres > 0 ? Messages.FormatLitres(live.FuelLitres) : None,
-            Range: live.FuelRangeKm > 0 ? Messages.OverlayRange(live.FuelRangeKm) : None,
-            TruckWear: Messages.FormatPercent(Clamp01(live.Wear.WorstTruck)),
-            TrailerWear: hasTrailer ? Messages.FormatPercent(Clamp01(live.Wear.WorstTrailer)) : None,
-            CargoWear: contract is not null && contract.IsCargoLoaded ? Messages.FormatPercent(Clamp01(live.Wear.Cargo)) : None,
-            RouteProgress: contract is not null && contract.PlannedKm > 0 && live.NavigationMetres > 0
+            FuelRange: live.FuelRangeKm > 0 ? Messages.OverlayRange(live.FuelRangeKm) : None,
+            TruckDamage: Messages.FormatPercent(Clamp01(live.Wear.WorstTruck)),
+            TrailerDamage: hasTrailer ? Messages.FormatPercent(Clamp01(live.Wear.WorstTrailer)) : None,
+            CargoDamage: contract is not null && contract.IsCargoLoaded ? Messages.FormatPercent(Clamp01(live.Wear.Cargo)) : None,
+            Progress: contract is not null && contract.PlannedKm > 0 && live.NavigationMetres > 0
                 ? System.Math.Clamp(1.0 - (live.NavigationMetres / 1000.0) / contract.PlannedKm, 0, 1) : 0);
     }
 
@@ -105,12 +105,12 @@ public static class OverlayData
         long costs = rows.Sum(row => row.Fines + row.Tolls + row.Crossings + row.Penalties);
         return new JournalTodayView(
             Deliveries: rows.Sum(row => row.Deliveries).ToString(System.Globalization.CultureInfo.InvariantCulture),
-            Distance: Messages.FormatKm(rows.Sum(row => row.DistanceKm)),
-            Net: Messages.FormatMoney(rows.Sum(row => row.Revenue)),
-            Costs: Messages.FormatMoney(costs),
+            DeliveredKm: Messages.FormatKm(rows.Sum(row => row.DistanceKm)),
+            Revenue: Messages.FormatMoney(rows.Sum(row => row.Revenue)),
+            Charges: Messages.FormatMoney(costs),
             Trips: trips,
-            Caption: "Aujourd'hui, sur l'horloge de la semaine de la communauté. Les km sont ceux de tes livraisons.",
-            EmptyHint: trips.Count == 0 ? "Pas encore de livraison aujourd'hui." : string.Empty);
+            Note: "Aujourd'hui, sur l'horloge de la semaine de la communauté. Les km sont ceux de tes livraisons.",
+            EmptyText: trips.Count == 0 ? "Pas encore de livraison aujourd'hui." : string.Empty);
     }
 
     /// <summary>The *Rewards* panel: the server's own running tally against its own threshold, or an
@@ -131,11 +131,11 @@ public static class OverlayData
         bool qualified = me.TodaySeconds >= me.QualifyingSeconds;
         return new RewardsTodayView(
             Played: Messages.FormatPlay(System.Math.Max(0, me.TodaySeconds)),
-            Required: Messages.FormatPlay(me.QualifyingSeconds),
+            Goal: Messages.FormatPlay(me.QualifyingSeconds),
             Progress: me.QualifyingSeconds > 0 ? System.Math.Clamp((double)me.TodaySeconds / me.QualifyingSeconds, 0, 1) : 0,
             Line: qualified ? "C'est ouvert : ton bonbon t'attend dans le lanceur!"
                 : Messages.OverlayRewardsLeft(me.QualifyingSeconds - me.TodaySeconds),
-            Done: qualified);
+            IsReached: qualified);
     }
 
     /// <summary>

@@ -1,11 +1,5 @@
 namespace EvsaNex.Core.Overlay;
 
-/// <summary>Une page du <em>logbook</em> virtuel : le tableau de bord du joueur, feuilleté à part dans l'overlay.</summary>
-/// <param name="Id">Identifiant stable de la page.</param>
-/// <param name="Title">Titre affiché en tête de la page.</param>
-/// <param name="Caption">Une ligne sous le titre, qui situe la page.</param>
-public sealed record OverlayLogbookPage(string Id, string Title, string Caption);
-
 /// <summary>
 /// L'ordre, les identifiants, les anciens alias et les touches de navigation du <em>logbook</em> virtuel.
 ///

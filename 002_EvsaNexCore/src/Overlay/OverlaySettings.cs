@@ -157,6 +157,14 @@ public sealed record OverlaySettings
     public IReadOnlyList<OverlayPanelPlacement>? Panels { get; init; } =
         OverlayLayout.DefaultPanels();
 
+    /// <summary>
+    /// One panel's saved placement, falling back to the default. Unlike OverlayLayout.PanelOf it
+    /// also reads a file not normalized yet, where the list or its entries may be null.
+    /// </summary>
+    public OverlayPanelPlacement PanelOf(string id) =>
+        Panels?.FirstOrDefault(panel => panel?.Id == id) ??
+        OverlayLayout.DefaultPanels().First(panel => panel.Id == id);
+
     /// <summary>Whether the speed of travel plays a beep at each speed-limit crossing (overlay file).</summary>
     public bool BeepEnabled { get; init; } = true;
 

@@ -1,4 +1,5 @@
 using System.Globalization;
+using EvsaNex.Core.Audio;
 
 namespace EvsaNex.Core.Settings;
 

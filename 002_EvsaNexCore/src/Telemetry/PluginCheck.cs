@@ -51,10 +51,10 @@ public sealed class PluginInstaller
         if (!File.Exists(file))
             return new PluginCheck(PluginState.Absent, folder, others);
         // Only a byte-identical file counts as installed; any other file under our name is
-        // reported as unfamiliar, not overwritten by Check.
+        // reported as outdated, not overwritten by Check.
         var same = SHA256.HashData(File.ReadAllBytes(file)).AsSpan().SequenceEqual(
             SHA256.HashData(shipped));
-        return new PluginCheck(same ? PluginState.Installed : PluginState.Unfamiliar, folder, others);
+        return new PluginCheck(same ? PluginState.Installed : PluginState.Outdated, folder, others);
     }
 
     private readonly IProcessProbe _processes;

@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using EvsaNex.Core.IO;
-using EvsaNex.Core.Sys;
 
 namespace EvsaNex.Core.Troubleshoot;
 

@@ -38,7 +38,7 @@ public static class TroubleshootWatch
 
         var facts = GameLogFacts.Read(log.Text);
         var crash = GameCrashFile.ReadLastIn(documentsFolder);
-        var ended = GameSessionEnd.Classify(facts, crash, stillRunning: false);
+        var ended = GameSessionEnd.Classify(facts, crash, isGameRunning: false);
         // The write time is recorded even when nothing is found, so the same log is not classified
         // again on the next refresh.
         var updated = settings with { LogLookedAt = log.WrittenAt };

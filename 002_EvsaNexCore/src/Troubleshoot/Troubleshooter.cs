@@ -270,7 +270,7 @@ public static class Troubleshooter
                 "modDuplicateOrRetired" => Names(
                     values,
                     evidence,
-                    finding => finding.Rule is Mods.ModOrderRule.Retired or Mods.ModOrderRule.Conflict
+                    finding => finding.Rule is Mods.ModOrderRule.RetiredActive or Mods.ModOrderRule.UnknownAbove
                                or Mods.ModOrderRule.Duplicate),
                 "ramBelowMinimum" => RamBelowMinimum(values, evidence),
                 _ => false,

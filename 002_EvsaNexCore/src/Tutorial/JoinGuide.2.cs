@@ -89,9 +89,9 @@ public static class JoinGuide
         }
 
         // Reached only with every blocking line clear and progress below Finished. Progress 1
-        // (launched once, not yet declared) gives Load, and 0 gives Play. Any value under
+        // (launched once, not yet declared) gives InGame, and 0 gives Play. Any value under
         // Departed, negative included, counts as never launched.
-        return facts.Progress >= Departed ? JoinGuideStep.Load : JoinGuideStep.Play;
+        return facts.Progress >= Departed ? JoinGuideStep.InGame : JoinGuideStep.Play;
     }
 
     /// <summary>The label set of a language of the join guide.</summary>
@@ -150,7 +150,7 @@ public static class JoinGuide
         // text must name the same tab the lead sentences tell the player to open.
         string checksTab = Pick("Vérification (l'onglet sur le bord gauche)", "Vérification (the tab on the left edge)");
 
-        // The default arm takes Load and also any value not named above. That card is the only one
+        // The default arm takes InGame and also any value not named above. That card is the only one
         // with a null target and button label, since the launcher has no button for the in-game
         // moves.
         return step switch

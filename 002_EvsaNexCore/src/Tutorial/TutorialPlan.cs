@@ -23,7 +23,7 @@ public static class TutorialPlan
     /// current version; any other outcome leaves the version unchanged.
     /// </summary>
     public static int SeenVersionAfter(TutorialOutcome outcome, int seenVersion) =>
-        outcome != TutorialOutcome.Completed
+        outcome != TutorialOutcome.Seen
             ? seenVersion
             : Math.Max(seenVersion, CurrentVersion);
 

@@ -33,8 +33,8 @@ public sealed record HomeTip(string Heading, string Text);
 /// <param name="Id">Stable identifier, independent from the language.</param>
 /// <param name="Title">Literal title, already in the tour's language.</param>
 /// <param name="Text">Literal body, already in the tour's language.</param>
-/// <param name="PointsAt">Literal text telling the player which element the screen is about, already in the tour's language.</param>
-/// <param name="PointsAtLabel">Literal label the UI shows above <paramref name="PointsAt"/>, already in the tour's language.</param>
+/// <param name="PointsAt">Literal text telling the player which element the screen is about, already in the tour's language, or null when the screen points at nothing.</param>
+/// <param name="PointsAtLabel">Literal label the UI shows above <paramref name="PointsAt"/>, already in the tour's language, or null with it.</param>
 /// <param name="Art">The picture shown with the screen.</param>
 /// <param name="ArtDescription">Literal description of the picture for assistive technology, already in the tour's language.</param>
 /// <param name="Bars">Literal mini-bars under the text, or the empty sequence.</param>
@@ -43,8 +43,8 @@ public sealed record TutorialScreen(
     string Id,
     string Title,
     string Text,
-    string PointsAt,
-    string PointsAtLabel,
+    string? PointsAt,
+    string? PointsAtLabel,
     TutorialArt Art,
     string ArtDescription,
     IReadOnlyList<TutorialBar> Bars)

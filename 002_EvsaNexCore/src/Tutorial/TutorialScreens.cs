@@ -143,7 +143,10 @@ public static class TutorialScreens
                     "Ici, le jeu roule avec une physique plus vraie : plus de poids, des freins qui chauffent. Voici l'essentiel, en deux minutes.",
                     "Here the game runs with more realistic physics: more weight, brakes that heat up. Here is the essential, in two minutes."),
                 "play",
-                "JOUER"),
+                "JOUER",
+                TutorialArt.None,
+                string.Empty,
+                []),
             new TutorialScreen(
                 2,
                 "lier-steam",
@@ -154,7 +157,8 @@ public static class TutorialScreens
                 "signin",
                 "SE CONNECTER AVEC STEAM",
                 TutorialArt.Steps,
-                Pick("Quatre étapes pour te connecter avec Steam.", "Four steps to sign in with Steam."))
+                Pick("Quatre étapes pour te connecter avec Steam.", "Four steps to sign in with Steam."),
+                [])
             {
                 Steps =
                 [
@@ -186,7 +190,8 @@ public static class TutorialScreens
                 "gift",
                 GiftTile.Title(language),
                 TutorialArt.Steps,
-                Pick("Quatre étapes pour lier ton Discord.", "Four steps to link your Discord."))
+                Pick("Quatre étapes pour lier ton Discord.", "Four steps to link your Discord."),
+                [])
             {
                 Steps =
                 [
@@ -216,7 +221,10 @@ public static class TutorialScreens
                     "L'onglet « Expérience de conduite », sur le bord gauche du lanceur, règle les aides de ton profil : Arcade, Normal, Semi-réaliste ou Réaliste. Le serveur n'en recommande aucun : choisis ce qui te ressemble. « Restaurer mes réglages » te redonne les anciens.",
                     "The “Expérience de conduite” (Driving experience) tab, on the left edge of the launcher, sets the aids of your profile: Arcade, Normal, Semi-realistic or Realistic. The server recommends none: pick what suits you. “Restaurer mes réglages” (Restore my settings) gives you the old ones back."),
                 "driving",
-                "Expérience de conduite"),
+                "Expérience de conduite",
+                TutorialArt.None,
+                string.Empty,
+                []),
             new TutorialScreen(
                 5,
                 "trois-contrats",
@@ -228,15 +236,17 @@ public static class TutorialScreens
                     : Pick(
                         "Offres rapides : {rapide} de moins. Marché du fret (remorque de la compagnie) : la paie de base. Marché des chargements (ta remorque) : {propre} de plus.",
                         "Quick jobs: {rapide} less. Freight market (company trailer): the base pay. Cargo market (your own trailer): {propre} more."),
-                art: TutorialArt.PayBars,
-                artCaption: sameBonus
+                PointsAt: null,
+                PointsAtLabel: null,
+                Art: TutorialArt.PayBars,
+                ArtDescription: sameBonus
                     ? Pick(
                         "Trois barres : offres rapides {rapide} de moins que le marché du fret ; marché du fret et marché des chargements, la même paie.",
                         "Three bars: quick jobs {rapide} less than the freight market; freight market and cargo market, the same pay.")
                     : Pick(
                         "Trois barres : offres rapides {rapide} de moins que le marché du fret, marché du fret (la paie de base), marché des chargements {propre} de plus.",
                         "Three bars: quick jobs {rapide} less than the freight market, freight market (the base pay), cargo market {propre} more."),
-                bars: bars),
+                Bars: bars),
             new TutorialScreen(
                 6,
                 "ta-remorque",
@@ -251,7 +261,8 @@ public static class TutorialScreens
                 TutorialArt.Rigs,
                 Pick(
                     "Un tracteur, une remorque, puis un double : deux remorques reliées par un diabolo qui ne porte rien.",
-                    "A tractor, a trailer, then a double: two trailers joined by a dolly that carries nothing.")),
+                    "A tractor, a trailer, then a double: two trailers joined by a dolly that carries nothing."),
+                []),
             new TutorialScreen(
                 7,
                 "permis-heures-logbook",
@@ -260,7 +271,10 @@ public static class TutorialScreens
                     "Tu pars avec {seuil} points; chaque infraction t'en retire, et {lundi} te reviennent chaque lundi. Tu peux conduire {conduite}, puis un repos de {pause} moteur coupé remet tout à zéro. Les amendes sont les vraies du Québec. Ton Logbook tient le compte. Pour le classement, les amendes du jeu doivent être actives depuis {attente}.",
                     "You start with {seuil} points; each offence takes some off, and {lundi} come back every Monday. You can drive {conduite}, then a rest of {pause} with the engine off resets everything. Fines are the real Québec ones. Your Logbook keeps count. For the leaderboards, the game's fines must have been on for {attente}."),
                 "logbook",
-                "Ouvrir mon Logbook"),
+                "Ouvrir mon Logbook",
+                TutorialArt.None,
+                string.Empty,
+                []),
             new TutorialScreen(
                 8,
                 "cest-parti",
@@ -269,7 +283,10 @@ public static class TutorialScreens
                     "Tu peux tout relire sur le site, page « Comment ça marche ». Bonne route !",
                     "You can read it all again on the website, on the “How it works” page. Safe driving!"),
                 "site",
-                "Site"),
+                "Site",
+                TutorialArt.None,
+                string.Empty,
+                []),
         ];
     }
 

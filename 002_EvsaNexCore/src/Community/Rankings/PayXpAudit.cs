@@ -38,20 +38,20 @@ public static class PayXpAudit
         // Offer checks need an offer and a positive planned distance, so zero km skips them.
         if (delivery.OfferedIncome is { } offered && delivery.PlannedKm is { } km && km > 0)
         {
-            var row = economy.PayRowFor();
+            var row = economy.PayRowFor(null);
             if (row is { } pay)
             {
                 // Example: 500 fixed + 12.5/km x 100 km gives a ceiling of 1750.
-                var safe = pay.levels.SafeFixed + (pay.levels.SafePerKm * km);
-                var formula = pay.levels.FormulaFixed + (pay.levels.FormulaPerKm * km);
+                var safe = pay.Pay.SafeFixed + (pay.Pay.SafePerKm * km);
+                var formula = pay.Pay.FormulaFixed + (pay.Pay.FormulaPerKm * km);
                 // Over the safe ceiling takes priority, so at most one offer finding is added.
                 if (offered > safe)
                 {
-                    raw.Add(new PayXpFinding(PayXpFlags.OfferOverSafeCeiling, string.Create(CultureInfo.InvariantCulture, $"offered {offered} $ over the safe ceiling {safe:F0} $ ({pay.levels.SafeFixed:F0} $ per job + {pay.levels.SafePerKm:F2} $/km x {km} planned km, level {pay.level}, economy set {economy.Set})")));
+                    raw.Add(new PayXpFinding(PayXpFlags.OfferOverSafeCeiling, string.Create(CultureInfo.InvariantCulture, $"offered {offered} $ over the safe ceiling {safe:F0} $ ({pay.Pay.SafeFixed:F0} $ per job + {pay.Pay.SafePerKm:F2} $/km x {km} planned km, level {pay.Level}, economy set {economy.Set})")));
                 }
                 else if (offered > formula)
                 {
-                    raw.Add(new PayXpFinding(PayXpFlags.OfferOverFormula, string.Create(CultureInfo.InvariantCulture, $"offered {offered} $ over the formula {formula:F0} $ ({pay.levels.FormulaFixed:F0} $ per job + {pay.levels.FormulaPerKm:F2} $/km x {km} planned km, level {pay.level}, economy set {economy.Set}) but under the safe ceiling {safe:F0} $")));
+                    raw.Add(new PayXpFinding(PayXpFlags.OfferOverFormula, string.Create(CultureInfo.InvariantCulture, $"offered {offered} $ over the formula {formula:F0} $ ({pay.Pay.FormulaFixed:F0} $ per job + {pay.Pay.FormulaPerKm:F2} $/km x {km} planned km, level {pay.Level}, economy set {economy.Set}) but under the safe ceiling {safe:F0} $")));
                 }
             }
 

@@ -1,7 +1,6 @@
 namespace EvsaNex.Core.Community.Rankings;
 
 using System.Text.Json.Serialization;
-using EvsaNex.Core.Api.Profiles;
 
 /// <summary>
 /// <c>GET /api/rankings/me</c> — a member's own standing <b>and just why it is what it is</b>.

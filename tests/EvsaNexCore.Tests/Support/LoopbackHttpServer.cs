@@ -1,0 +1,83 @@
+using System.Net;
+using System.Net.Sockets;
+
+namespace EvsaNex.Core.Tests.Support;
+
+/// <summary>
+/// A small HTTP server on 127.0.0.1 and a free port, playing the server a job talks to. Each
+/// path answers the bytes it was given; any other path answers 404.
+/// </summary>
+public sealed class LoopbackHttpServer : IDisposable
+{
+    private readonly HttpListener _listener = new();
+    private readonly Dictionary<string, (int Status, byte[] Body, string ContentType)> _routes = new();
+    private readonly Task _loop;
+
+    public LoopbackHttpServer()
+    {
+        Port = FreeTcpPort();
+        _listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
+        _listener.Start();
+        _loop = Task.Run(ServeAsync);
+    }
+
+    public int Port { get; }
+
+    public Uri BaseAddress => new($"http://127.0.0.1:{Port}/");
+
+    /// <summary>The paths asked for, in order.</summary>
+    public List<string> Requests { get; } = [];
+
+    public Uri Serve(string path, byte[] body, int status = 200, string contentType = "application/octet-stream")
+    {
+        lock (_routes) _routes["/" + path.TrimStart('/')] = (status, body, contentType);
+        return new Uri(BaseAddress, path.TrimStart('/'));
+    }
+
+    public Uri Serve(string path, string body, int status = 200, string contentType = "application/json") =>
+        Serve(path, System.Text.Encoding.UTF8.GetBytes(body), status, contentType);
+
+    private async Task ServeAsync()
+    {
+        while (_listener.IsListening)
+        {
+            HttpListenerContext context;
+            try { context = await _listener.GetContextAsync(); }
+            catch (Exception) { return; }
+            var path = context.Request.Url!.AbsolutePath;
+            (int Status, byte[] Body, string ContentType) route;
+            bool found;
+            lock (_routes)
+            {
+                Requests.Add(path);
+                found = _routes.TryGetValue(path, out route);
+            }
+            if (!found) route = (404, [], "text/plain");
+            try
+            {
+                context.Response.StatusCode = route.Status;
+                context.Response.ContentType = route.ContentType;
+                context.Response.ContentLength64 = route.Body.Length;
+                await context.Response.OutputStream.WriteAsync(route.Body);
+                context.Response.Close();
+            }
+            catch (Exception) { }
+        }
+    }
+
+    public static int FreeTcpPort()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+
+    public void Dispose()
+    {
+        _listener.Stop();
+        _listener.Close();
+        try { _loop.Wait(TimeSpan.FromSeconds(2)); } catch (AggregateException) { }
+    }
+}
