@@ -565,8 +565,8 @@ public static class Motion
     public const int AmbientFrameRate = 24;
 
     /// <summary>
-    /// FillBehavior.Stop gives the property back to its base value when the tween ends. Without a
-    /// delay, the tween begins at once.
+    /// The tween holds its end value once it ends, until the property's animation is replaced or
+    /// removed. Without a delay, the tween begins at once.
     /// </summary>
     public static DoubleAnimation Tween(double from, double to, TimeSpan duration, IEasingFunction easing, TimeSpan? delay = null) => new(from, to, duration)
     {
@@ -574,7 +574,7 @@ public static class Motion
         To = to,
         EasingFunction = easing,
         BeginTime = delay ?? TimeSpan.Zero,
-        FillBehavior = FillBehavior.Stop,
+        FillBehavior = FillBehavior.HoldEnd,
     };
 
     public static void ScaleTo(FrameworkElement element, double scale, TimeSpan duration, IEasingFunction easing)

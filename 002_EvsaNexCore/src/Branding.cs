@@ -9,8 +9,8 @@ public static class Branding
     /// <summary>The launcher's product name, as its file version information carries it.</summary>
     public const string AppName = "EvsaNex";
 
-    /// <summary>The launcher's file name.</summary>
-    public const string ExeFileName = AppName + ".exe";
+    /// <summary>The launcher's file name (the App's assembly name).</summary>
+    public const string ExeFileName = "EvsaNex.App.exe";
 
     /// <summary>Every name the launcher answered to before this one.</summary>
     public static readonly IReadOnlyList<string> FormerAppNames = [];

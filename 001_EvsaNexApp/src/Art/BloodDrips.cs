@@ -93,11 +93,11 @@ public sealed class BloodDrips : HorrorLayer
             // lengthens downward.
             var scale = new ScaleTransform(1, 1, names[index], Band);
             var slide = new TranslateTransform();
-            var map = new Path { Data = set.Body, Fill = wet, RenderTransform = scale, Effect = wetness };
+            var map = new Path { Data = set.Root, Fill = wet, RenderTransform = scale, Effect = wetness };
             Put(map, 0, 0);
             var group = new Canvas { RenderTransform = slide };
-            group.Children.Add(new Path { Data = set.Droplet, Fill = wet, Effect = wetness });
-            group.Children.Add(Shape(set.Light, sheen));
+            group.Children.Add(new Path { Data = set.Drop, Fill = wet, Effect = wetness });
+            group.Children.Add(Shape(set.Shine, sheen));
             Put(group, 0, 0);
             // Staggered durations and delays keep the drips from pulsing together; Loop raises any
             // duration below MinCycleSeconds.

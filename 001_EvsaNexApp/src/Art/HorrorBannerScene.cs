@@ -79,8 +79,8 @@ public sealed class HorrorBannerScene : HorrorLayer
         }
 
         // Trees are drawn last so they sit in front of the glow, moon and bats.
-        Add(art, HorrorLayer.Shape(EventHorrorArt.DeadTrees(17, room, height, (room * 0.18, 0.8, -0.1),
-            (room * 0.60, 0.98, 0.05), (room * 0.86, 0.66, 0.14)), Solid(Color.FromRgb(0x03, 0x01, 0x05), 255)), 0, 0);
+        Add(art, HorrorLayer.Shape(EventHorrorArt.DeadTrees(17, room, height, [(room * 0.18, 0.8, -0.1),
+            (room * 0.60, 0.98, 0.05), (room * 0.86, 0.66, 0.14)]), Solid(Color.FromRgb(0x03, 0x01, 0x05), 255)), 0, 0);
     }
 
     private static void Add(Canvas canvas, UIElement element, double left, double top)

@@ -246,10 +246,10 @@ internal sealed class RoadGagShow
         driver.GetOut().Wait(0.2).WalkTo(struck.X.Value - 4.0, 91.0);
         double now = driver.Now;
         driver.Stomp(2.8);
-        Say(_director.Line(GagCue.TheirRear), driver.CenterX, driver.HeadTop, now + 0.1, 2.8);
+        Say(_director.Line(GagCue.Angry), driver.CenterX, driver.HeadTop, now + 0.1, 2.8);
         // strikerX is the striker's rest position after it bounces back, as returned by Collision.
         double strikerCabX = strikerX + striker.Length - 40.59;
-        Say(_director.Line(GagCue.MyFrontEnd), strikerCabX, 162.3, now + 3.1, 2.0);
+        Say(_director.Line(GagCue.Sorry), strikerCabX, 162.3, now + 3.1, 2.0);
         driver.Wait(2.2).WalkTo(doorX, 91.0).GetIn();
         driver.Commit();
         double departAt = driver.Now + 0.3;
@@ -267,7 +267,7 @@ internal sealed class RoadGagShow
     {
         var (struck, striker, strikerX, collidedAt) = Collision();
         double cabX = struck.X.Value + struck.Length - 40.59;
-        Say(_director.Line(GagCue.TheirRear), cabX, 162.3, collidedAt + 0.4, 2.2, preferRight: true);
+        Say(_director.Line(GagCue.Angry), cabX, 162.3, collidedAt + 0.4, 2.2, preferRight: true);
         Leave(struck.Sync(collidedAt + 2.6), Speed(NearScale) * 1.5);
         struck.Commit();
         // Engine smoke is placed 199.65 (605 * 0.33) into the striker.
@@ -291,7 +291,7 @@ internal sealed class RoadGagShow
         // Tilts about a point near the rear wheels so the nose lifts when hooked.
         striker.TiltAbout(striker.Art.Width - 40.0, VehicleUnitsHigh);
         striker.Sync(hookedAt).Tilt.To(2.5, 0.5, Track.Smooth);
-        Say(_director.Line(GagCue.NeedARide), towStop + 40.59, 162.3, hookedAt + 0.4, 2.4);
+        Say(_director.Line(GagCue.TowAway), towStop + 40.59, 162.3, hookedAt + 0.4, 2.4);
         double departAt = hookedAt + 2.9;
         towTruck.Sync(departAt);
         striker.Sync(departAt);
@@ -339,7 +339,7 @@ internal sealed class RoadGagShow
         MooseActor moose = new MooseActor(_stage, mooseX - 30.0, 34.0, stoppedAt - 1.5);
         moose.WalkTo(mooseX, 0.0, 1.3, fade: false);
         double talkAt = stoppedAt + 0.5;
-        Say(_director.Line(GagCue.MooseAhead), truck.X.Value + truck.Length - 40.59, 162.3, talkAt, 2.8, preferRight: true);
+        Say(_director.Line(GagCue.Moose), truck.X.Value + truck.Length - 40.59, 162.3, talkAt, 2.8, preferRight: true);
         moose.Wait(talkAt + 3.0);
         moose.WalkTo(mooseX + 26.0, -24.0, 1.6, fade: true);
         moose.Commit();
@@ -386,7 +386,7 @@ internal sealed class RoadGagShow
             Puff(stopX + gap + 110.0, 162.0, dustAt, isSmoke: false, 0.55);
         }
         double stoppedAt = tractor.X.Time;
-        Say(_director.Line(GagCue.OhNo), stopX + 30.75, 143.5, stoppedAt + 0.3, 2.6);
+        Say(_director.Line(GagCue.Phew), stopX + 30.75, 143.5, stoppedAt + 0.3, 2.6);
         double departAt = stoppedAt + 3.2;
         tractor.Sync(departAt);
         trailer.Sync(departAt);
@@ -424,8 +424,8 @@ internal sealed class RoadGagShow
         officer.GetOut().WalkTo(windowX - 8.0, 70.0);
         double now = officer.Now;
         officer.Write(4.6);
-        Say(_director.Line(GagCue.ConfirmingReading), officer.CenterX, officer.HeadTop, now + 0.1, 2.3);
-        Say(_director.Line(GagCue.NoReading), windowX + 6.0, 177.48, now + 2.6, 2.2, preferRight: true);
+        Say(_director.Line(GagCue.Officer), officer.CenterX, officer.HeadTop, now + 0.1, 2.3);
+        Say(_director.Line(GagCue.Speeder), windowX + 6.0, 177.48, now + 2.6, 2.2, preferRight: true);
         officer.WalkTo(patrolStop + 23.1, 70.0).GetIn();
         officer.Commit();
         double departAt = officer.Now + 0.3;
@@ -500,7 +500,7 @@ internal sealed class RoadGagShow
         driver.GetOut().WalkTo(doorX + way * 16, 56.0);
         double now = driver.Now;
         driver.Scratch(3.0);
-        Say(_director.Line(GagCue.JustTrimmedThat), driver.CenterX, driver.HeadTop, now + 0.1, 2.8, !facesLeft);
+        Say(_director.Line(GagCue.LampPost), driver.CenterX, driver.HeadTop, now + 0.1, 2.8, !facesLeft);
         driver.WalkTo(doorX, 56.0).GetIn();
         driver.Commit();
         double backAt = driver.Now + 0.3;
@@ -595,7 +595,7 @@ internal sealed class RoadGagShow
         driver.GetOut().WalkTo(followerFront + way * 6.0, 70.0);
         double now = driver.Now;
         driver.Scratch(3.0);
-        Say(_director.Line(GagCue.WheresMyStuff), driver.CenterX, driver.HeadTop, now + 0.1, 2.8, !facesLeft);
+        Say(_director.Line(GagCue.TrailerFound), driver.CenterX, driver.HeadTop, now + 0.1, 2.8, !facesLeft);
         driver.WalkTo(doorX, 70.0).GetIn();
         driver.Commit();
         // The tractor starts coming back while the driver is still talking.
@@ -608,7 +608,7 @@ internal sealed class RoadGagShow
         // the trailer moved.
         Spark(hitchX - startX + trailerX - trailerOffset * scale, ground - 38.0 * scale, rehitchedAt);
         trailer.Sync(rehitchedAt).Tilt.To(0.0, 0.25, Track.Smooth);
-        Say(_director.Line(GagCue.SeeYou), hitchTo + (facesLeft ? DoorFromNose : 185.0) * scale, ground - HeadInCab * scale, rehitchedAt + 0.4, 2.6, !facesLeft);
+        Say(_director.Line(GagCue.TrailerOwner), hitchTo + (facesLeft ? DoorFromNose : 185.0) * scale, ground - HeadInCab * scale, rehitchedAt + 0.4, 2.6, !facesLeft);
         // Departure waits for both the re-hitch line and the driver getting back in.
         double departAt = Math.Max(rehitchedAt + 3.1, driver.Now + 0.3);
         tractor.Sync(departAt);
@@ -633,7 +633,7 @@ internal sealed class RoadGagShow
         Track track = new Track(0.0).To(-7.0, 0.13, Track.Smooth).To(0.0, 0.15, Track.Smooth).To(-3.0, 0.1, Track.Smooth)
             .To(0.0, 0.1, Track.Smooth);
         _stage.Play(clicked.Hop, TranslateTransform.YProperty, track);
-        FrameworkElement bubble = RoadCast.Bubble(_director.Line(GagCue.Horn), true);
+        FrameworkElement bubble = RoadCast.Bubble(_director.Line(GagCue.Honk), true);
         double ground = ((!clicked.IsFar) ? NearGround : FarGround);
         double startX = clicked.X + clicked.Length * 0.55;
         // The bubble sits above the vehicle's scaled art but never above BubbleCeiling.

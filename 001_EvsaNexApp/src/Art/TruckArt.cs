@@ -252,7 +252,7 @@ public sealed class TruckArt : Canvas
         };
         Children.Add(wedge);
         // A wide, flat glow pool on the road, centred 230 ahead of the lamp.
-        Children.Add(Draw(new Disc(Paint.Glow, new Point2(from.X + direction * 230, 1), 200, 7)));
+        Children.Add(Draw(new Disc(Paint.LampGlow, new Point2(from.X + direction * 230, 1), 200, 7)));
     }
 
     private Brush BrushFor(Paint paint) => paint switch
@@ -261,17 +261,17 @@ public sealed class TruckArt : Canvas
             ? Solid(255, 122, 26) : BodyBrush,
         Paint.Trailer => _dressed && ReadLocalValue(TrailerBrushProperty) == DependencyProperty.UnsetValue
             ? Solid(75, 42, 122) : TrailerBrush,
-        Paint.Cab => Solid(36, 45, 64),
+        Paint.Dark => Solid(36, 45, 64),
         Paint.Glass => Solid(20, 35, 61),
         Paint.Chrome => Solid(185, 195, 208),
-        Paint.Beam => Solid(255, 178, 63),
-        Paint.TailLamp => Solid(255, 75, 58),
-        Paint.HeadlampBulb => Solid(255, 249, 236),
+        Paint.Amber => Solid(255, 178, 63),
+        Paint.Red => Solid(255, 75, 58),
+        Paint.Lamp => Solid(255, 249, 236),
         Paint.Shadow => new SolidColorBrush(Color.FromArgb(0x30, 0, 0, 0)),
-        Paint.Wash => new SolidColorBrush(Color.FromArgb(0x55, 0xFF, 0xFF, 0xFF)),
-        Paint.Occlusion => new RadialGradientBrush(Color.FromArgb(0xA0, 0, 0, 0), Color.FromArgb(0, 0, 0, 0)),
-        Paint.Taillight => new RadialGradientBrush(Color.FromArgb(0xB3, 0xFF, 0x4B, 0x3A), Color.FromArgb(0, 0xFF, 0x4B, 0x3A)),
-        Paint.Glow => new RadialGradientBrush(Color.FromArgb(0xB8, 0xF4, 0xED, 0xE0), Color.FromArgb(0, 0xF4, 0xED, 0xE0)),
+        Paint.Highlight => new SolidColorBrush(Color.FromArgb(0x55, 0xFF, 0xFF, 0xFF)),
+        Paint.Shade => new RadialGradientBrush(Color.FromArgb(0xA0, 0, 0, 0), Color.FromArgb(0, 0, 0, 0)),
+        Paint.RedGlow => new RadialGradientBrush(Color.FromArgb(0xB3, 0xFF, 0x4B, 0x3A), Color.FromArgb(0, 0xFF, 0x4B, 0x3A)),
+        Paint.LampGlow => new RadialGradientBrush(Color.FromArgb(0xB8, 0xF4, 0xED, 0xE0), Color.FromArgb(0, 0xF4, 0xED, 0xE0)),
         _ => Brushes.Magenta,
     };
 

@@ -222,7 +222,7 @@ public sealed class TabletDutyGrid : FrameworkElement
         DependencyProperty.Register(nameof(Now), typeof(double), typeof(TabletDutyGrid),
             new FrameworkPropertyMetadata(-1d, FrameworkPropertyMetadataOptions.AffectsRender));
     private const double LabelWidth = 150, TotalWidth = 96, HeaderHeight = 28, FooterHeight = 26;
-    private static readonly DutyStatus[] Rows = { DutyStatus.OffDuty, DutyStatus.SleeperBerth, DutyStatus.Driving, DutyStatus.OnDuty };
+    private static readonly DutyStatus[] Rows = { DutyStatus.Rest, DutyStatus.Sleeper, DutyStatus.Driving, DutyStatus.OnDuty };
 
     public IEnumerable? Bands { get => (IEnumerable?)GetValue(BandsProperty); set => SetValue(BandsProperty, value); }
     public double Now { get => (double)GetValue(NowProperty); set => SetValue(NowProperty, value); }
@@ -249,7 +249,8 @@ public sealed class TabletDutyGrid : FrameworkElement
         // nothing is drawn on a grid too narrow or too short.
         if (plotWidth <= 10 || rowHeight <= 8) return;
         double plotBottom = HeaderHeight + rowHeight * Rows.Length;
-        var mark = JournalPaint.Brush(nameof(PaperLedger.MutedBrush)), ink = JournalPaint.Brush(nameof(PaperLedger.TextBrush));
+        var mark = JournalPaint.Brush(nameof(PaperLedger.MutedBrush));
+        var ink = JournalPaint.Brush(nameof(PaperLedger.TextBrush));
         var rule = new Pen(TabletPaint.Rule, 1);
         var carbon = new Pen(JournalPaint.Brush(nameof(PaperLedger.LineBrush)), 1);
         context.DrawRectangle(TabletPaint.Area, null, new Rect(LabelWidth, HeaderHeight, plotWidth, plotBottom - HeaderHeight));

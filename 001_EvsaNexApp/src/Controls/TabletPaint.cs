@@ -20,8 +20,8 @@ static class TabletPaint
     public static Brush Of(DutyStatus status) => status switch
     {
         DutyStatus.Driving => JournalPaint.Brush("SodiumBrush"),
-        DutyStatus.Break => JournalPaint.Brush("Series2Brush"),
-        DutyStatus.OffDuty => JournalPaint.Brush("TextBrush"),
+        DutyStatus.Sleeper => JournalPaint.Brush("Series2Brush"),
+        DutyStatus.Rest => JournalPaint.Brush("TextBrush"),
         _ => JournalPaint.Brush("InfoBrush"),
     };
 

@@ -1,3 +1,5 @@
+using System.IO;
+using System.Net.Http;
 using EvsaNex.Core.IO;
 using EvsaNex.Core.Settings;
 

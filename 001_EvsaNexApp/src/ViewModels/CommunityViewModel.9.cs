@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using EvsaNex.App.Helpers;
-using EvsaNex.App.Localization;
 using EvsaNex.App.Mvvm;
 using EvsaNex.App.Services;
 using EvsaNex.App.Views;

@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Windows.Input;
 using EvsaNex.App;
-using EvsaNex.App.Converters;
 using EvsaNex.App.Mvvm;
 using EvsaNex.Core.Community.Rankings;
 using EvsaNex.Core.Localization;

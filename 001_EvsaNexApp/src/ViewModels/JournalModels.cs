@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using EvsaNex.App.Models;
 using EvsaNex.App.Services;
 using EvsaNex.Core;
 

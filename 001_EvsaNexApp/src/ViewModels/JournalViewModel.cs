@@ -1314,7 +1314,7 @@ public sealed partial class JournalViewModel : ObservableObject
         {
             _isWaitingForLogbook = false;
             // Clears only the lock notice.
-            if (Notice == Messages.JournalKept(new FileRead(FileReadOutcome.LockedRetry, _store.FilePath)))
+            if (Notice == Messages.JournalKept(new FileRead(FileReadOutcome.Locked, _store.FilePath)))
                 Notice = null;
             _services.Log.Info("Logbook loaded after waiting for it.");
         }
@@ -1327,7 +1327,7 @@ public sealed partial class JournalViewModel : ObservableObject
         }
 
         // A brand-new file records the permit reset as done; an existing file gets it once.
-        var freshFile = _store.LastRead.Outcome == FileReadOutcome.NotFound;
+        var freshFile = _store.LastRead.Outcome == FileReadOutcome.Missing;
         var permitResetBefore = journal.PermitResetDone;
         if (freshFile)
         {
@@ -1399,7 +1399,7 @@ public sealed partial class JournalViewModel : ObservableObject
         }
 
         // Only a locked file is retried on its own.
-        _logbookRetryAt = read.Outcome == FileReadOutcome.LockedRetry
+        _logbookRetryAt = read.Outcome == FileReadOutcome.Locked
             ? Now + _logbookRetryDelay
             : DateTimeOffset.MaxValue;
         Refresh(force: true);

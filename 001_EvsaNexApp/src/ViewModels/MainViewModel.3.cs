@@ -1,14 +1,7 @@
 using System.Windows.Input;
 using System.Windows.Media;
-using EvsaNex.App.Chrome;
-using EvsaNex.App.Community;
-using EvsaNex.App.Mods;
 using EvsaNex.App.Mvvm;
-using EvsaNex.App.Onboarding;
-using EvsaNex.App.Playing;
 using EvsaNex.App.Services;
-using EvsaNex.App.Troubleshooting;
-using EvsaNex.App.Updating;
 using EvsaNex.Core;
 using EvsaNex.Core.Async;
 using EvsaNex.Core.Art;

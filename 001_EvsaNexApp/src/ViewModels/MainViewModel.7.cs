@@ -1,9 +1,8 @@
 using System.IO;
+using System.Net.Http;
 using System.Windows;
 using EvsaNex.App.Mvvm;
-using EvsaNex.App.Updates;
 using EvsaNex.App;
-using EvsaNex.App.Windows;
 using EvsaNex.Core;
 using EvsaNex.Core.Checks;
 using EvsaNex.Core.Dorlavan;

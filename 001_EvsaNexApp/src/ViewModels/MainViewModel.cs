@@ -1,4 +1,3 @@
-using EvsaNex.App.Models;
 using EvsaNex.App.Mvvm;
 using EvsaNex.App.Services;
 

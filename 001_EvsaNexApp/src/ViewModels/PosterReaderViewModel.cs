@@ -1,3 +1,4 @@
+using System.IO;
 using System.Windows.Input;
 using EvsaNex.App;
 using EvsaNex.App.Mvvm;

@@ -1,3 +1,4 @@
+using System.IO;
 using EvsaNex.App.Mvvm;
 using EvsaNex.Core.A2S;
 using EvsaNex.Core.Api;

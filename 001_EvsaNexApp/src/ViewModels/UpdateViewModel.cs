@@ -1,3 +1,5 @@
+using System.IO;
+using System.Net.Http;
 using System.Windows.Input;
 using EvsaNex.App.Mvvm;
 using EvsaNex.Core.Localization;
