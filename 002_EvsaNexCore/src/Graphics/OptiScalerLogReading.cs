@@ -124,7 +124,7 @@ public static class OptiScalerIni
         // trailing blanks or a CR, so "Dx11Upscaler = fsr22 ; note" yields "fsr22".
         Match match = Regex.Match(
             text,
-            @"^[ \t]*" + Regex.Escape(key) + @"[ \t]*=[ \t]*(?<value>[^\r\n;]*?)[ \t]*\r?$",
+            @"^[ \t]*" + Regex.Escape(key) + @"[ \t]*=[ \t]*(?<value>[^\r\n;]*?)[ \t]*(?:;[^\r\n]*)?\r?$",
             RegexOptions.Multiline | RegexOptions.CultureInvariant);
         // An empty value returns an empty string, not null, so "present but blank" stays distinct
         // from "missing".

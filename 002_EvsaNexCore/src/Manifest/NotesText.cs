@@ -165,7 +165,7 @@ public static partial class NotesText
 
     /// Parts of the line, split where a search match (<paramref name="foldedQuery"/>, already
     /// folded) begins or ends, and where the label with its ` : ` ends.
-    public static IReadOnlyList<NotesSegment> Segments(NotesLine line, string? foldedQuery)
+    public static IReadOnlyList<NotesSegment> Segments(NotesLine line, string? foldedQuery = null)
     {
         // The 3 counts the " : " after the label, so the label segment ends just before the value.
         var labelLength = line.Label == null ? 0 : line.Label.Length + 3;

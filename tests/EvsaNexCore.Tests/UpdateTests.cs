@@ -1,0 +1,183 @@
+using System.IO.Compression;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Security.Cryptography;
+using System.Text;
+using EvsaNex.Core.Mods;
+using EvsaNex.Core.Signing;
+using EvsaNex.Core.Tests.Support;
+using EvsaNex.Core.Update;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Crypto.Signers;
+
+namespace EvsaNex.Core.Tests;
+
+public sealed class UpdateTests
+{
+    private static readonly Version Release = new(2, 4, 1);
+
+    [Fact]
+    public async Task FolderUpdateInstaller_stages_the_package_from_the_feed_and_refuses_a_wrong_hash()
+    {
+        using var folder = new TempFolder();
+        using var server = new LoopbackHttpServer();
+        using var http = new HttpClient();
+        var exe = folder.Write("EvsaNex/" + Branding.ExeFileName, Launcher("2.3.0"));
+        folder.Write("EvsaNex/" + LauncherPackage.MarkerFileName, Marker);
+        var zip = Package(Launcher("2.4.1+c0ffee"));
+        var feed = Feed(server.Serve("EvsaNex-2.4.1.zip", zip), zip, Convert.ToHexStringLower(SHA256.HashData(zip)));
+        var installer = new FolderUpdateInstaller(new VerifiedDownloader(http), folder.Combine("downloads"));
+
+        Assert.Equal(UpdateKind.Optional, UpdateFeedParser.Evaluate(feed, new Version(2, 3, 0, 0)));
+        Assert.Null(FolderUpdateInstaller.RefusalReason(Path.GetDirectoryName(exe)!));
+        var staged = await installer.DownloadAsync(feed, exe, null, CancellationToken.None);
+
+        Assert.Equal(Path.Combine(FolderUpdateInstaller.StagedFolder(Path.GetDirectoryName(exe)!), Branding.ExeFileName), staged);
+        Assert.Equal(Release, FolderUpdateInstaller.VersionOf(staged));
+        Assert.True(LauncherPackage.IsPackageFolder(Path.GetDirectoryName(staged)!));
+        Directory.Delete(Path.GetDirectoryName(staged)!, true);
+        var refused = await Assert.ThrowsAsync<ModVerificationException>(() =>
+            installer.DownloadAsync(Feed(feed.Zip!.Url, zip, Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(Marker)))), exe, null, CancellationToken.None));
+        Assert.Equal(ModVerificationFailure.WrongHash, refused.Failure);
+        Assert.False(Directory.Exists(Path.GetDirectoryName(staged)));
+        Assert.Empty(Directory.GetFileSystemEntries(folder.Combine("downloads")));
+    }
+
+    [Theory]
+    [InlineData("Other", "2.4.1")]
+    [InlineData(Branding.AppName, "2.4.2")]
+    public async Task FolderUpdateInstaller_refuses_a_package_holding_another_launcher(string product, string version)
+    {
+        using var folder = new TempFolder();
+        using var server = new LoopbackHttpServer();
+        using var http = new HttpClient();
+        var exe = folder.Combine("EvsaNex", Branding.ExeFileName);
+        var zip = Package(Launcher(version, product));
+        var feed = Feed(server.Serve("p.zip", zip), zip, Convert.ToHexStringLower(SHA256.HashData(zip)));
+
+        await Assert.ThrowsAsync<ModVerificationException>(() =>
+            new FolderUpdateInstaller(new VerifiedDownloader(http), folder.Combine("downloads")).DownloadAsync(feed, exe, null, CancellationToken.None));
+
+        Assert.Equal(["downloads"], Directory.GetFileSystemEntries(folder.Path).Select(Path.GetFileName));
+    }
+
+    [Theory]
+    [InlineData(null, null, "ce dossier n'est pas un dossier du lanceur")]
+    [InlineData(Marker, "desktop.ini", null)]
+    [InlineData(Marker, "EvsaNex.App.exe.old", null)]
+    [InlineData(Marker, "notes.txt", "le dossier du lanceur contient aussi d'autres fichiers (notes.txt) : déplace-les ailleurs")]
+    [InlineData("{\"entries\":[\"\"]}", null, "ce dossier n'est pas un dossier du lanceur")]
+    public void FolderUpdateInstaller_swaps_only_a_folder_that_holds_the_package_alone(string? marker, string? extra, string? reason)
+    {
+        using var folder = new TempFolder();
+        folder.Write("EvsaNex/" + Branding.ExeFileName, "exe");
+        if (marker is not null) folder.Write("EvsaNex/" + LauncherPackage.MarkerFileName, marker);
+        if (extra is not null) folder.Write("EvsaNex/" + extra, "x");
+
+        Assert.Equal(reason, FolderUpdateInstaller.RefusalReason(folder.Combine("EvsaNex")));
+    }
+
+    [Theory]
+    [InlineData("2.4.1", "2.4.1.0", null, UpdateKind.None)]
+    [InlineData("2.4.0", "2.4.1", null, UpdateKind.None)]
+    [InlineData("2.4.1", "2.4.0", null, UpdateKind.Optional)]
+    [InlineData("2.4.1.5", "2.4.1", null, UpdateKind.Optional)]
+    [InlineData("2.4.1", "2.3.9", "2.4.0", UpdateKind.Required)]
+    [InlineData("2.4.1", "2.4.0.0", "2.4.0", UpdateKind.Optional)]
+    public void UpdateFeedParser_Evaluate_compares_releases_as_three_parts(string offered, string running, string? minimum, UpdateKind kind)
+    {
+        var feed = new UpdateFeed(Version.Parse(offered), new Uri("http://127.0.0.1/x"), 1, "") { MinimumVersion = minimum is null ? null : Version.Parse(minimum) };
+
+        Assert.Equal(kind, UpdateFeedParser.Evaluate(feed, Version.Parse(running)));
+    }
+
+    [Theory]
+    [InlineData("v2.4.1", "2.4.1")]
+    [InlineData(" 2.4 ", "2.4.0")]
+    [InlineData("2.4.1.0", "2.4.1")]
+    [InlineData("2.4.1.7", "2.4.1.7")]
+    [InlineData("2", null)]
+    [InlineData("2.4.1.0.1", null)]
+    [InlineData("2.4.1-beta", null)]
+    [InlineData("2.-4.1", null)]
+    [InlineData(null, null)]
+    public void UpdateFeedParser_reads_only_plain_versions(string? raw, string? expected)
+    {
+        var parsed = UpdateFeedParser.TryParseVersion(raw, out var version);
+
+        Assert.Equal(expected is not null, parsed);
+        Assert.Equal(expected, version?.ToString());
+    }
+
+    [Theory]
+    [InlineData(SigningPurpose.Update, SigningPurpose.Update, "signed", true)]
+    [InlineData(null, null, "signed", true)]
+    [InlineData(SigningPurpose.Update, null, "signed", false)]
+    [InlineData(SigningPurpose.Manifest, SigningPurpose.Update, "signed", false)]
+    [InlineData(SigningPurpose.Update, SigningPurpose.Update, "tampered", false)]
+    [InlineData(SigningPurpose.Update, SigningPurpose.Update, "rollover", true)]
+    [InlineData(SigningPurpose.Update, SigningPurpose.Update, "too many lines", false)]
+    [InlineData(null, null, "rollover", false)]
+    [InlineData(SigningPurpose.Update, SigningPurpose.Update, "short key", false)]
+    public void TrustedSignatures_trusts_only_a_signature_of_its_key_over_its_purpose(SigningPurpose? trusted, SigningPurpose? signedFor, string variant, bool expected)
+    {
+        var seed = RandomNumberGenerator.GetBytes(32);
+        var key = new Ed25519PrivateKeyParameters(seed);
+        var content = Encoding.UTF8.GetBytes("{\"version\":\"2.4.1\"}");
+        var message = signedFor is { } purpose ? [.. Encoding.ASCII.GetBytes(TrustedSignatures.Domain(purpose)), .. content] : content;
+        var signature = Convert.ToBase64String(BouncySign(key, message));
+        var publicKey = Convert.ToBase64String(key.GeneratePublicKey().GetEncoded());
+        var list = new TrustedSignatures([variant == "short key" ? publicKey[..40] : publicKey], trusted);
+
+        var text = variant switch
+        {
+            "rollover" => "bm90IGEgc2lnbmF0dXJl\r\n" + signature + "\r\n",
+            "too many lines" => string.Concat(Enumerable.Repeat("AAAA\n", 8)) + signature,
+            _ => signature,
+        };
+        if (variant == "tampered") content[^2] ^= 1;
+
+        Assert.Equal(expected, list.IsSignedByTrustedKey(content, text));
+    }
+
+    private const string Marker = "{\"entries\":[\"EvsaNex.App.exe\",\"EvsaNex.package.json\"]}";
+
+    private static UpdateFeed Feed(Uri url, byte[] zip, string sha256) =>
+        new(Release, url, 1, "") { Zip = new UpdateFeed.Package(url, zip.Length, sha256) };
+
+    private static byte[] BouncySign(Ed25519PrivateKeyParameters key, byte[] message)
+    {
+        var signer = new Ed25519Signer();
+        signer.Init(true, key);
+        signer.BlockUpdate(message, 0, message.Length);
+        return signer.GenerateSignature();
+    }
+
+    private static byte[] Package(byte[] launcher)
+    {
+        using var stream = new MemoryStream();
+        using (var archive = new ZipArchive(stream, ZipArchiveMode.Create, leaveOpen: true))
+        {
+            using (var entry = archive.CreateEntry(Branding.ExeFileName).Open()) entry.Write(launcher);
+            using (var entry = archive.CreateEntry(LauncherPackage.MarkerFileName).Open()) entry.Write(Encoding.UTF8.GetBytes(Marker));
+        }
+        return stream.ToArray();
+    }
+
+    // A managed assembly whose version information names it the way a published launcher does.
+    private static byte[] Launcher(string version, string product = Branding.AppName)
+    {
+        var assembly = new PersistedAssemblyBuilder(new AssemblyName("EvsaNex.App"), typeof(object).Assembly);
+        foreach (var (attribute, value) in new[]
+                 {
+                     (typeof(AssemblyProductAttribute), product),
+                     (typeof(AssemblyCompanyAttribute), Branding.Name),
+                     (typeof(AssemblyInformationalVersionAttribute), version),
+                 })
+            assembly.SetCustomAttribute(new CustomAttributeBuilder(attribute.GetConstructor([typeof(string)])!, [value]));
+        assembly.DefineDynamicModule("EvsaNex.App").DefineType("Program").CreateType();
+        using var stream = new MemoryStream();
+        assembly.Save(stream);
+        return stream.ToArray();
+    }
+}
