@@ -4,11 +4,6 @@ using EvsaNex.App.Services;
 namespace EvsaNex.App.ViewModels;
 
 /// <summary>
-/// Labelled statistic tile.
-/// </summary>
-public sealed record StatTile(string Label, string Value, string? Detail = null);
-
-/// <summary>
 /// Selectable profile choice.
 /// </summary>
 public sealed record ProfileChoice(string Key, string Label, bool IsSelected);

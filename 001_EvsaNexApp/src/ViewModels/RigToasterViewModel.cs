@@ -8,7 +8,7 @@ namespace EvsaNex.App.ViewModels;
 
 
 
-public enum ChipTone { None, Good, Bad, Accent, Info, Sleep }
+public enum ChipTone { None, Good, Bad, Accent, Info, Sleep, Warning }
 
 
 

@@ -14,8 +14,6 @@ public sealed record StaffLine(string Text, string? PublicId, ICommand? OpenComm
     public bool CanOpen => PublicId is not null && OpenCommand is not null;
 }
 
-public sealed record RemarkRow(string Time, string Chip, ChipTone Tone, string Text);
-
 public sealed class StaffCompanyRow(CompanySummary company, string text, IReadOnlyList<StaffActionRow> actions)
 {
     public CompanySummary Company { get; } = company;

@@ -1,0 +1,3 @@
+namespace EvsaNex.App.ViewModels;
+
+public sealed record RemarkRow(string Time, string Chip, ChipTone Tone, string Text);
