@@ -345,6 +345,82 @@ public static partial class Messages
         _ => "Abandonné"
     };
 
+    /// <summary>The day page's title: « Jour 12 ».</summary>
+    public static string DayTitle(long day) => $"Jour {day}";
+
+    /// <summary>The day's counters: « 2 livrées », with the cancelled ones when there are any.</summary>
+    public static string DayDeliveries(int delivered, int cancelled) =>
+        $"{delivered} livrée{Plural(delivered)}"
+        + (cancelled > 0 ? $"  ·  {cancelled} annulée{Plural(cancelled)}" : string.Empty);
+
+    /// <summary>The week of the day page, from its first game day: « Semaine du 7 au 13 ».</summary>
+    public static string WeekTitle(long weekStart) => $"Semaine du {weekStart} au {weekStart + DayPages.DaysPerWeek - 1}";
+
+    /// <summary>A game day's weekday, shortened: « lun. ».</summary>
+    public static string WeekDayShort(long gameDay) => WeekDayName(gameDay)[..3] + ".";
+
+    /// <summary>The word on a remark's chip.</summary>
+    public static string RemarkChip(DayRemark remark) => remark.Kind switch
+    {
+        RemarkKind.JobStarted => "Chargement",
+        RemarkKind.Delivered => "Livraison",
+        RemarkKind.Cancelled => "Annulation",
+        RemarkKind.Fine => "Amende",
+        RemarkKind.Refuel => "Plein",
+        RemarkKind.Toll => "Péage",
+        RemarkKind.Ferry => "Traversier",
+        RemarkKind.Train => "Train",
+        _ => "Sommeil"
+    };
+
+    /// <summary>What a remark says, from what the day recorder kept of it.</summary>
+    public static string RemarkText(DayRemark remark)
+    {
+        string route = remark.From.Length > 0 && remark.To.Length > 0 ? remark.From + " → " + remark.To : string.Empty;
+        string cargo = remark.Text.Length > 0 ? remark.Text : "Cargaison inconnue";
+        return remark.Kind switch
+        {
+            RemarkKind.JobStarted => string.Join("  ·  ", new[]
+            {
+                remark.Quantity > 0 ? cargo + " (" + FormatTonnes(remark.Quantity / 1000) + ")" : cargo,
+                route,
+                remark.Amount > 0 ? FormatMoney(remark.Amount) + " prévus" : string.Empty,
+            }.Where(part => part.Length > 0)),
+            RemarkKind.Delivered => string.Join("  ·  ", new[]
+            {
+                cargo + " livré" + (remark.ToPlace.Length > 0 ? " chez " + remark.ToPlace : string.Empty)
+                    + (remark.To.Length > 0 ? " à " + remark.To : string.Empty),
+                FormatSignedMoney(remark.Amount),
+                remark.Quantity > 0 ? FormatKm(remark.Quantity) : string.Empty,
+                remark.Damage is > 0 ? FormatPercentPrecise(remark.Damage.Value) + " de dommages" : string.Empty,
+            }.Where(part => part.Length > 0)),
+            RemarkKind.Cancelled => cargo + " : contrat annulé"
+                + (remark.Amount != 0 ? ", pénalité de " + FormatMoney(Math.Abs(remark.Amount)) : string.Empty),
+            RemarkKind.Fine => (remark.Text.Length > 0 ? remark.Text : "Amende du jeu") + " : " + FormatMoney(remark.Amount),
+            RemarkKind.Toll => "Péage : " + FormatMoney(remark.Amount),
+            RemarkKind.Ferry or RemarkKind.Train => (remark.Kind == RemarkKind.Ferry ? "Traversier" : "Train")
+                + (route.Length > 0 ? " " + route : string.Empty) + " : " + FormatMoney(remark.Amount),
+            RemarkKind.Refuel => FormatLitres(remark.Quantity) + " de carburant ajoutés",
+            _ => FormatGameDuration((long)Math.Round(remark.Quantity, MidpointRounding.AwayFromZero)) + " en couchette"
+        };
+    }
+
+    /// <summary>The route of the job under way, as for a recorded trip.</summary>
+    public static string JobRoute(ActiveJob job) =>
+        job.SourceCity.Length > 0 && job.DestinationCity.Length > 0
+            ? job.SourceCity + " → " + job.DestinationCity
+            : TripUnknownRoute;
+
+    /// <summary>A trip card's line under its route: the cargo and its weight, then the two companies when known.</summary>
+    public static string TripDetail(string sourceCompany, string destinationCompany, string cargo, double massKg) =>
+        string.Join("  ·  ", new[]
+        {
+            cargo.Length > 0 ? cargo : "Cargaison inconnue",
+            massKg > 0 ? FormatTonnes(massKg / 1000) : string.Empty,
+            sourceCompany.Length > 0 && destinationCompany.Length > 0
+                ? sourceCompany + " → " + destinationCompany : string.Empty,
+        }.Where(part => part.Length > 0));
+
     public static string DutyStatusText(DutyStatus status) => status switch
     {
         DutyStatus.Driving => "Conduite",

@@ -232,6 +232,27 @@ public static partial class Messages
         var minuteOfDay = gameMinutes % 1440;
         return $"{days[gameMinutes / 1440 % 7]} {minuteOfDay / 60:00}:{minuteOfDay % 60:00}";
     }
+    /// <summary>
+    /// The time of day of a game minute, without its day: minute 1440 × 3 + 75 is "01:15".
+    /// </summary>
+    public static string FormatClock(long gameMinute)
+    {
+        var minuteOfDay = gameMinute % 1440;
+        return $"{minuteOfDay / 60:00}:{minuteOfDay % 60:00}";
+    }
+    /// <summary>
+    /// A fraction with one decimal: 0.0125 shows as "1,3 %"; for the small shares a whole percent
+    /// would round to nothing.
+    /// </summary>
+    public static string FormatPercentPrecise(double fraction) =>
+        (fraction * 100).ToString("0.0", French) + " %";
+    /// <summary>A fraction as a whole percent, or a dash when there is none.</summary>
+    public static string FormatShare(double? fraction) => fraction is { } value ? FormatPercent(value) : "—";
+    public static string FormatSpeed(double? kmh) => kmh is { } value ? value.ToString("N0", French) + " km/h" : "—";
+    public static string FormatLitresPer100(double? litres) =>
+        litres is { } value ? value.ToString("N1", French) + " L/100 km" : "—";
+    public static string FormatTemperature(double? celsius) =>
+        celsius is { } value ? value.ToString("N0", French) + " °C" : "—";
     static string Plural(long count) => count > 1 ? "s" : string.Empty;
     /// <summary>
     /// A blank manifest value falls back to the default text, so whitespace alone is never shown.
