@@ -41,10 +41,10 @@ public sealed class BooksViewModel : ObservableObject
     /// <summary>The colour series of an expense kind in the expense chart.</summary>
     public static int SeriesOf(ExpenseKind kind) => kind switch
     {
-        ExpenseKind.Toll => 1,
-        ExpenseKind.Ferry => 2,
-        ExpenseKind.Fine => 3,
-        ExpenseKind.Penalty => 4,
+        ExpenseKind.Tolls => 1,
+        ExpenseKind.Crossings => 2,
+        ExpenseKind.Fines => 3,
+        ExpenseKind.Penalties => 4,
         _ => 5,
     };
 
@@ -296,7 +296,7 @@ public sealed class BooksViewModel : ObservableObject
         Periods = Same(Periods, PeriodChoices());
         PeriodTitle = Messages.PeriodTitle(range, week);
         // Since when the settled history runs, shown for the whole period.
-        SinceNote = Period == LedgerPeriod.All && state.LedgerSince is { } since
+        SinceNote = Period == LedgerPeriod.Career && state.LedgerSince is { } since
             ? Messages.LedgerSinceNote(since)
             : null;
         HasBooks = !totals.IsEmpty;
@@ -402,7 +402,7 @@ public sealed class BooksViewModel : ObservableObject
         // below.
         foreach (ExpenseKind kind in Enum.GetValues<ExpenseKind>())
         {
-            bool missing = kind == ExpenseKind.Fuel && !HasBankReadings;
+            bool missing = kind == ExpenseKind.Other && !HasBankReadings;
             statement.Add(new StatementLine(Messages.ExpenseName(kind), Messages.ExpenseNote(kind),
                 missing ? "non disponible" : Messages.FormatCharge(totals.Expense(kind)),
                 missing ? string.Empty : Share(totals.Expense(kind)),
@@ -564,13 +564,13 @@ public sealed class BooksViewModel : ObservableObject
                     Messages.MarketName(trip.Market),
                     trip.DistanceKm > 0 ? Messages.FormatKm(trip.DistanceKm) : "—",
                     trip.Revenue != 0 ? Messages.FormatSignedMoney(trip.Revenue) : "—",
-                    delivered ? Messages.FormatMoneyPerKm(trip.Revenue, trip.DistanceKm) : "—",
+                    delivered ? Messages.FormatPerKm(trip.DistanceKm > 0 ? trip.Revenue / trip.DistanceKm : null) : "—",
                     delivered
                         ? Messages.FormatGameDuration(trip.GameMinutes) + " au jeu"
                             + "  ·  " + Messages.FormatRealDuration(trip.RealSeconds) + " réelles"
                         : string.Empty,
                     Messages.TripOutcomeText(trip),
-                    delivered ? (trip.IsLate ? ChipTone.Warn : ChipTone.Good) : ChipTone.Risk,
+                    delivered ? (trip.IsLate ? ChipTone.Warning : ChipTone.Good) : ChipTone.Bad,
                     // The game duration the duration column sorts on, "—" when there is none.
                     trip.GameMinutes > 0 ? Messages.FormatGameDuration(trip.GameMinutes) : "—");
             })
@@ -608,7 +608,7 @@ public sealed class BooksViewModel : ObservableObject
             .ToList();
         // The cash figure always uses the whole history, so it is the latest known balance
         // whatever period is chosen.
-        long? cash = Accounts.Cash(state, _profile, Accounts.RangeOf(LedgerPeriod.All, _now, week), week).Closing;
+        long? cash = Accounts.Cash(state, _profile, Accounts.RangeOf(LedgerPeriod.Career, _now, week), week).Closing;
         DateTimeOffset? readAt = _logbook?.State.Bank
             .Where(reading => Logbook.Shows(_profile, reading.Profile))
             .Select(reading => (DateTimeOffset?)reading.At)
@@ -700,7 +700,7 @@ public sealed class BooksViewModel : ObservableObject
         string Money(long? amount) => amount is { } value ? Messages.FormatMoney(value) : "non disponible";
         // The "all" period starts at the career's beginning, so its opening balance is shown as a
         // dash and never marked missing.
-        bool all = Period == LedgerPeriod.All;
+        bool all = Period == LedgerPeriod.Career;
         Cash = Same(Cash,
         [
             new StatementLine("Solde au début", all ? "début de la carrière" : string.Empty,
@@ -961,7 +961,7 @@ public sealed class BooksViewModel : ObservableObject
     /// The series a share's slice and legend swatch carry: the fuel estimate joins the fuel series.
     /// </summary>
     static int SeriesOf(Share share)
-        => share.Key == "Fuel" ? SeriesOf(ExpenseKind.Fuel) : SeriesOf(Enum.Parse<ExpenseKind>(share.Key));
+        => share.Key == "Fuel" ? SeriesOf(ExpenseKind.Other) : SeriesOf(Enum.Parse<ExpenseKind>(share.Key));
 
     /// <summary>
     /// The profit tile's tone: green when the company gains, red when it loses, missing before

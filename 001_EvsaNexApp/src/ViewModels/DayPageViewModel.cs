@@ -261,11 +261,11 @@ public sealed class DayPageViewModel : ObservableObject
     /// <summary>La couleur d'une remarque : vert au profit du conducteur, rouge au malus.</summary>
     private static ChipTone ToneOf(DayRemark remark) => remark.Kind switch
     {
-        RemarkKind.Earning => ChipTone.Good,
-        RemarkKind.Penalty => ChipTone.Bad,
-        RemarkKind.Violation => remark.Code == "crash" ? ChipTone.Bad : ChipTone.Warning,
+        RemarkKind.Delivered => ChipTone.Good,
+        RemarkKind.Cancelled => ChipTone.Bad,
+        RemarkKind.Fine => remark.Code == "crash" ? ChipTone.Bad : ChipTone.Warning,
         RemarkKind.Sleep => ChipTone.Sleep,
-        RemarkKind.Cargo or RemarkKind.Fuel or RemarkKind.Toll => ChipTone.Info,
+        RemarkKind.JobStarted or RemarkKind.Refuel or RemarkKind.Toll => ChipTone.Info,
         _ => ChipTone.None,
     };
 
@@ -424,7 +424,7 @@ public sealed class DayPageViewModel : ObservableObject
                 new FigureRow(onTime ? "Revenu" : "Pénalité",
                     trip.Revenue != 0 ? Messages.FormatMoney(System.Math.Abs(trip.Revenue)) : "—"),
                 new FigureRow("Revenu / km",
-                    onTime ? Messages.FormatMoneyPerKm(trip.Revenue, distance) : "—"),
+                    onTime ? Messages.FormatPerKm(distance > 0 ? trip.Revenue / distance : null) : "—"),
                 new FigureRow("Dommages cargaison",
                     onTime ? Messages.FormatPercentPrecise(trip.CargoDamage) : "—"),
                 new FigureRow("Consommation", Messages.FormatLitresPer100(figures?.LitresPer100Km)),

@@ -53,7 +53,7 @@ public sealed class DutyViewModel : ObservableObject
         _changed = changed;
         _isSample = isSample;
         PressCommand = new RelayCommand<DutyAction>(Press);
-        StartCommand = new RelayCommand(() => Press(DutyAction.Start));
+        StartCommand = new RelayCommand(() => Press(DutyAction.StartDay));
         DismissNoticeCommand = new RelayCommand(() => Notice = null);
         // The first build is forced so every bound property has a card behind it from the start.
         Rebuild(true);
@@ -110,7 +110,7 @@ public sealed class DutyViewModel : ObservableObject
     public string StatusText => _card?.StatusText ?? string.Empty;
 
     /// <summary>The card&apos;s status.</summary>
-    public DutyStatus Status => _card?.Status ?? DutyStatus.Ready;
+    public DutyStatus Status => _card?.Status ?? DutyStatus.Rest;
 
     /// <summary>Phase words in two columns — game time
     /// left, real time right.</summary>
@@ -387,12 +387,12 @@ public sealed class DutyViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Any level other than Watch or Critical is drawn as Good.
+    /// Any level other than Watch or Bad is drawn as Good.
     /// </summary>
     private static GaugeLevel ToGauge(DutyLevel level) => level switch
     {
         DutyLevel.Watch => GaugeLevel.Watch,
-        DutyLevel.Critical => GaugeLevel.Bad,
+        DutyLevel.Bad => GaugeLevel.Bad,
         _ => GaugeLevel.Good
     };
 }
