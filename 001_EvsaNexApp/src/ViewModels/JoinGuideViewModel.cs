@@ -92,7 +92,7 @@ public sealed class JoinGuideViewModel : ObservableObject
         Refresh();
     }
 
-    public bool IsLastStep => _step == JoinGuideStep.Cargo;
+    public bool IsLastStep => _step == JoinGuideStep.InGame;
 
     /// <summary>
     /// The Academy's MONTRER buttons: put a page of the guide on screen and

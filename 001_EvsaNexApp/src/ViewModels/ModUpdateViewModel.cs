@@ -15,7 +15,7 @@ namespace EvsaNex.App.ViewModels;
 public sealed class ModUpdateViewModel : ObservableObject
 {
     /// <summary>
-    /// A finished install stays on screen this long before the panel folds back to Idle.
+    /// A finished install stays on screen this long before the panel folds back to Hidden.
     /// </summary>
     private static readonly TimeSpan DoneShownFor = TimeSpan.FromSeconds(20);
 
@@ -67,7 +67,7 @@ public sealed class ModUpdateViewModel : ObservableObject
             // meantime, the tick leaves it alone.
             if (State == ModUpdateState.Done)
             {
-                State = ModUpdateState.Idle;
+                State = ModUpdateState.Hidden;
             }
         };
         _gamePoll.Tick += (_, _) => LookForGame();
@@ -113,9 +113,9 @@ public sealed class ModUpdateViewModel : ObservableObject
         }
     }
 
-    public bool IsVisible => State != ModUpdateState.Idle;
+    public bool IsVisible => State != ModUpdateState.Hidden;
     public bool IsAvailable => State == ModUpdateState.Available;
-    public bool IsWorking => State == ModUpdateState.Installing;
+    public bool IsWorking => State == ModUpdateState.Working;
     public bool IsDone => State == ModUpdateState.Done;
     public bool IsFailed => State == ModUpdateState.Failed;
     public bool IsLocked => State == ModUpdateState.Locked;
@@ -144,9 +144,9 @@ public sealed class ModUpdateViewModel : ObservableObject
         }
     }
 
-    public bool ShowsBar => State is ModUpdateState.Installing or ModUpdateState.Done;
+    public bool ShowsBar => State is ModUpdateState.Working or ModUpdateState.Done;
     /// <summary>
-    /// Needs an offer, and a state of Available or Failed. Locked, Installing, Done and Idle never
+    /// Needs an offer, and a state of Available or Failed. Locked, Working, Done and Hidden never
     /// start.
     /// </summary>
     public bool CanStart => _offer is not null && State is ModUpdateState.Available or ModUpdateState.Failed;
@@ -154,7 +154,7 @@ public sealed class ModUpdateViewModel : ObservableObject
     public string Title =>
         State switch
         {
-            ModUpdateState.Installing => "Mise à jour en cours",
+            ModUpdateState.Working => "Mise à jour en cours",
             ModUpdateState.Done => "À jour",
             ModUpdateState.Failed => "La mise à jour n'a pas marché",
             ModUpdateState.Locked => "Mise à jour réservée aux membres",
@@ -199,7 +199,7 @@ public sealed class ModUpdateViewModel : ObservableObject
     /// is left alone.</summary>
     public void Offer(ModUpdateSet? offer)
     {
-        if (State == ModUpdateState.Installing)
+        if (State == ModUpdateState.Working)
         {
             return;
         }
@@ -214,14 +214,14 @@ public sealed class ModUpdateViewModel : ObservableObject
         {
             if (State is ModUpdateState.Available or ModUpdateState.Failed or ModUpdateState.Locked)
             {
-                State = ModUpdateState.Idle;
+                State = ModUpdateState.Hidden;
             }
             return;
         }
 
         // A set within the old one keeps a Failed or Locked state and its Detail. A larger set, or
-        // a panel that was Idle or Done, becomes a fresh offer that starts by itself.
-        if (superseded || State is ModUpdateState.Idle or ModUpdateState.Done)
+        // a panel that was Hidden or Done, becomes a fresh offer that starts by itself.
+        if (superseded || State is ModUpdateState.Hidden or ModUpdateState.Done)
         {
             _foldAway.Stop();
             _autoStartArmed = true;
@@ -239,7 +239,7 @@ public sealed class ModUpdateViewModel : ObservableObject
     public void AccessChanged()
     {
         // A Done panel keeps its verdict and an install keeps running, whatever the access does.
-        if (_offer is null || State is ModUpdateState.Idle or ModUpdateState.Installing or ModUpdateState.Done)
+        if (_offer is null || State is ModUpdateState.Hidden or ModUpdateState.Working or ModUpdateState.Done)
         {
             return;
         }
@@ -292,11 +292,11 @@ public sealed class ModUpdateViewModel : ObservableObject
         StepText = Messages.ModUpdateStep(
             run,
             0,
-            new ModInstallProgress(ModInstallStep.Backup, 0, run.Fixes[0].Mod.SizeBytes)
+            new ModInstallProgress(ModInstallStep.Downloading, 0, run.Fixes[0].Mod.SizeBytes)
         );
         // The state is set after Detail, Progress and StepText, so the first notice raised for
-        // Installing already shows 0 %.
-        State = ModUpdateState.Installing;
+        // Working already shows 0 %.
+        State = ModUpdateState.Working;
         for (var index = 0; index < run.Count; index++)
         {
             // Each mod gets its own copy of the index, so its progress callbacks keep pointing at
@@ -363,7 +363,7 @@ public sealed class ModUpdateViewModel : ObservableObject
     private void Show(ModUpdateSet run, int index, ModInstallProgress step)
     {
         // Progress reported after the install ended is ignored.
-        if (State != ModUpdateState.Installing)
+        if (State != ModUpdateState.Working)
         {
             return;
         }

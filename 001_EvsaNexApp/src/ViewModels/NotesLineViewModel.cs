@@ -37,10 +37,10 @@ public sealed class NotesLineViewModel : ObservableObject
         {
             NotesLineKind.Title => new Thickness(0, 0, 0, 6),
             NotesLineKind.Heading => new Thickness(0, 26, 0, 4),
-            NotesLineKind.Caption => new Thickness(0, 18, 0, 2),
+            NotesLineKind.Note => new Thickness(0, 18, 0, 2),
             NotesLineKind.Quote => new Thickness(14, 10, 0, 0),
             NotesLineKind.Bullet => new Thickness(Line.Level * 22, 3, 0, 0),
-            NotesLineKind.Continuation => new Thickness(Line.Level * 22 + 16, 0, 0, 0),
+            NotesLineKind.Detail => new Thickness(Line.Level * 22 + 16, 0, 0, 0),
             _ => new Thickness(0, 6, 0, 0),
         };
 

@@ -60,11 +60,11 @@ public sealed class OptionalModsViewModel : ObservableObject
             }
             catch (System.IO.IOException)
             {
-                state = OptionalModState.UpdateAvailable;
+                state = OptionalModState.Different;
             }
             catch (UnauthorizedAccessException)
             {
-                state = OptionalModState.UpdateAvailable;
+                state = OptionalModState.Different;
             }
             states.Add((mod, state));
         }
@@ -110,7 +110,7 @@ public sealed class OptionalModsViewModel : ObservableObject
         // After the install the state is read again rather than assumed, so a file whose hash
         // doesn't match shows as an update with the hash message.
         item.State = await Task.Run(() => OptionalMods.StateAsync(item.Mod, folder, CancellationToken.None));
-        item.Note = item.State == OptionalModState.Installed
+        item.Note = item.State == OptionalModState.UpToDate
             ? "Installé et vérifié. Coche-le dans le gestionnaire de mods du jeu."
             : Messages.ModHashFailed(item.Mod);
     }
@@ -121,12 +121,11 @@ public sealed class OptionalModsViewModel : ObservableObject
         // would bring the live rows back over the screenshot.
         _isSample = true;
         var mod = new ModEntry("Dépanneuse — clé bêta", "3.0.52", ModSource.Direct, false, 0, null, "overdrive-depanneuse-cle.scs",
-            new Uri("https://mods.example/overdrive/mods/overdrive-depanneuse-cle-3.0.52.scs"), new string('0', 64), 1_268_734);
-        mod.Role = "beta_depanneuse";
+            new Uri("https://mods.example/overdrive/mods/overdrive-depanneuse-cle-3.0.52.scs"), new string('0', 64), 1_268_734) { Role = "beta_depanneuse" };
         Items.Clear();
         var item = new OptionalModItemViewModel(
             mod,
-            kind == "installe" ? OptionalModState.Installed : kind == "maj" ? OptionalModState.UpdateAvailable : OptionalModState.NotInstalled,
+            kind == "installe" ? OptionalModState.UpToDate : kind == "maj" ? OptionalModState.Different : OptionalModState.Absent,
             (_, _, _) => Task.CompletedTask);
         if (kind == "telechargement")
         {
@@ -194,14 +193,14 @@ public sealed class OptionalModItemViewModel : ObservableObject
         }
     }
 
-    public bool IsUpToDate => State == OptionalModState.Installed;
+    public bool IsUpToDate => State == OptionalModState.UpToDate;
 
     public string StateText => Messages.OptionalModStateText(State);
 
     /// <summary>Hidden when there is nothing to do — an installed, current mod has no button.</summary>
-    public bool HasButton => IsBusy || State != OptionalModState.Installed;
+    public bool HasButton => IsBusy || State != OptionalModState.UpToDate;
 
-    public string ButtonLabel => IsBusy ? "Annuler" : State == OptionalModState.UpdateAvailable ? "Mettre à jour" : "Télécharger";
+    public string ButtonLabel => IsBusy ? "Annuler" : State == OptionalModState.Different ? "Mettre à jour" : "Télécharger";
 
     public System.Windows.Input.ICommand ButtonCommand { get; }
 

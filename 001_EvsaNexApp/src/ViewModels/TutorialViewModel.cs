@@ -23,10 +23,10 @@ public sealed class TutorialViewModel : ObservableObject
 
         NextCommand = new RelayCommand(() => Go(_index + 1), () => !IsLast);
         BackCommand = new RelayCommand(() => Go(_index - 1), () => !IsFirst);
-        DoneCommand = new RelayCommand(() => Close(TutorialOutcome.Completed));
+        DoneCommand = new RelayCommand(() => Close(TutorialOutcome.Seen));
         // Skipping counts as completed, the same as Done; only Later postpones.
-        SkipCommand = new RelayCommand(() => Close(TutorialOutcome.Completed));
-        LaterCommand = new RelayCommand(() => Close(TutorialOutcome.Postponed));
+        SkipCommand = new RelayCommand(() => Close(TutorialOutcome.Seen));
+        LaterCommand = new RelayCommand(() => Close(TutorialOutcome.Later));
         ToggleLanguageCommand = new RelayCommand(ToggleLanguage);
         OpenSiteCommand = new RelayCommand(() => _openSitePage(TutorialScreens.SitePath(_language)));
     }
@@ -80,8 +80,8 @@ public sealed class TutorialViewModel : ObservableObject
     public string PointerLine => Current.PointsAtLabel is { } label ? Labels.PointsAtPrefix + label : string.Empty;
 
     public bool HasPayBars => Current.Art == TutorialArt.PayBars;
-    public bool HasRigs => Current.Art == TutorialArt.RigsCarriesCars;
-    public bool HasSteps => Current.Art == TutorialArt.NumberedSteps;
+    public bool HasRigs => Current.Art == TutorialArt.Rigs;
+    public bool HasSteps => Current.Art == TutorialArt.Steps;
 
     public IReadOnlyList<NumberedStep> Steps => Current.Steps
         .Select((step, index) => new NumberedStep(index + 1, step.Heading, step.Body))

@@ -72,14 +72,14 @@ public sealed class WorkshopItemViewModel : ObservableObject
     }
 
     public string StateText
-        => IsLeftToTheGame && State is WorkshopItemState.NotInstalled
+        => IsLeftToTheGame && State is WorkshopItemState.Absent
             ? "À la connexion"
             : Messages.WorkshopState(State);
 
     /// <summary>
-    /// An updated file counts as installed too.
+    /// A file with an update waiting on Steam counts as installed too: its older files are on disk.
     /// </summary>
-    public bool IsInstalled => State is WorkshopItemState.Installed or WorkshopItemState.Updated;
+    public bool IsInstalled => State is WorkshopItemState.Installed or WorkshopItemState.UpdatePending;
 
     /// <summary>A mandatory file the game still lays down at sign-in.</summary>
     public bool IsLeftToTheGame => IsRequired && !IsInstalled;

@@ -1,6 +1,7 @@
 using System.Globalization;
 using EvsaNex.Core.Game;
 using EvsaNex.Core.Manifest;
+using EvsaNex.Core.Workshop;
 
 namespace EvsaNex.Core.Localization;
 
@@ -47,6 +48,10 @@ public static partial class Messages
         mod.FileName + " n'est pas celui du serveur : clique sur « Corriger » pour recevoir " +
         VersionOf(mod.Version is { Length: > 0 } version ? version : null, mod.Name) +
         " (" + FormatSize(mod.SizeBytes) + ").";
+
+    /// <summary>An optional mod whose file, read again after its install, is not the one the manifest names.</summary>
+    public static string ModHashFailed(ModEntry mod) =>
+        mod.FileName + " n'est pas le fichier attendu (taille ou empreinte différente) : réessaie le téléchargement.";
 
     /// <summary>A default mod the driver turned off, whose file is still in the mods folder.</summary>
     public static string ModTurnedOffPending(ModEntry mod) =>
@@ -111,4 +116,13 @@ public static partial class Messages
             parts.Add(string.Create(French, $"mis à jour le {at.ToLocalTime():d MMM yyyy}"));
         return string.Join("  ·  ", parts);
     }
+
+    /// <summary>What Steam reports about a Workshop file, as its tile reads it.</summary>
+    public static string WorkshopState(WorkshopItemState state) => state switch
+    {
+        WorkshopItemState.Installed => "Installé",
+        WorkshopItemState.UpdatePending => "Mise à jour en attente dans Steam",
+        WorkshopItemState.Downloading => "Steam le télécharge…",
+        _ => "Pas abonné",
+    };
 }

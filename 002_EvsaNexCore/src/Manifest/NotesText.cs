@@ -30,6 +30,9 @@ public enum NotesLineKind
     /// Any other indented line: `Level` 1, or 2 from six spaces. Its `Label` is the field name
     /// when the line is written `Field : value`.
     Detail,
+
+    /// A quoted line, set in from the margin. The reading above does not mark any line so.
+    Quote,
 }
 
 /// A part of a displayed line, marked as label and/or search match.
