@@ -333,13 +333,13 @@ public sealed class UpdateViewModel : ObservableObject
     private Task<string> DownloadExeAsync(UpdateFeed feed, string exe, IProgress<DownloadProgress> progress)
     {
         log.Info($"Downloading launcher {feed.Version} from {feed.Url}");
-        return installer.DownloadAsync(feed, exe, progress);
+        return installer.DownloadAsync(feed, exe, progress, CancellationToken.None);
     }
 
     private Task<string> DownloadFolderAsync(UpdateFeed feed, string exe, IProgress<DownloadProgress> progress)
     {
         log.Info($"Downloading launcher {feed.Version} as a folder from {feed.Zip!.Url}");
-        return folderInstaller.DownloadAsync(feed, exe, progress);
+        return folderInstaller.DownloadAsync(feed, exe, progress, CancellationToken.None);
     }
 
     private void ForgetStaged()
@@ -353,11 +353,11 @@ public sealed class UpdateViewModel : ObservableObject
         {
             // The folder cleanup is told the remaining copy is stable, while the single-file one
             // is told it is not; the two installers read that flag on their own terms.
-            FolderUpdateInstaller.CleanUp(FolderUpdateInstaller.InstallFolderOf(install.ExePath), remainingStable: true);
+            FolderUpdateInstaller.CleanUp(FolderUpdateInstaller.InstallFolderOf(install.ExePath), keepRollback: true);
         }
         else
         {
-            UpdateInstaller.CleanUp(install.ExePath, remainingStable: false);
+            UpdateInstaller.CleanUp(install.ExePath, keepRollback: false);
         }
     }
 
@@ -449,8 +449,8 @@ public sealed class UpdateViewModel : ObservableObject
         }
 
         var removed = install.IsFolder
-            ? FolderUpdateInstaller.CleanUp(FolderUpdateInstaller.InstallFolderOf(install.ExePath), remainingStable: !_isHealthy)
-            : UpdateInstaller.CleanUp(install.ExePath, remainingStable: !_isHealthy);
+            ? FolderUpdateInstaller.CleanUp(FolderUpdateInstaller.InstallFolderOf(install.ExePath), keepRollback: !_isHealthy)
+            : UpdateInstaller.CleanUp(install.ExePath, keepRollback: !_isHealthy);
 
         foreach (var path in removed)
         {

@@ -282,6 +282,14 @@ public static partial class Messages
     public const string UpdateNoFolderPackage =
         "Cette version n'est pas publiée en dossier. Télécharge-la sur " +
         "convoy-community.example/telecharger";
+    /// <summary>The release on offer beside the running one, each as three parts unless a fourth says something.</summary>
+    public static string UpdateVersionLine(Version offered, Version current) =>
+        "Version " + ShortVersion(offered) + " (tu as la " + ShortVersion(current) + ")";
+    public static string UpdateFailed(string detail) => ModUpdateFailedTitle + " : " + detail;
+    /// <summary>The installer's refusal reason, which starts in lower case and carries no final period.</summary>
+    public static string UpdateFolderRefused(string reason) => "Mise à jour impossible : " + reason + ".";
+    private static string ShortVersion(Version version) =>
+        version.Revision > 0 ? version.ToString() : version.ToString(version.Build < 0 ? 2 : 3);
     public const string ManifestNotConfigured = "Aucun manifeste n'est configuré. Ouvre les Paramètres et indique l'adresse fournie par ta communauté.";
     public const string ManifestLoading = "Chargement du manifeste…";
     public const string ManifestKeptOffline = "Hors ligne : le lanceur affiche le dernier contenu connu de la communauté.";
