@@ -235,7 +235,7 @@ public sealed class ServerViewModel : ObservableObject
             }
 
             // A stale answer is its own word: "En ligne" from ten minutes ago would be dishonest.
-            return _status.Failure is ServerFailure.NoAccount ? ServerState.NotWatched
+            return _status.Failure is ServerFailure.NotWatched ? ServerState.NotWatched
                 : _isStale ? ServerState.Stale
                 : _status.IsOnline ? ServerState.Online : ServerState.Offline;
         }
@@ -260,7 +260,7 @@ public sealed class ServerViewModel : ObservableObject
     };
 
     /// <summary>
-    /// Only present when the launcher cannot see the server (<see cref="ServerFailure.NoAccount"/>).
+    /// Only present when the launcher cannot see the server (<see cref="ServerFailure.NotWatched"/>).
     /// It is worded for play: it explains that the server can be joined anyway.
     /// </summary>
     public string? WatchNote => State is ServerState.NotWatched
@@ -305,9 +305,9 @@ public sealed class ServerViewModel : ObservableObject
 
     public string? FailureText => _status?.Failure switch
     {
-        ServerFailure.Unreachable => "Le serveur ne répond pas.",
-        ServerFailure.UnknownAppId => "Adresse du serveur introuvable.",
-        ServerFailure.MalformedResponse => "Réponse du serveur illisible.",
+        ServerFailure.NoAnswer => "Le serveur ne répond pas.",
+        ServerFailure.HostNotFound => "Adresse du serveur introuvable.",
+        ServerFailure.InvalidReply => "Réponse du serveur illisible.",
         _ => null,
     };
 
@@ -434,7 +434,7 @@ public sealed class ServerViewModel : ObservableObject
     {
         _status = status;
         // NoAccount answers get no check time, so Tick leaves them alone and they never go stale.
-        _checkedAt = status.Failure is ServerFailure.NoAccount ? null : checkedAt;
+        _checkedAt = status.Failure is ServerFailure.NotWatched ? null : checkedAt;
         _age = TimeSpan.Zero;
         // A new answer is fresh by definition, so the age and stale flag restart before Refresh
         // raises everything.

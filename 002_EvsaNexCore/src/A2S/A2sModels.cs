@@ -22,7 +22,7 @@ public sealed record A2sInfo(
     /// <summary>Null when the server did not send that block.</summary>
     ulong? SteamId,
 
-    string Keywords,
+    string? Keywords,
 
     /// <summary>The app id of the game being served.</summary>
     ulong? GameId);

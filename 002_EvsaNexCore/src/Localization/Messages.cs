@@ -207,6 +207,43 @@ public static partial class Messages
     public const string SearchIdNone = "IDENTIFIANT DE RECHERCHE";
     public const string ServerSelected = "SERVEUR CHOISI";
     public const string ServerSelect = "Choisir ce serveur";
+    /// <summary>The season a server's mod set belongs to, so two servers read apart without colour.</summary>
+    public static string SeasonBadge(Manifest.Season season) => season switch
+    {
+        Manifest.Season.Winter => "Hiver",
+        Manifest.Season.Summer => "Été",
+        _ => "Toute l'année",
+    };
+    /// <summary>How long ago the server was last read: « à l'instant », « il y a 40 s », « il y a 3 min », « il y a 2 h ».</summary>
+    public static string ServerAge(TimeSpan age) => age switch
+    {
+        _ when age < TimeSpan.FromSeconds(5) => "à l'instant",
+        _ when age < TimeSpan.FromMinutes(1) => $"il y a {(int)age.TotalSeconds} s",
+        _ when age < TimeSpan.FromHours(1) => $"il y a {(int)age.TotalMinutes} min",
+        _ => $"il y a {(int)age.TotalHours} h",
+    };
+    /// <summary>One line a player: the name, or <see cref="UnnamedPlayer"/>, and the time on the server when known.</summary>
+    public static IReadOnlyList<string> PlayerLines(IReadOnlyList<A2S.A2sPlayer> players) =>
+        players.Select(player =>
+        {
+            var name = string.IsNullOrWhiteSpace(player.Name) ? UnnamedPlayer : player.Name.Trim();
+            return player.Duration >= TimeSpan.FromMinutes(1)
+                ? name + "  ·  " + (player.Duration.TotalHours >= 1
+                    ? $"{(int)player.Duration.TotalHours} h {player.Duration.Minutes:00}"
+                    : $"{player.Duration.Minutes} min")
+                : name;
+        }).ToList();
+    /// <summary>A mod the server carries, under its full name when one is known, marked when optional or from the Workshop.</summary>
+    public static string ServerModLine(A2S.AtsServerMod mod, string? fullName) =>
+        (fullName ?? mod.DisplayName)
+        + (mod.IsOptional ? "  ·  Facultatif" : string.Empty)
+        + (mod.IsWorkshop ? "  ·  Workshop" : string.Empty);
+    public static string ServerMods(int count) => count switch
+    {
+        0 => "Aucun mod",
+        1 => "1 mod",
+        _ => $"{count} mods",
+    };
     public const string AccountSignedOutHint =
         "Connecte-toi pour tenir ton Logbook et apparaître au classement. " +
         "La connexion se fait sur la page de Steam : ton mot de passe ne " +
