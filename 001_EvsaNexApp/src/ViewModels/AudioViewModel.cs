@@ -267,7 +267,7 @@ public sealed class AudioViewModel : ObservableObject
 
         var cue = MusicRules.Cue(
             new MusicFacts(
-                CatalogAvailable: _music.Catalog is not null && _music.IsAvailable,
+                HasSongs: _music.Catalog is not null && _music.IsAvailable,
                 IsAutomatedRun: _services.Options.IsAutomatedRun,
                 IsWindowShown: _isWindowShown,
                 IsGameRunning: IsGameRunning(),
@@ -380,7 +380,7 @@ public sealed class AudioViewModel : ObservableObject
     /// <summary>Whether the downloads may go on, looked at again before each song.</summary>
     private bool DownloadsMayRun() => MusicRules.DownloadsMayRun(
         new MusicFacts(
-            CatalogAvailable: true,
+            HasSongs: true,
             IsAutomatedRun: _services.Options.IsAutomatedRun,
             IsWindowShown: _isWindowShown,
             IsGameRunning: IsGameRunning(),
