@@ -351,8 +351,8 @@ public sealed class UpdateViewModel : ObservableObject
 
         if (install.IsFolder)
         {
-            // The folder cleanup is told the remaining copy is stable, while the single-file one
-            // is told it is not; the two installers read that flag on their own terms.
+            // The folder cleanup keeps the rollback, while the single-file one does not; the two
+            // installers read that flag on their own terms.
             FolderUpdateInstaller.CleanUp(FolderUpdateInstaller.InstallFolderOf(install.ExePath), keepRollback: true);
         }
         else
@@ -370,7 +370,7 @@ public sealed class UpdateViewModel : ObservableObject
     /// <param name="afterUpdate">True when the running copy was installed by an update.</param>
     public void MarkStartedHealthy(bool afterUpdate)
     {
-        // Set first so every later sweep passes remainingStable false.
+        // Set first so every later sweep passes keepRollback false.
         _isHealthy = true;
 
         // A build has nothing staged and nothing installed, so has nothing to mark or sweep.
