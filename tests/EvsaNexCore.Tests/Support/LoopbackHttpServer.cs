@@ -28,6 +28,14 @@ public sealed class LoopbackHttpServer : IDisposable
     /// <summary>The paths asked for, in order.</summary>
     public List<string> Requests { get; } = [];
 
+    /// <summary>Every request in order: its method, path with query, Authorization header and body text.</summary>
+    public List<Request> Received { get; } = [];
+
+    /// <summary>Asked first for each request; a null answer falls through to the served paths.</summary>
+    public Func<Request, (int Status, string Body)?>? Answer { get; set; }
+
+    public sealed record Request(string Method, string Path, string? Authorization, string Body);
+
     public Uri Serve(string path, byte[] body, int status = 200, string contentType = "application/octet-stream")
     {
         lock (_routes) _routes["/" + path.TrimStart('/')] = (status, body, contentType);
@@ -45,13 +53,21 @@ public sealed class LoopbackHttpServer : IDisposable
             try { context = await _listener.GetContextAsync(); }
             catch (Exception) { return; }
             var path = context.Request.Url!.AbsolutePath;
+            string body;
+            using (var reader = new StreamReader(context.Request.InputStream))
+                body = await reader.ReadToEndAsync();
+            var asked = new Request(context.Request.HttpMethod, context.Request.Url.PathAndQuery,
+                context.Request.Headers["Authorization"], body);
             (int Status, byte[] Body, string ContentType) route;
             bool found;
             lock (_routes)
             {
                 Requests.Add(path);
+                Received.Add(asked);
                 found = _routes.TryGetValue(path, out route);
             }
+            if (Answer?.Invoke(asked) is { } answer)
+                (route, found) = ((answer.Status, System.Text.Encoding.UTF8.GetBytes(answer.Body), "application/json"), true);
             if (!found) route = (404, [], "text/plain");
             try
             {
