@@ -4,7 +4,6 @@ using EvsaNex.App.Art;
 using EvsaNex.App.Overlay;
 using EvsaNex.App.ViewModels;
 using EvsaNex.Core.Art;
-using EvsaNex.Core.Network;
 using System.ComponentModel;
 using EvsaNex.Core.Journal;
 using EvsaNex.Core.Overlay;

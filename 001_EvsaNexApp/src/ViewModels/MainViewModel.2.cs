@@ -113,17 +113,17 @@ public sealed partial class MainViewModel : ObservableObject
         _services = services;
         _profileChanges = new PendingProfileChanges(services.Config);
 
-        ReloadCommand = new RelayCommand(ReloadAsync, onError: Report);
+        ReloadCommand = new RelayCommand(LoadAsync, onError: Report);
         RefreshChecksCommand = new RelayCommand(RunChecksAsync, () => _manifest is not null, onError: Report);
         RefreshServersCommand = new RelayCommand(
             RefreshServersAsync,
-            () => ServersRefreshEnabled,
+            () => _manifest is not null && !_isRefreshingServers,
             onError: Report);
-        // Play needs the game to be playable, no play problem text, and no blocking update. All
-        // three are re-read each time CanExecute is evaluated.
+        // Play needs the game to be playable, no manifest error, and no required update, even
+        // with the checks overridden. All three are re-read each time CanExecute is evaluated.
         PlayCommand = new RelayCommand(
             PlayAsync,
-            () => CanPlay && string.IsNullOrEmpty(PlayProblem) && !Update.IsBlocked,
+            () => CanPlay && string.IsNullOrEmpty(ManifestError) && !Update.IsRequired,
             onError: Report);
         EndDepartureCommand = new RelayCommand(EndDeparture);
         OpenSettingsCommand = new RelayCommand(() => IsSettingsOpen = true);
@@ -131,35 +131,34 @@ public sealed partial class MainViewModel : ObservableObject
         OpenModSheetCommand = new RelayCommand(() => IsModSheetOpen = true);
         OpenChecksCommand = new RelayCommand(() => IsChecksOpen = true);
         AcknowledgeNewsPopupCommand = new RelayCommand(AcknowledgeNewsPopup);
-        AcceptSharingCommand = new RelayCommand(AcceptSharingAsync, onError: Report);
-        DeclineSharingCommand = new RelayCommand(DeclineSharingAsync, onError: Report);
-        AcceptConsentUpgradeCommand = new RelayCommand(UpgradeConsentAsync, onError: Report);
-        RefuseConsentUpgradeCommand = new RelayCommand(RefuseConsentUpgradeAsync, onError: Report);
-        AcceptDrivingConsentCommand = new RelayCommand(AcceptDrivingConsentAsync, onError: Report);
-        RefuseDrivingConsentCommand = new RelayCommand(RefuseDrivingConsentAsync, onError: Report);
-        FreshStartYesCommand = new RelayCommand(FreshStartYesAsync, onError: Report);
-        FreshStartNoCommand = new RelayCommand(FreshStartNoAsync, onError: Report);
+        AcceptSharingCommand = new RelayCommand(() => AnswerSharingAsync(true), onError: Report);
+        DeclineSharingCommand = new RelayCommand(() => AnswerSharingAsync(false), onError: Report);
+        AcceptConsentUpgradeCommand = new RelayCommand(() => AnswerConsentUpgradeAsync(true), onError: Report);
+        RefuseConsentUpgradeCommand = new RelayCommand(() => AnswerConsentUpgradeAsync(false), onError: Report);
+        AcceptDrivingConsentCommand = new RelayCommand(() => AnswerDrivingConsentAsync(true), onError: Report);
+        RefuseDrivingConsentCommand = new RelayCommand(() => AnswerDrivingConsentAsync(false), onError: Report);
+        FreshStartYesCommand = new RelayCommand(() => AnswerFreshStartAsync(true), onError: Report);
+        FreshStartNoCommand = new RelayCommand(() => AnswerFreshStartAsync(false), onError: Report);
         ShowModSheetCommand = new RelayCommand(() => IsModSheetOpen = true);
         CloseOverlayCommand = new RelayCommand(CloseTopOverlay);
 
         SaveSettingsCommand = new RelayCommand(SaveSettingsAsync, onError: Report);
-        OpenLogsCommand = new RelayCommand(() => Launcher.RevealFolder(_services.Paths.LogDirectory));
+        OpenLogsCommand = new RelayCommand(() => OpenLink(_services.Paths.LogFolder));
         BrowseManifestCommand = new RelayCommand(BrowseManifest);
 
-        OpenWebsiteCommand = new RelayCommand(() => OpenLink(_manifest?.Website), () => _manifest?.Website is not null);
-        OpenDiscordCommand = new RelayCommand(() => OpenLink(_manifest?.Discord), () => _manifest?.Discord is not null);
-        OpenRulesCommand = new RelayCommand(() => OpenLink(_manifest?.Rules), () => _manifest?.Rules is not null);
+        OpenWebsiteCommand = new RelayCommand(() => OpenLink(_manifest!.Website!.AbsoluteUri), () => _manifest?.Website is not null);
+        OpenDiscordCommand = new RelayCommand(() => OpenLink(_manifest!.Discord!.AbsoluteUri), () => _manifest?.Discord is not null);
+        OpenRulesCommand = new RelayCommand(() => OpenLink(_manifest!.Rules!.AbsoluteUri), () => _manifest?.Rules is not null);
 
-        SubscribeCollectionCommand = new RelayCommand(SubscribeToCollection, () => ClientMods.CollectionUri is not null);
-        // The field canSaveSettings gates sign-in; it is not declared in this part of the class.
-        SignInCommand = new RelayCommand(BeginSignIn, () => canSaveSettings);
+        SubscribeCollectionCommand = new RelayCommand(SubscribeToCollection, () => HasCollection);
+        SignInCommand = new RelayCommand(BeginSignInAsync, () => !IsSigningIn, onError: Report);
         CancelSignInCommand = new RelayCommand(() => _signIn?.Cancel());
         SignOutCommand = new RelayCommand(SignOut, () => Community.Me is not null);
 
         _refreshTimer.Tick += async (_, _) => await SafeRefreshAsync();
-        _ageTimer.Tick += (_, _) => ApplyPlayClock();
+        _ageTimer.Tick += (_, _) => AgeServers();
         _ageTimer.Start();
-        _contentTimer.Tick += async (_, _) => await RefreshContentAsync();
+        _contentTimer.Tick += async (_, _) => await PickUpNewContentAsync();
         _contentTimer.Start();
         _workshopTimer.Tick += async (_, _) => await RefreshWorkshopStateAsync();
         _services.Update.RequirementChanged += RaisePlayState;
@@ -168,50 +167,51 @@ public sealed partial class MainViewModel : ObservableObject
             () => _settings,
             SaveJournalSettings);
         Community.ConvoysUpdated += RaiseEvent;
-        Community.DriverCardRequested += nom => DriverProfileWindow.Open(_services, Driver.SelectedDriver, nom, Community);
+        Community.DriverCardRequested += publicId => _ = Community.OpenDriverAsync(publicId);
         Community.StatusUpdated += RaisePlayState;
         Community.MeChanged += OfferConsentUpgrade;
         Community.MeChanged += OfferDrivingConsent;
         Community.RankingChanged += OfferFreshStart;
-        Community.MeChanged += () => Driver.Refresh();
-        Community.ErasedOnServer += DropPersonalDataLocally;
+        Community.MeChanged += RaiseAccount;
+        Community.ErasedOnServer += SignOut;
         Access = new AccessViewModel(
             services,
             Community,
             () => _manifest,
-            ReheatCommunityStayView);
+            SignInAgain);
         ModUpdate = new ModUpdateViewModel(
             InstallModAsync,
             RunChecksAsync,
-            () => !_services.Options.Offline,
-            users => NoticesFor(users).Count > 0,
-            () => !ModOrder.IsBusy);
-        Access.Changed += ApplyStreamerPresenterToCurrentSession;
+            IsGameRunning,
+            set => _manifest is { } manifest
+                && set.Fixes.Any(fix => ModAccess.IsMembersOnly(fix.Mod, manifest.ApiUrl)),
+            () => Access.IsAllowed);
+        Access.Changed += ModUpdate.AccessChanged;
         OptionalModsPanel = new OptionalModsViewModel(
             () => _manifest,
-            () => Community.Access,
-            () => _settings.OptionalModsMine,
+            () => Access.View,
+            () => _environment?.ModFolder,
             InstallModAsync);
-        Access.Applied += WatchWorkshopForNewMods;
-        // Only a change to ChangedMods refreshes the checks feed; every other ModUpdate property
-        // change is ignored here.
+        Access.Applied += () => _ = OptionalModsPanel.RefreshAsync();
+        // Only a change to IsLocked reaches the access card, which rereads the access more often
+        // while an update waits for it; every other ModUpdate property change is ignored here.
         ModUpdate.PropertyChanged += (_, e) =>
         {
-            if (e.PropertyName == nameof(ModUpdateViewModel.ChangedMods))
-                RaiseChecksFeed();
+            if (e.PropertyName == nameof(ModUpdateViewModel.IsLocked))
+                Access.WaitsForUpdate(ModUpdate.IsLocked);
         };
         Journal = new JournalViewModel(
             services,
             () => _settings,
             SaveJournalSettings,
-            DiscordLookup.Notify,
+            SignInAgain,
             Community,
-            () => Update.MayPlay);
+            () => ModUpdate.IsWaiting);
         Rankings = new RankingsViewModel(
             Journal,
             Community,
             () => _settings,
-            () => Driver.SelectedDriver);
+            () => _communityName);
         Journal.OpenRankingsRequested += () => Rankings.Open();
         Rewards = new RewardsViewModel(
             services,
@@ -252,32 +252,32 @@ public sealed partial class MainViewModel : ObservableObject
         {
             bool now = Community.HasApi || (Journal.Writes && Journal.Verification?.IsVerified == true);
             // Returns early when nothing changed, so a burst of Community notifications triggers
-            // at most one ApplyProfileConsent per transition.
+            // at most one OfferConsentUpgrade per transition.
             if (now == wasConnected)
                 return;
             wasConnected = now;
-            ApplyProfileConsent();
+            OfferConsentUpgrade();
         };
         Audio = new AudioViewModel(services, () => _settings, SaveJournalSettings);
         _services.Update.PropertyChanged += (_, e) =>
         {
-            if (e.PropertyName == nameof(_services.Update.UpdateRequirement))
+            if (e.PropertyName == nameof(UpdateViewModel.IsRequired))
                 RaisePlayState();
         };
-        // A second ModUpdate handler: waiving the update requirement changes both whether play is
-        // allowed and the readiness state.
+        // A second ModUpdate handler: an install at work holds Play back, so its start and end
+        // change both whether play is allowed and the readiness state.
         ModUpdate.PropertyChanged += (_, e) =>
         {
-            if (e.PropertyName == nameof(ModUpdateViewModel.RequirementWaived))
-                RaisePlayStateAndReadiness();
+            if (e.PropertyName == nameof(ModUpdateViewModel.IsWorking))
+                RaisePlayState();
         };
         Driving = new DrivingViewModel(
             services,
             _profileChanges,
             () => _settings,
             SaveJournalSettings,
-            () => Rankings.Current,
-            () => Driver.SelectedDriver);
+            () => Community.Ranking!,
+            () => Journal.LogbookState.Shifter?.Type!);
         // A GPU sample passed in the options replaces real Windows detection, so the graphics view
         // can run against a fixed GPU. When the sample does not parse, real detection is used.
         GpuInfo? testGpu = SampleGpus.Parse(services.Options.GpuSample);
@@ -289,8 +289,8 @@ public sealed partial class MainViewModel : ObservableObject
             gpus,
             services.Options.FpsSample);
         Graphics.RendererChanged += Driving.RebuildDxgiToggle;
-        Notes = new NotesReaderViewModel(services, () => Driving.SelectedProfile);
-        Poster = new PosterReaderViewModel(services, () => Driving.SelectedProfile);
+        Notes = new NotesReaderViewModel(services, () => _manifestLocation);
+        Poster = new PosterReaderViewModel(services, () => _manifestLocation);
         Troubleshoot = new TroubleshootViewModel(services, TroubleshootContextNow, RunTroubleshootAction);
         // Once the user has seen the notice, the last game end and the notice link are cleared so
         // the same crash is not reported again. A missing Troubleshoot section is replaced by a
@@ -305,10 +305,10 @@ public sealed partial class MainViewModel : ObservableObject
         });
         Tutorial = new TutorialViewModel(OpenSitePage, TutorialLanguage.French);
         // Reports whether any other overlay is open, so Community can avoid stacking its own
-        // panels on top of the tutorial, readers, troubleshoot view, mod-order help or driver
-        // creation.
+        // panels on top of the tutorial, readers, troubleshoot view, mod-order help or driving
+        // presets.
         Community.OtherOverlayOpen = () => Tutorial.IsOpen || Notes.IsOpen || Poster.IsOpen || Troubleshoot.IsOpen
-            || ModOrder.IsHelpOpen || Driver.IsCreating;
+            || ModOrder.IsHelpOpen || Driving.IsOpen;
         Tutorial.Closed += OnTutorialClosed;
         Tutorial.PropertyChanged += (_, e) =>
         {
@@ -320,8 +320,10 @@ public sealed partial class MainViewModel : ObservableObject
                 OnPropertyChanged(nameof(GiftLine));
             }
         };
-        OpenTutorialCommand = new RelayCommand(() => Tutorial.ShowManual());
-        OpenLinkTutorialCommand = new RelayCommand(() => Tutorial.ShowLink(CommunityInvite));
+        OpenTutorialCommand = new RelayCommand(() => OpenTutorialOnRequest(0));
+        // Opens on the screen that links Discord, the community's invite.
+        OpenLinkTutorialCommand = new RelayCommand(() => OpenTutorialOnRequest(
+            Math.Max(0, Tutorial.Screens.Select(screen => screen.Id).ToList().IndexOf("lier-discord"))));
 
         // Computed once here from the launch arguments. GuideMayShow checks the same condition
         // again on every call instead of reusing this value.
@@ -330,9 +332,9 @@ public sealed partial class MainViewModel : ObservableObject
             Community,
             Access,
             () => Tutorial.Language,
-            () => Driver.SelectedDriver,
+            () => SignedInName,
             gated);
-        Gate.BlocksChanged += NotePlayStateChanged;
+        Gate.BlocksChanged += RaisePlayState;
 
         Guide = new JoinGuideViewModel(
             GuideFacts,
@@ -345,7 +347,7 @@ public sealed partial class MainViewModel : ObservableObject
         _guideTimer.Tick += (_, _) =>
         {
             _guideTimer.Stop();
-            Guide.Evaluate(GuideFacts());
+            Guide.Refresh();
         };
         if (gated)
             _guideTimer.Start();
@@ -637,7 +639,8 @@ public sealed partial class MainViewModel : ObservableObject
     /// </summary>
     public Func<bool> IsWindowInFront { get; set; } = () => System.Windows.Application.Current?.MainWindow?.IsActive == true;
 
-    public Func<bool> IsIntroPlaying { get; set; } = () => IntroWindow.IsPlaying;
+    /// <summary>Replaced by the window that plays the intro; false until then.</summary>
+    public Func<bool> IsIntroPlaying { get; set; } = () => false;
 
     private readonly List<CreatorViewModel> _streamerCards = new();
     private string _eventChipShown = string.Empty;

@@ -3,33 +3,21 @@ using System.Windows.Media;
 using EvsaNex.App.Mvvm;
 using EvsaNex.App.Services;
 using EvsaNex.Core;
-using EvsaNex.Core.Async;
 using EvsaNex.Core.Art;
-using EvsaNex.Core.ATS;
-using EvsaNex.Core.Availability;
 using EvsaNex.Core.Checks;
 using EvsaNex.Core.Community;
-using EvsaNex.Core.Configuration;
-using EvsaNex.Core.Deployment;
-using EvsaNex.Core.Diagnostics;
 using EvsaNex.Core.Game;
 using EvsaNex.Core.Journal;
 using EvsaNex.Core.Localization;
 using EvsaNex.Core.Manifest;
-using EvsaNex.Core.Media;
 using EvsaNex.Core.Mods;
-using EvsaNex.Core.Notes;
-using EvsaNex.Core.Overrides;
-using EvsaNex.Core.Performance;
 using EvsaNex.Core.Seasons;
-using EvsaNex.Core.Servers;
 using EvsaNex.Core.Settings;
 using EvsaNex.Core.Steam;
 using EvsaNex.Core.Telemetry;
 using EvsaNex.Core.Tutorial;
 using EvsaNex.Core.Update;
 using EvsaNex.Core.Workshop;
-using Theme = EvsaNex.App.Theming.Theme;
 
 namespace EvsaNex.App.ViewModels;
 
@@ -109,6 +97,9 @@ public sealed partial class MainViewModel : ObservableObject
     private bool IsDemoIdentity => _services.Options.DemoIdentity;
     /// <summary>The signed-in SteamID64, or null when signed out.</summary>
     public ulong? SignedInId => IsDemoIdentity ? DemoSteamId : _settings.VerifiedSteamId;
+
+    /// <summary>Whether a Steam account is signed in (the demo identity counts).</summary>
+    public bool IsSignedIn => SignedInId is not null;
 
     /// <summary>Whether the sign-in button should be offered.</summary>
     /// <remarks>Hidden while a sign-in is under way.</remarks>
@@ -301,7 +292,7 @@ public sealed partial class MainViewModel : ObservableObject
 
     /// <summary>The manifest's one-click optional map, when there is one.</summary>
     public ModEntry? DefaultOnMod
-        => _manifest?.Mods.FirstOrDefault(mod => mod is { Source: ModSource.Download, Required: false, InstallByDefault: true });
+        => _manifest?.Mods.FirstOrDefault(mod => mod is { Source: ModSource.Direct, Required: false, InstallByDefault: true });
 
     public bool HasDefaultOnMod => DefaultOnMod != null;
 
@@ -355,7 +346,7 @@ public sealed partial class MainViewModel : ObservableObject
     {
         // The filter matches DefaultOnMod's, but every such mod is switched here, not only the
         // first one the dialog shows.
-        foreach (var mod in manifest.Mods.Where(entry => entry is { Source: ModSource.Download, Required: false, InstallByDefault: true }))
+        foreach (var mod in manifest.Mods.Where(entry => entry is { Source: ModSource.Direct, Required: false, InstallByDefault: true }))
         {
             // A mod without InstallWhen is driven by the settings alone; the null condition also
             // picks the log wording below.
@@ -364,7 +355,7 @@ public sealed partial class MainViewModel : ObservableObject
                 : InstallCondition.Evaluate(manifest, mod, environment.Ats?.LibraryPath, _settings.ModOrder.Last, null);
             var result = OptionalModSwitch.Apply(environment.ModFolder, mod, mod.IsWantedBy(_settings.DeclinedMods, condition), _services.Processes);
             // Only a real install or removal is logged, so runs that change nothing stay quiet.
-            if (result is ModSwitchResult.Installed or ModSwitchResult.Removed)
+            if (result is ModSwitchResult.Enabled or ModSwitchResult.Disabled)
             {
                 _services.Log.Info($"{mod.FileName}: {result} ("
                     + (condition is null ? "settings: optional mod installed by default)." : $"condition: {condition.State} {condition.Detail})."));
@@ -612,7 +603,7 @@ public sealed partial class MainViewModel : ObservableObject
         // Keeps the journal's sharing in step.
         Journal.ShareWithCommunity = true;
         var outcome = await Community.SetSharingAsync(true, 2);
-        StatusText = outcome == CommunityOutcome.Succeeded
+        StatusText = outcome == CommunityOutcome.Ok
             ? "Partage activé : tes livraisons vont au serveur de la communauté."
             : Journal.ShareStatus;
     }

@@ -8,11 +8,8 @@ using EvsaNex.Core;
 using EvsaNex.Core.A2S;
 using EvsaNex.Core.Community;
 using EvsaNex.Core.Journal;
-using EvsaNex.Core.Launch;
 using EvsaNex.Core.Manifest;
 using EvsaNex.Core.Overlay;
-using EvsaNex.Core.Presence;
-using EvsaNex.Core.Security;
 using EvsaNex.Core.Settings;
 using EvsaNex.Core.Tutorial;
 using EvsaNex.Core.Workshop;
@@ -172,7 +169,7 @@ public sealed partial class MainViewModel : ObservableObject
         // manifest load, so the banner appears as soon as the check completes
         // rather than waiting for the manifest to finish loading first.
         Task updateCheck = CheckForUpdateAtStartAsync();
-        await ReloadAsync();
+        await LoadAsync();
         Graphics.CheckDeparture();
         ApplyTimers();
         if (_services.Options.UpdatedFrom is { } updatedFrom)
@@ -257,7 +254,7 @@ public sealed partial class MainViewModel : ObservableObject
                 Notes.OpenCommand.Execute(notesItem);
                 break;
             case "modorder" when _manifest is { } activeManifest:
-                ModOrder.Show(activeManifest);
+                ModOrder.Show(activeManifest, _settings.ModOrder.Last);
                 ModOrder.IsHelpOpen = true;
                 break;
             case "troubleshoot":
@@ -279,7 +276,7 @@ public sealed partial class MainViewModel : ObservableObject
     {
         try
         {
-            await Update.CheckAsync(announceQuietly: false);
+            await Update.CheckAsync(isManual: false);
         }
         catch (Exception ex) when (ex is not OutOfMemoryException)
         {
@@ -371,11 +368,11 @@ public sealed partial class MainViewModel : ObservableObject
                 location, CancellationToken.None);
             // Only a web copy with a strictly higher serial triggers a reload; a cached copy or
             // the same serial changes nothing.
-            if (fresh.Origin == ManifestOrigin.Web && fresh.Manifest.Serial > current.Serial)
+            if (fresh.Origin == ManifestOrigin.Fresh && fresh.Manifest.Serial > current.Serial)
             {
                 _services.Log.Info(
                     $"The community published new content (serial {fresh.Manifest.Serial}): reloading.");
-                await ReloadAsync();
+                await LoadAsync();
             }
         }
         catch (ManifestException)
@@ -487,7 +484,7 @@ public sealed partial class MainViewModel : ObservableObject
     private ModSet? ActiveModSet => _manifest?.ModSetFor(SelectedServer?.Entry);
 
     /// <summary>"Mod set: version" for the selected server (the server's version when it has one).</summary>
-    public string ModSetTitle => Messages.ModSetTitle(ActiveModSet ?? new ModSet(string.Empty, string.Empty, Season.Default, null, []));
+    public string ModSetTitle => Messages.ModSetTitle(ActiveModSet ?? new ModSet(string.Empty, string.Empty, Season.None, null, []));
     public string ModsActivationNote =>
         "« Téléchargé » ne veut pas dire « activé » : dans le jeu, active les mêmes mods dans le même "
         + "ordre que le serveur. À la connexion, « activer les mods de la session » le fait pour toi, "

@@ -137,7 +137,7 @@ public sealed partial class MainViewModel : ObservableObject
         Detection.Add(new LabelledValue("Dossier mod", environment.ModFolder ?? "introuvable"));
         Detection.Add(new LabelledValue("Profils", environment.Profiles.Count == 0
             ? "aucun profil trouvé" : string.Join(", ", environment.Profiles.Select(profile =>
-                Messages.ProfileLine(profile.Name, profile.Storage == ProfileStorage.Online)))));
+                Messages.ProfileLine(profile.Name, profile.Storage == ProfileStorage.SteamCloud)))));
         Detection.Add(new LabelledValue("Manifeste utilisé", _manifestLocation ?? "introuvable"));
         Detection.Add(new LabelledValue("Journaux du lanceur", _services.Paths.LogFolder));
         RaiseAccount();
@@ -163,9 +163,9 @@ public sealed partial class MainViewModel : ObservableObject
         // A sweep that could not read a list yet keeps asking until one reads cleanly.
         var swept = new RetiredRadio(() => _services.Processes.IsRunning("amtrucks"), () => DateTimeOffset.Now)
             .RemoveFrom(environment.AtsDocumentsPath);
-        // CouldNotRead leaves the flag false so the sweep is tried again later; any other outcome
-        // counts as looked at.
-        _retiredRadioLooked = swept.Outcome != RetiredRadioOutcome.CouldNotRead;
+        // Failed (the list could not be read or written) leaves the flag false so the sweep is
+        // tried again later; any other outcome counts as looked at.
+        _retiredRadioLooked = swept.Outcome != RetiredRadioOutcome.Failed;
         // Removed and NotThere are routine and not logged; every other outcome is logged with its
         // backup name and error when present.
         if (swept.Outcome is not RetiredRadioOutcome.Removed and not RetiredRadioOutcome.NotThere)
@@ -280,9 +280,9 @@ public sealed partial class MainViewModel : ObservableObject
         FixAction.OpenUri openUri => Task.FromResult(OpenLink(openUri.Uri)),
         FixAction.SetConvoySize convoy => FixConvoySizeAsync(check, convoy),
         FixAction.DownloadMod mod => DownloadModAsync(check, mod),
-        FixAction.InstallPlugin => ChangePluginAsync(check, () => ModFolderSdk.Install(_environment!.ModFolder!),
+        FixAction.InstallPlugin install => ChangePluginAsync(check, () => _services.PluginInstaller.Install(install.GameInstallPath, _services.Plugin),
             "Plugin installé. Au prochain démarrage, le jeu affiche un avertissement « SDK » : c'est normal, clique OK.", needsConsent: true),
-        FixAction.RemovePlugin => ChangePluginAsync(check, () => ModFolderSdk.Uninstall(_environment!.ModFolder!),
+        FixAction.RemovePlugin remove => ChangePluginAsync(check, () => _services.PluginInstaller.Remove(remove.GameInstallPath),
             "Plugin retiré du dossier du jeu. Ton Logbook reste sur ce PC.", needsConsent: false),
         FixAction.SetSaveFormat save => FixSaveFormatAsync(check, save),
         FixAction.AlignConvoySettings align => AlignConvoyAsync(check, align),
@@ -441,8 +441,8 @@ public sealed partial class MainViewModel : ObservableObject
             _services.Log.Info($"Convoy settings [{ConvoyLogText(wanted)}] for {fix.ProfileConfig}: {change.Outcome}.");
             StatusText = change.Outcome switch
             {
-                ProfileChangeOutcome.AlreadyAligned => "Tes réglages du dorlavan étaient déjà pareils comme ceux du serveur.",
-                ProfileChangeOutcome.GameOpen => "Le jeu est ouvert : tes réglages du dorlavan seront alignés au prochain lancement par le bouton Jouer.",
+                ProfileChangeOutcome.AlreadyInPlace => "Tes réglages du dorlavan étaient déjà pareils comme ceux du serveur.",
+                ProfileChangeOutcome.Pending => "Le jeu est ouvert : tes réglages du dorlavan seront alignés au prochain lancement par le bouton Jouer.",
                 _ => "Tes réglages du dorlavan sont maintenant pareils comme ceux du serveur. Une copie de tes anciens réglages est gardée.",
             };
         }

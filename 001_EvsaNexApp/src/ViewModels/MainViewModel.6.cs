@@ -1,12 +1,16 @@
 using System.Diagnostics;
 using System.IO;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Windows.Input;
 using EvsaNex.App.Art;
 using EvsaNex.App.Mvvm;
 using EvsaNex.Core.Checks;
+using EvsaNex.Core.Community;
 using EvsaNex.Core.Community.Rankings;
 using EvsaNex.Core.Game;
 using EvsaNex.Core.Localization;
+using EvsaNex.Core.Manifest;
 using EvsaNex.Core.Mods;
 using EvsaNex.Core.Steam;
 using Microsoft.Win32;
@@ -37,13 +41,13 @@ public sealed partial class MainViewModel : ObservableObject
         private set => this.Set(ref _signInDiagnostic, value);
     }
 
-    public ICommand CopySignInLinkCommand => asg ??= new RelayCommand(
+    public ICommand CopySignInLinkCommand => field ??= new RelayCommand(
         () => StatusText = _signInLink is { } link && _services.Shell.CopyText(link.AbsoluteUri)
             ? "Lien de connexion copié : colle-le dans ton navigateur."
             : "Le presse-papiers est occupé. Réessaie.",
         () => _signInLink is not null);
 
-    public ICommand CopySignInDiagnosticCommand => ash ??= new RelayCommand(
+    public ICommand CopySignInDiagnosticCommand => field ??= new RelayCommand(
         () => StatusText = SignInDiagnostic is { } diagnostic && _services.Shell.CopyText(diagnostic)
             ? "Diagnostic copié : colle-le dans ton message à l'équipe pour qu'on t'aide."
             : "Le presse-papiers est occupé. Réessaie.",
@@ -57,8 +61,6 @@ public sealed partial class MainViewModel : ObservableObject
     private void OpenTarget(string target) => OpenLink(target);
 
     private bool IsGameRunningQuick() => _services.Processes.IsRunningQuick("amtrucks");
-
-    private bool IsGameRunning() => _services.Processes.IsRunning("amtrucks");
 
     /// <summary>Puts back the convoy settings the launcher changed in a profile.</summary>
     private async Task RestoreConvoyAsync(
@@ -255,6 +257,143 @@ public sealed partial class MainViewModel : ObservableObject
         await RunChecksAsync();
     }
 
+    /// <summary>
+    /// Installs one direct-download mod into the mod folder; a mod reserved to members asks the
+    /// access card for its grant first. The reason to show when it did not go in, or null once it
+    /// is installed and verified.
+    /// </summary>
+    private async Task<string?> InstallModAsync(
+        ModEntry mod, string modFolder, IProgress<ModInstallProgress> progress, CancellationToken cancellation)
+    {
+        var manifest = _manifest;
+        AuthenticationHeaderValue? grant = null;
+        if (manifest is not null && ModAccess.IsMembersOnly(mod, manifest.ApiUrl))
+        {
+            var (granted, refusal) = await Access.GrantForAsync(mod, cancellation);
+            if (granted is null)
+            {
+                return refusal;
+            }
+
+            grant = granted;
+        }
+
+        try
+        {
+            await _services.Mods.InstallAsync(mod, modFolder, progress, new ModInstallOptions
+            {
+                Grant = grant,
+                Grants = Access.GrantForFileAsync,
+                Deltas = manifest?.DeltasFor(mod) ?? [],
+                PatchFolder = _services.Paths.PatchesFolder,
+                Log = _services.Log.Info,
+            }, cancellation);
+            _services.Log.Info($"{mod.FileName} {mod.Version}: installed and verified.");
+            return null;
+        }
+        catch (OperationCanceledException)
+        {
+            return Messages.ModDownloadCancelled;
+        }
+        catch (GameRunningException)
+        {
+            return Messages.GameRunning;
+        }
+        catch (ModAccessDeniedException denied)
+        {
+            _services.Log.Error($"{mod.FileName}: download refused ({denied.Code})", denied);
+            return await Access.DownloadRefusedAsync(mod, denied.Code);
+        }
+        catch (ModVerificationException failed)
+        {
+            _services.Log.Error($"{mod.FileName}: not the announced file ({failed.Failure})", failed);
+            return Messages.ModHashFailed(mod);
+        }
+        catch (Exception exception) when (exception is HttpRequestException or IOException or UnauthorizedAccessException)
+        {
+            _services.Log.Error($"Installing {mod.FileName} failed", exception);
+            return exception.Message;
+        }
+    }
+
+    /// <summary>
+    /// Writes the driving choices made while the game was open into their profiles, just before
+    /// it starts. What the status line should add, or null when nothing was waiting.
+    /// </summary>
+    private string? ApplyPendingProfileChanges()
+    {
+        if (_settings.PendingProfileChanges.Count == 0)
+        {
+            return null;
+        }
+
+        var departure = _profileChanges.ApplyPending(_settings, _environment?.AtsDocumentsPath);
+        SaveJournalSettings(departure.Settings);
+        var notes = new List<string>();
+        foreach (var applied in departure.Applied)
+        {
+            if (applied.Preset is { } preset)
+            {
+                notes.Add(Messages.DrivingDepartureApplied(preset));
+            }
+
+            if (applied.Options().Count > 0)
+            {
+                notes.Add(Messages.DrivingOptionsDepartureApplied);
+            }
+        }
+
+        foreach (var failure in departure.Failures)
+        {
+            _services.Log.Error($"Pending change for {failure.Change.ProfileConfig} not applied: {failure.Reason}");
+        }
+
+        if (departure.Failures.Count > 0)
+        {
+            notes.Add(Messages.DepartureChangesFailed);
+        }
+
+        if (departure.Overridden.Count > 0)
+        {
+            notes.Add(Messages.DepartureChangesOverridden);
+        }
+
+        _services.Log.Info($"Pending profile changes at departure: {departure.Applied.Count} applied, "
+            + $"{departure.Failures.Count} failed, {departure.Overridden.Count} overridden.");
+        return notes.Count == 0 ? null : string.Join(" ", notes.Distinct());
+    }
+
+    /// <summary>Stops waiting for the game: the departure screen goes away at once.</summary>
+    private void EndDeparture() => _departure?.Cancel();
+
+    /// <summary>
+    /// Closes the panel on top, one per call. The questions wait for an answer and are not closed
+    /// here.
+    /// </summary>
+    private void CloseTopOverlay()
+    {
+        if (IsAboutOpen)
+        {
+            IsAboutOpen = false;
+        }
+        else if (IsSettingsOpen)
+        {
+            IsSettingsOpen = false;
+        }
+        else if (IsModSheetOpen)
+        {
+            IsModSheetOpen = false;
+        }
+        else if (IsChecksOpen)
+        {
+            IsChecksOpen = false;
+        }
+        else if (ModOrder.IsHelpOpen)
+        {
+            ModOrder.IsHelpOpen = false;
+        }
+    }
+
     private async Task PlayAsync()
     {
         var server = SelectedServer;
@@ -428,7 +567,7 @@ public sealed partial class MainViewModel : ObservableObject
         Raise(nameof(IsMotionAllowed));
         // The manifest location may have changed, so everything is reloaded; the saved message is
         // only shown when the new manifest loaded without error.
-        await ReloadAsync();
+        await LoadAsync();
         if (ManifestError is null)
         {
             StatusText = "Paramètres enregistrés.";
@@ -474,6 +613,27 @@ public sealed partial class MainViewModel : ObservableObject
         }
 
         return opened;
+    }
+
+    /// <summary>
+    /// The refresh timer's work: how the last game ended, then the servers. A failure is reported
+    /// on the status line rather than thrown from the timer.
+    /// </summary>
+    private async Task SafeRefreshAsync()
+    {
+        try
+        {
+            if (_environment?.AtsDocumentsPath is { } documents)
+            {
+                LookAtTroubleshoot(documents);
+            }
+
+            await RefreshServersAsync();
+        }
+        catch (Exception exception) when (exception is not OutOfMemoryException)
+        {
+            Report(exception);
+        }
     }
 
     private void AgeServers()

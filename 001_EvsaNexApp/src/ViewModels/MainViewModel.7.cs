@@ -5,26 +5,14 @@ using EvsaNex.App.Mvvm;
 using EvsaNex.App;
 using EvsaNex.Core;
 using EvsaNex.Core.Checks;
-using EvsaNex.Core.Dorlavan;
-using EvsaNex.Core.Games;
-using EvsaNex.Core.Installation;
 using EvsaNex.Core.Localization;
 using EvsaNex.Core.Manifest;
 using EvsaNex.Core.Mods;
-using EvsaNex.Core.Processes;
-using EvsaNex.Core.SII;
-using EvsaNex.Core.Startup;
 using EvsaNex.Core.Saves;
-using EvsaNex.Core.Logging;
-using EvsaNex.Core.Dorlavan.Radio;
-using EvsaNex.Core.Facts;
 using EvsaNex.Core.Settings;
 using EvsaNex.Core.Steam;
-using EvsaNex.Core.Updates;
 using EvsaNex.Core.Workshop;
 using SysPath = System.IO.Path;
-using EvsaNex.Core.Dlc;
-using EvsaNex.Core.ModsWorkshop;
 
 namespace EvsaNex.App.ViewModels;
 
@@ -56,7 +44,7 @@ public sealed partial class MainViewModel : ObservableObject
                 throw new ManifestException(["Aucun manifeste n'est configuré. Ouvre les Paramètres et indique l'adresse fournie par ta communauté."]);
             }
             // Fall back to the last copy we proved genuine when this one can't be had right now - and say which.
-            LoadedManifest loaded = await _services.ManifestLoader.LoadWithCacheAsync(manifestUrl);
+            LoadedManifest loaded = await _services.ManifestLoader.LoadWithCacheAsync(manifestUrl, CancellationToken.None);
             _manifest = loaded.Manifest;
             ShowDefaultOnMod();
             foreach (string ignored in _manifest.IgnoredDeltas)
@@ -65,9 +53,9 @@ public sealed partial class MainViewModel : ObservableObject
             }
             ManifestNotice = loaded.Origin switch
             {
-                ManifestOrigin.Cache => "Hors ligne : le lanceur affiche le dernier contenu connu de la communauté.",
-                ManifestOrigin.StaleCache => "Le contenu publié par la communauté a été refusé (signature ou format) : le lanceur garde le dernier contenu valide.",
-                ManifestOrigin.OlderThanCache => "Le contenu reçu est plus ancien que celui déjà connu : le lanceur garde le plus récent.",
+                ManifestOrigin.KeptOffline => "Hors ligne : le lanceur affiche le dernier contenu connu de la communauté.",
+                ManifestOrigin.KeptOverInvalid => "Le contenu publié par la communauté a été refusé (signature ou format) : le lanceur garde le dernier contenu valide.",
+                ManifestOrigin.KeptOverOlder => "Le contenu reçu est plus ancien que celui déjà connu : le lanceur garde le plus récent.",
                 // A builder runs on its own manifest, and they can edit one and relaunch without looking
                 // back - so say so at the top of the main window, which is the only place anyone looks.
                 _ when loaded.IsLocalFile && !_services.Options.IsAutomatedRun => Messages.ManifestLocalFile(manifestUrl, loaded.IsSigned),
@@ -170,22 +158,23 @@ public sealed partial class MainViewModel : ObservableObject
                 // The flag is set before the move, so a move that throws is not tried again on the
                 // next run.
                 _backupsMovedOut = true;
-                await Task.Run(() => _convoy.MoveAsideIfConvoySince(manifest, environment.AtsDocumentsPath));
+                await Task.Run(() => MoveBackupsOut(environment));
             }
 
             if (!_retiredRadioLooked)
             {
-                await Task.Run(() => _radio.LookForRetired(manifest, environment.AtsDocumentsPath));
+                await Task.Run(() => RemoveRetiredRadio(environment));
             }
 
             LookAtModOrder(environment.AtsDocumentsPath);
             ModOrderSettings modOrder = _settings.ModOrder;
             bool aligns = _settings.AlignConvoyAtDeparture;
+            var pending = _settings.PendingProfileChanges;
+            var declined = _settings.DeclinedMods;
             // Copied into locals first, so the worker thread reads the values taken here and not
             // whatever the settings hold later.
-            await Task.Run(() => _facts.Remember(modOrder, manifest, environment.AtsDocumentsPath, aligns));
-
-            IReadOnlyList<CheckItem> items = await Task.Run(() => _checks.RunAllAsync(manifest, environment, modOrder));
+            IReadOnlyList<CheckItem> items = await Task.Run(() => _services.Checks.RunAsync(
+                environment, manifest, CancellationToken.None, pending, modOrder, aligns, declined));
             ShowDetection(environment);
             OptionalModsPanel.RefreshAsync();
             ModOrder.Show(manifest, modOrder.Last);
@@ -217,6 +206,16 @@ public sealed partial class MainViewModel : ObservableObject
             IsChecking = false;
         }
     }
+    /// <summary>
+    /// A failed sign-in: the reason on screen, and the technical detail after the steps in the
+    /// diagnostic the player can copy for the team.
+    /// </summary>
+    private void Report(string message, string detail)
+    {
+        StatusText = SignInError = message;
+        SignInDiagnostic = SignInDiagnostic is null ? detail : SignInDiagnostic + "\r\n" + detail;
+    }
+
     async Task BeginSignInAsync()
     {
         // Does nothing while an attempt is running, or when the player is signed in and the
@@ -241,20 +240,25 @@ public sealed partial class MainViewModel : ObservableObject
 
         try
         {
-            // Read on the UI thread before the work moves to the thread pool, so the mobile hint
-            // uses the name shown when the attempt began.
-            string communityName = CommunityName;
+            // Read on the UI thread before the work moves to the thread pool, so the browser's
+            // result page uses the name shown when the attempt began.
+            string? communityName = CommunityName;
             SignInHandOff? handOff = await Community.BeginSignInAsync(attempt.Token);
-            ulong steamId = await Task.Run(async () =>
-            {
-                using var verifier = new SteamOpenIdVerifier(
-                    new Services.ThrottledHttpClient(new HttpClient { Timeout = TimeSpan.FromSeconds(30) }, TimeSpan.FromSeconds(1)),
-                    forwardUrl => Launch.TryOpen(forwardUrl),
-                    code => Launch.TryOpen(Messages.SignInMobileHint(communityName) + code),
-                    step => { steps.Add(step); ui?.Post(_ => SignInDiagnostic = string.Join("\r\n", steps), null); },
-                    steps.Add);
-                return await verifier.VerifyAsync(attempt.Token);
-            });
+            ulong steamId = await Task.Run(() => _services.SignIn.RunAsync(
+                loginUrl => _services.Shell.Open(loginUrl.AbsoluteUri),
+                success => Messages.SignInResultPage(success, communityName),
+                SignInTimeout,
+                attempt.Token,
+                progress => ui?.Post(_ => ShowSignInLink(progress), null),
+                step =>
+                {
+                    lock (steps)
+                    {
+                        steps.Add(step);
+                    }
+                    ui?.Post(_ => { lock (steps) { SignInDiagnostic = string.Join("\r\n", steps); } }, null);
+                },
+                handOff));
 
             // A persona is stored only when the community server took part in the sign-in; a
             // Steam-only sign-in clears any earlier one.

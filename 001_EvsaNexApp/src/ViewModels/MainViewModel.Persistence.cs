@@ -4,11 +4,8 @@ using EvsaNex.App.Views;
 using EvsaNex.Core.Community;
 using EvsaNex.Core.Community.Rankings;
 using EvsaNex.Core.Journal;
-using EvsaNex.Core.Launch;
 using EvsaNex.Core.Manifest;
 using EvsaNex.Core.Overlay;
-using EvsaNex.Core.Presence;
-using EvsaNex.Core.Security;
 using EvsaNex.Core.Settings;
 using EvsaNex.Core.Tutorial;
 using EvsaNex.Core.Workshop;
@@ -53,8 +50,6 @@ public sealed partial class MainViewModel
 
     // The driving-data question: same yes/no card shape as the two above. Shown
     // once, after the others.
-
-    private bool _isDrivingConsentOpen;
 
     /// <summary>Whether the driving-data question card is open.</summary>
     public bool IsDrivingConsentOpen
@@ -107,13 +102,13 @@ public sealed partial class MainViewModel
         // Splits on the first colon only, so "month:drives:x" gives the period "month" and the
         // list "drives:x", which then fails to parse and falls back to null.
         string[] parts = spec.Split(':', 2);
-        // Any unknown period, "legend" included, falls back to the all-time ranking; "legend" is
+        // Any unknown period, "legend" included, falls back to the week's ranking; "legend" is
         // passed on separately as its own flag.
         RankingPeriod period = parts[0].ToLowerInvariant() switch
         {
-            "month" => RankingPeriod.ThisMonth,
-            "past" => RankingPeriod.PreviousMonth,
-            _ => RankingPeriod.Ever,
+            "month" => RankingPeriod.Month,
+            "past" => RankingPeriod.Past,
+            _ => RankingPeriod.Week,
         };
         // A missing or unknown list name yields null rather than failing, leaving the list choice
         // to the rankings page.
@@ -188,7 +183,7 @@ public sealed partial class MainViewModel
         // opt-in is sent at all.
         if (_settings.PreferencesOf(steamId).DrivingWithdrawalPending)
         {
-            CommunityResponse withdrawal = await Community.SetDrivingConsentAsync(false);
+            CommunityResponse<MeView> withdrawal = await Community.SetDrivingConsentAsync(false);
             withdrawalDone = withdrawal.IsOk;
             if (withdrawalDone)
             {
@@ -231,8 +226,6 @@ public sealed partial class MainViewModel
         Journal.OnDrivingConsentChanged();
         Community.RaiseEventDrivingData();
     }
-
-    private bool _isFreshStartOpen;
 
     /// <summary>Whether the rankings recoverability question is on screen.</summary>
     public bool IsFreshStartOpen

@@ -1,3 +1,4 @@
+using EvsaNex.Core.Game;
 using EvsaNex.Core.Manifest;
 
 namespace EvsaNex.Core.Mods;
@@ -66,6 +67,41 @@ public static class StrayModFiles
     public static string AsideRootFor(string modFolder) =>
         Path.Combine(Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(Path.GetFullPath(modFolder)))!,
                      AsideFolderName);
+
+    /// Moves the named files, game closed, into a folder of their own under the set-aside root
+    /// (one per move, named by its time), so nothing is deleted and nothing is overwritten. A file
+    /// the manifest now names, or that is gone, stays where it is.
+    public static (string Holding, IReadOnlyList<string> Moved) MoveAside(
+        string modFolder, IReadOnlyList<string> fileNames, IProcessProbe processes,
+        DateTimeOffset now, CommunityManifest? manifest)
+    {
+        if (processes.IsRunning("amtrucks"))
+            throw new GameRunningException();
+
+        var stillStray = manifest is null ? null : Find(modFolder, manifest);
+        var holding = Path.Combine(AsideRootFor(modFolder),
+            now.ToString("yyyy-MM-dd HH-mm-ss", System.Globalization.CultureInfo.InvariantCulture));
+        var moved = new List<string>();
+        foreach (var name in fileNames)
+        {
+            var source = Path.Combine(modFolder, name);
+            if (!File.Exists(source) || (stillStray is not null &&
+                    !stillStray.Contains(name, StringComparer.OrdinalIgnoreCase)))
+                continue;
+            try
+            {
+                Directory.CreateDirectory(holding);
+                File.Move(source, Path.Combine(holding, name));
+                moved.Add(name);
+            }
+            catch (Exception ex) when (moved.Count > 0 && ex is IOException or UnauthorizedAccessException)
+            {
+                throw new StrayMoveIncompleteException(holding, moved, ex, CancellationToken.None);
+            }
+        }
+
+        return (holding, moved);
+    }
 }
 
 /// The move stopped part-way and is safe to simply retry.
