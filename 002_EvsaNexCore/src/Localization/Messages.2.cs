@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net;
 
 namespace EvsaNex.Core.Localization;
 
@@ -405,4 +406,37 @@ public static partial class Messages
 		// The count is shown against the maximum, as "4 / 10 drivers".
 		return string.Create(culture, $"{company.Name} [{company.Tag}]  ·  {company.Members} / {company.MaxMembers} ") + (en ? "drivers" : "camionneurs");
 	}
+
+	/// <summary>What requiring a new name does, in the staff's confirm column.</summary>
+	public static string StaffCompanyRenameEffect(string name, bool withTag, bool en) => (withTag, en) switch
+	{
+		(true, true) => $"{name} loses its name and its tag at once: it shows under a neutral name, the old name and tag can never be taken again and its manager picks new ones in his launcher.",
+		(false, true) => $"{name} loses its name at once: it shows under a neutral name, the old name can never be taken again and its manager picks a new one in his launcher.",
+		(true, false) => $"{name} perd tout de suite son nom et son sigle : elle paraît sous un nom neutre, l'ancien nom et l'ancien sigle sont bloqués pour toujours et son patron en choisit de nouveaux dans son lanceur.",
+		(false, false) => $"{name} perd tout de suite son nom : elle paraît sous un nom neutre, l'ancien nom est bloqué pour toujours et son patron en choisit un nouveau dans son lanceur.",
+	};
+
+	public static string StaffCompanyRenameReasonLabel(bool en) => en
+		? "Reason, for the staff's journal (required)"
+		: "Raison, pour le journal du staff (obligatoire)";
+
+	public static string StaffCompanyRenameQuestion(string name, bool withTag, bool en)
+	{
+		var label = withTag ? StaffCompanyRenameWithTag(en) : StaffCompanyRename(en);
+		return en ? $"Confirm « {label} » for {name}?" : $"Confirmer « {label} » pour {name}?";
+	}
+
+	public static string StaffCompanyRenameDone(string name, bool en) => en
+		? $"{name} must change its name: its manager picks a new one in his launcher."
+		: $"{name} doit changer de nom : son patron en choisit un nouveau dans son lanceur.";
+
+	/// <summary>A refused rename requirement; codes this section does not know read as the staff's
+	/// usual refusal.</summary>
+	public static string StaffCompanyRenameRefusal(string? code, HttpStatusCode? status, bool en) => code switch
+	{
+		"company_not_found" => en ? "This company no longer exists." : "Cette compagnie n'existe plus.",
+		_ => en
+			? "The server refused (" + (code ?? (status is { } s ? ((int)s).ToString(CultureInfo.InvariantCulture) : "no reason")) + ")."
+			: StaffRefusal(code, status),
+	};
 }

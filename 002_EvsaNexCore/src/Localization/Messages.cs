@@ -1318,6 +1318,8 @@ public static partial class Messages
     public const string CommunityUnreachable = "Le serveur de la communauté ne répond pas pour l'instant. Ton Logbook continue sur ce PC.";
     public const string CommunityNeedsSignIn = "Reconnecte-toi avec Steam pour retrouver la communauté (classement, compagnie).";
     public const string CommunityBusy = "Le serveur de la communauté est occupé : réessaie dans une minute.";
+    /// <summary>The community page's message before any action has run: nothing to report.</summary>
+    public const string Idle = "";
     public const string CommunitySignInFallback =
         "Le serveur de la communauté ne répond pas : tu es connecté sur ce PC " +
         "seulement. Reconnecte-toi plus tard pour la communauté.";
