@@ -266,7 +266,7 @@ public sealed class AccessViewModel : ObservableObject
         {
             Apply(answer.Value, offline: false);
         }
-        else if (answer.Outcome == CommunityOutcome.SignInRequired)
+        else if (answer.Outcome == CommunityOutcome.SignedOut)
         {
             Apply(null, offline: false);
         }
@@ -332,12 +332,12 @@ public sealed class AccessViewModel : ObservableObject
 
         // A sign-in or forbidden answer means the known state may be stale. The state is reread so
         // the checklist shows what is now missing before the refusal is returned.
-        if (answer.Outcome is CommunityOutcome.SignInRequired or CommunityOutcome.Forbidden)
+        if (answer.Outcome is CommunityOutcome.SignedOut or CommunityOutcome.Refused)
         {
             await RefreshAsync();
         }
 
-        string refusal = answer.Outcome == CommunityOutcome.SignInRequired
+        string refusal = answer.Outcome == CommunityOutcome.SignedOut
             ? "Connecte-toi avec Steam pour recevoir les mises à jour d'Overdrive."
             : Messages.AccessRefusal(answer.ErrorCode, TermsVersion);
 

@@ -15,7 +15,7 @@ namespace EvsaNex.App.ViewModels;
 public sealed partial class CommunityViewModel : ObservableObject
 {
     /// <summary>Opens a driver's public card; waits for the session if none is open yet.</summary>
-    private async Task OpenDriverAsync(string publicId)
+    public async Task OpenDriverAsync(string publicId)
     {
         var client = _client;
         if (client is null)

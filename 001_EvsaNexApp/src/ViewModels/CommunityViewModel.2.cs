@@ -10,7 +10,6 @@ using EvsaNex.App.Mvvm;
 using EvsaNex.Core.Api;
 using EvsaNex.Core.Community;
 using EvsaNex.Core.Community.Cards;
-using EvsaNex.Core.Community.Driving;
 using EvsaNex.Core.Community.Rankings;
 using EvsaNex.Core.IO;
 using EvsaNex.Core.Journal;
@@ -148,11 +147,11 @@ public sealed partial class CommunityViewModel : ObservableObject
                 index + 1,
                 member.DisplayName,
                 SeatRole(member),
-                Empty: false,
-                IsMe: member.PublicId == you,
+                IsFree: false,
+                IsYou: member.PublicId == you,
                 PublicId: member.PublicId)).ToList();
         while (seats.Count < CompanyMax)
-            seats.Add(new SeatRow(seats.Count + 1, "un camionneur de ton choix", "PLACE LIBRE", Empty: true, IsMe: false));
+            seats.Add(new SeatRow(seats.Count + 1, "un camionneur de ton choix", "PLACE LIBRE", IsFree: true, IsYou: false));
 
         Replace(Seats, seats);
         Raise(nameof(CompanyTitle));
@@ -201,9 +200,23 @@ public sealed partial class CommunityViewModel : ObservableObject
         // bars of 1.0 and 0.25.
         var top = Math.Max(1L, lines.Select(line => line.Revenue).DefaultIfEmpty(0).Max());
         Replace(CompanyWeekRows, lines.Select((line, index) => new CompanyWeekRow(
-            line.CallSign, line.IsYou, line.Name,
-            Messages.FormatMoney(line.Revenue), Messages.FormatKm(line.DistanceKm), line.Deliveries.ToString(),
-            percents[index], (double)line.Revenue / top, line.PermitWarning, line.PermitText, line.PermitDetail)));
+            Name: line.Name,
+            Role: SeatRole(line.Member),
+            Value: line.HasCounts ? Messages.FormatMoney(line.Revenue) : "—",
+            Detail: line.HasCounts ? $"{Messages.DriverDeliveries(line.Deliveries)}  ·  {Messages.FormatKm(line.DistanceKm)}" : "—",
+            Fraction: (double)line.Revenue / top,
+            Percent: total > 0 ? Messages.FormatShareOf(percents[index]) : string.Empty,
+            IsYou: line.IsYou,
+            IsShared: line.HasCounts,
+            // Lines with figures come first, best revenue first, so their index is their place.
+            Place: line.HasCounts ? index + 1 : 0,
+            Deliveries: line.HasCounts ? line.Deliveries.ToString(System.Globalization.CultureInfo.InvariantCulture) : "—",
+            Distance: line.HasCounts ? Messages.FormatKm(line.DistanceKm) : "—",
+            HasPermit: line.Permit is not null,
+            PermitText: line.Permit is { } permit ? Messages.DispatchPermit(permit) : string.Empty,
+            PermitPoints: line.Permit?.Points ?? 0,
+            PermitMax: line.Permit?.Max ?? 0,
+            IsPermitSuspended: line.Permit?.IsSuspended ?? false)));
 
         var shown = lines.Where(line => line.HasCounts).ToList();
         // A "—" appears only when no line has counts. Revenue uses the total of every line, while
@@ -266,6 +279,9 @@ public sealed partial class CommunityViewModel : ObservableObject
 
     public bool HasApi => _client is not null;
 
+    /// <summary>La communauté est connectée : le client tient une session ouverte.</summary>
+    public bool IsConnected => _client?.IsSignedIn == true;
+
     /// <summary>Steam est confirmé, mais la communauté n'est pas connectée.</summary>
     public bool NeedsSignIn => HasApi && _steamId is not null && !IsConnected;
 
@@ -315,8 +331,8 @@ public sealed partial class CommunityViewModel : ObservableObject
                 Raise(nameof(ApiReachable));
                 StatusUpdated?.Invoke();
                 RefreshMeIfStaleAsync();
-                RefreshConvoysAsync(alsoReportRooms: false);
-                RefreshEventAsync(alsoReportDay: false);
+                RefreshConvoysAsync(force: false);
+                RefreshEventAsync(force: false);
             });
             _services.Log.Info($"Community API: {url}");
         }
@@ -329,9 +345,9 @@ public sealed partial class CommunityViewModel : ObservableObject
         RestoreSession();
         RaiseAll();
         RefreshMeAsync();
-        RefreshBoardAsync(showInStatus: true);
-        RefreshConvoysAsync(alsoReportRooms: true);
-        RefreshEventAsync(alsoReportDay: true);
+        RefreshBoardAsync(force: true);
+        RefreshConvoysAsync(force: true);
+        RefreshEventAsync(force: true);
         OpenPendingDriver();
         ClientAttached?.Invoke();
     }
@@ -357,7 +373,7 @@ public sealed partial class CommunityViewModel : ObservableObject
         }
         RaiseAll();
         RefreshMeAsync();
-        RefreshEventAsync(alsoReportDay: true);
+        RefreshEventAsync(force: true);
     }
 
     private void RestoreSession()

@@ -26,7 +26,7 @@ public sealed partial class CommunityViewModel : ObservableObject
         // even if another client is set during the await. The other senders below do the same.
         var client = _client;
         if (client is null || !IsConnected)
-            return new CommunityResponse<MeView>(CommunityOutcome.SessionRejected, null);
+            return new CommunityResponse<MeView>(CommunityOutcome.SignedOut, null);
         var response = await client.SetDrivingConsentAsync(accepted, DrivingConsent.Wording, CancellationToken.None);
         // Me is replaced only on success. On any refusal the identity already shown stays as it
         // was.
@@ -40,7 +40,7 @@ public sealed partial class CommunityViewModel : ObservableObject
         var client = _client;
         return client is not null && IsConnected
             ? await client.ReportDrivingAsync(report, CancellationToken.None)
-            : new CommunityResponse<DrivingReportResult>(CommunityOutcome.SessionRejected, null);
+            : new CommunityResponse<DrivingReportResult>(CommunityOutcome.SignedOut, null);
     }
     /// <summary>Envoie les temps de service quotidiens.</summary>
     public async Task<CommunityResponse<DutyDaysResult>> ReportDutyDaysAsync(DutyDaysReport report)
@@ -48,7 +48,7 @@ public sealed partial class CommunityViewModel : ObservableObject
         var client = _client;
         return client is not null && IsConnected
             ? await client.ReportDutyDaysAsync(report, CancellationToken.None)
-            : new CommunityResponse<DutyDaysResult>(CommunityOutcome.SessionRejected, null);
+            : new CommunityResponse<DutyDaysResult>(CommunityOutcome.SignedOut, null);
     }
     /// <summary>
     /// Rafraîchit l'identité et la compagnie sans attendre le prochain polling du Logbook.
@@ -70,7 +70,7 @@ public sealed partial class CommunityViewModel : ObservableObject
             await RefreshCompanyListAsync();
             await RefreshRankingAsync();
         }
-        else if (response.Outcome == CommunityOutcome.SessionRejected)
+        else if (response.Outcome == CommunityOutcome.SignedOut)
         {
             Me = null;
             Ranking = null;
@@ -84,7 +84,7 @@ public sealed partial class CommunityViewModel : ObservableObject
     {
         var client = _client;
         if (client is null || !IsConnected)
-            return CommunityOutcome.SessionRejected;
+            return CommunityOutcome.SignedOut;
         var response = await client.SetSharingAsync(sharing, consentVersion, CancellationToken.None);
         if (response.IsOk)
             Me = response.Value;
@@ -99,7 +99,7 @@ public sealed partial class CommunityViewModel : ObservableObject
         var client = _client;
         return client is not null && IsConnected
             ? await client.ReportJournalAsync(report, CancellationToken.None)
-            : new CommunityResponse<ReportResult>(CommunityOutcome.SessionRejected, null);
+            : new CommunityResponse<ReportResult>(CommunityOutcome.SignedOut, null);
     }
     /// <summary>Les corrections du Logbook renvoyées par le serveur.</summary>
     public async Task<CommunityResponse<LogbookCorrections>> GetCorrectionsAsync()
@@ -107,7 +107,7 @@ public sealed partial class CommunityViewModel : ObservableObject
         var client = _client;
         return client is not null && IsConnected
             ? await client.GetCorrectionsAsync(CancellationToken.None)
-            : new CommunityResponse<LogbookCorrections>(CommunityOutcome.SessionRejected, null);
+            : new CommunityResponse<LogbookCorrections>(CommunityOutcome.SignedOut, null);
     }
     /// <summary>Envoie ta position au serveur de la communauté.</summary>
     public async Task SendPositionAsync(PositionReport position)
@@ -167,7 +167,7 @@ public sealed partial class CommunityViewModel : ObservableObject
         var earlyFilter = FilterToRead();
         // The filter currently on screen is requested at the same time as the main board. Its task
         // is reused below instead of being sent twice.
-        var earlyRead = earlyFilter is null ? null : ReadFilterAsync(client, earlyFilter, force: true);
+        var earlyRead = earlyFilter is null ? null : ReadFilterAsync(client, earlyFilter, fresh: true);
         var first = await boardTask;
         // The offline flag follows only the main board read, not the filtered reads.
         LastBoardFailed = !first.IsOk;
@@ -180,7 +180,7 @@ public sealed partial class CommunityViewModel : ObservableObject
         // Le filtre déjà demandé est repris tel quel ; les autres sont lus maintenant.
         await RefreshFilteredBoardAsync(ranking
             => earlyRead is not null && ranking == earlyFilter ? earlyRead
-                : ReadFilterAsync(client, ranking, force: true));
+                : ReadFilterAsync(client, ranking, fresh: true));
         await info;
     }
     /// <summary>Vrai si la dernière lecture du classement a échoué : l'onglet montre alors son état « hors-ligne ».</summary>
@@ -209,6 +209,15 @@ public sealed partial class CommunityViewModel : ObservableObject
     public ObservableCollection<BoardRow> CompanyBestHabits { get; } = [];
     public ObservableCollection<BoardRow> CompanyTopEarners { get; } = [];
     public bool HasCompanyBoard => CompanyBestHabits.Count > 0;
+
+    /// <summary>
+    /// One board row per company, in the board's order; the row carries the company's id, and so
+    /// opens its card, only while the cards are open.
+    /// </summary>
+    private static IEnumerable<BoardRow> CompanyRows(IReadOnlyList<CompanyBoardEntry>? entries, long? mine, bool open,
+        Func<CompanyBoardEntry, string> value, Func<CompanyBoardEntry, string> detail) =>
+        (entries ?? []).Select((entry, index) => new BoardRow(index + 1, $"{entry.Name}  [{entry.Tag}]",
+            value(entry), detail(entry), entry.CompanyId == mine, CompanyId: open ? entry.CompanyId : null));
 
     /// <summary>Les deux palmarès de compagnies.</summary>
     private void FillCompanyBoards()
@@ -402,10 +411,10 @@ public sealed partial class CommunityViewModel : ObservableObject
     }
     private string Explain(CommunityOutcome outcome, string? code, System.Net.HttpStatusCode? status = null) => outcome switch
     {
-        CommunityOutcome.Unreachable or CommunityOutcome.ServiceUnavailable
+        CommunityOutcome.Offline or CommunityOutcome.ServerError
             => "Le serveur de la communauté ne répond pas pour l'instant. Ton Logbook continue sur ce PC.",
-        CommunityOutcome.SessionRejected => "Reconnecte-toi avec Steam pour retrouver la communauté (classement, compagnie).",
-        CommunityOutcome.Throttled => "Le serveur de la communauté est occupé : réessaie dans une minute.",
+        CommunityOutcome.SignedOut => "Reconnecte-toi avec Steam pour retrouver la communauté (classement, compagnie).",
+        CommunityOutcome.TooFast => "Le serveur de la communauté est occupé : réessaie dans une minute.",
         _ => Messages.CommunityRefusal(code, status, UiEnglish)
     };
     /// <summary>
@@ -437,7 +446,7 @@ public sealed partial class CommunityViewModel : ObservableObject
         var response = await client.GetServerPasswordAsync(serverId, CancellationToken.None);
         // An unreachable server is expected and not logged. Other refusals are logged with their
         // code. Any failure returns null.
-        if (!response.IsOk && response.Outcome != CommunityOutcome.Unreachable)
+        if (!response.IsOk && response.Outcome != CommunityOutcome.Offline)
             _services.Log.Info($"Server password for {serverId} not given: {response.Outcome} {response.ErrorCode}");
         return response.Value?.Password;
     }

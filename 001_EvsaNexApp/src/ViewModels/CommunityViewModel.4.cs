@@ -829,7 +829,7 @@ public sealed partial class CommunityViewModel : ObservableObject
 		// The first successor from CompanyMoves is preselected; with none the choice stays null
 		// and the confirm label turns to dissolving.
 		StepDownCommand = new RelayCommand(
-			() => ChooseSuccessor(CompanyMoves.Successors(Me).FirstOrDefault(), andStepDown: true),
+			() => ChooseSuccessor(CompanyMoves.Successors(Me).FirstOrDefault(), open: true),
 			() => !IsBusy && IsCreator);
 		ConfirmStepDownCommand = new RelayCommand(
 			() => RunAsync(StepDownAsync),

@@ -216,12 +216,12 @@ public sealed partial class CommunityViewModel : ObservableObject
 
     private async Task RequestToJoinAsync(long companyId)
     {
-        var change = await ActAsync(client => client.RequestToJoinAsync(companyId));
+        // On success ActAsync takes the new identity, with its requests, and reads the company
+        // list again.
+        await SendJoinRequestAsync(companyId);
         // Rebuilt whatever the outcome, so the card reflects a failed request as well as a sent
         // one.
         FillCompanyFocus();
-        // The request list is refetched only on success.
-        if (change?.IsOk == true) { RefreshRequestListAsync(); }
     }
 
     private RelayCommand RoleCommandFor(CompanyMemberView member)
@@ -304,7 +304,7 @@ public sealed partial class CommunityViewModel : ObservableObject
     public string? RankingVerificationText
         => HasRanking ? Messages.RankingVerification(_ranking!, UiEnglish) : null;
 
-    public bool HasRankingReasons => RankingNotices.Of(_ranking) != null;
+    public bool HasRankingReasons => RankingNotices.Of(_ranking, lastRunUnseen: false) != null;
 
     // Null when the reasons text stands in their place.
     public string? RankingFinesText
@@ -390,7 +390,7 @@ public sealed partial class CommunityViewModel : ObservableObject
         // Other failures keep the last ranking on screen; only NotFound or signed-out clears it.
         if (response.IsOk) { Ranking = response.Value; }
         else if (response.Status == HttpStatusCode.NotFound
-                 || response.Outcome == CommunityOutcome.NotSignedIn)
+                 || response.Outcome == CommunityOutcome.SignedOut)
         { Ranking = null; }
     }
 
@@ -399,7 +399,7 @@ public sealed partial class CommunityViewModel : ObservableObject
         var client = _client;
         if (client == null || !IsConnected)
         {
-            return new CommunityResponse<RankingView>(CommunityOutcome.NotSignedIn, null, null, null);
+            return new CommunityResponse<RankingView>(CommunityOutcome.SignedOut, null, null, null);
         }
 
         var response = await client.SetFreshStartAsync(freshStart);

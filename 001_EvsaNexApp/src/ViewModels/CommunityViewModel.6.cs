@@ -165,7 +165,7 @@ public sealed partial class CommunityViewModel : ObservableObject
         Select(own);
         // Not awaited: the strips are already set, and the fresh read bypasses any kept copy of
         // this filter.
-        RefreshBoardAsync(fresh: true);
+        RefreshBoardAsync(force: true);
     }
 
     /// <summary>Sits both strips on one criterion, by value rather than by instance.</summary>
@@ -235,7 +235,7 @@ public sealed partial class CommunityViewModel : ObservableObject
     public Task<CommunityResponse<PeriodBoard>> GetMonthBoardAsync(BoardFilter filter)
     {
         return _client is null
-            ? Task.FromResult(new CommunityResponse<PeriodBoard>(CommunityOutcome.SignInRequired, null))
+            ? Task.FromResult(new CommunityResponse<PeriodBoard>(CommunityOutcome.SignedOut, null))
             : _client.GetMonthBoardAsync(filter);
     }
 
@@ -243,7 +243,7 @@ public sealed partial class CommunityViewModel : ObservableObject
     public Task<CommunityResponse<CommunityLeaderboard>> GetWeekBoardAsync(BoardFilter filter)
     {
         return _client is null
-            ? Task.FromResult(new CommunityResponse<CommunityLeaderboard>(CommunityOutcome.SignInRequired, null))
+            ? Task.FromResult(new CommunityResponse<CommunityLeaderboard>(CommunityOutcome.SignedOut, null))
             : _client.GetLeaderboardAsync(filter);
     }
 
@@ -251,7 +251,7 @@ public sealed partial class CommunityViewModel : ObservableObject
     public Task<CommunityResponse<CommunityStatus>> GetApiStatusAsync()
     {
         return _client is null
-            ? Task.FromResult(new CommunityResponse<CommunityStatus>(CommunityOutcome.SignInRequired, null))
+            ? Task.FromResult(new CommunityResponse<CommunityStatus>(CommunityOutcome.SignedOut, null))
             : _client.GetStatusAsync();
     }
 
@@ -259,17 +259,17 @@ public sealed partial class CommunityViewModel : ObservableObject
     public Task<CommunityResponse<WeekHighlights>> GetWeekHighlightsAsync()
     {
         return _client is null
-            ? Task.FromResult(new CommunityResponse<WeekHighlights>(CommunityOutcome.SignInRequired, null))
+            ? Task.FromResult(new CommunityResponse<WeekHighlights>(CommunityOutcome.SignedOut, null))
             : _client.GetHighlightsAsync();
     }
 
     /// <summary>
-    /// One driver's shareable card. <see cref="CommunityOutcome.SignInRequired"/> without a client.
+    /// One driver's shareable card. <see cref="CommunityOutcome.SignedOut"/> without a client.
     /// </summary>
     public Task<CommunityResponse<DriverCard>> GetCardAsync(string publicId)
     {
         return _client is null
-            ? Task.FromResult(new CommunityResponse<DriverCard>(CommunityOutcome.SignInRequired, null))
+            ? Task.FromResult(new CommunityResponse<DriverCard>(CommunityOutcome.SignedOut, null))
             : _client.GetDriverAsync(publicId);
     }
 
@@ -285,7 +285,7 @@ public sealed partial class CommunityViewModel : ObservableObject
     /// <summary>What every account-bound read answers as long as no client was built yet.</summary>
     private CommunityResponse<T> SignedOut<T>() where T : class
     {
-        return new CommunityResponse<T>(CommunityOutcome.SignInRequired, null);
+        return new CommunityResponse<T>(CommunityOutcome.SignedOut, null);
     }
 
     /// <summary>The reward rules the service publishes.</summary>

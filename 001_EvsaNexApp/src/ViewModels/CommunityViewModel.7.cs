@@ -99,14 +99,14 @@ public sealed partial class CommunityViewModel : ObservableObject
     public event Action? ConvoysUpdated;
     public event Action<string>? DriverCardRequested;
 
-    public ICommand OpenStaffCommand => zk ??= new RelayCommand(() => OpenStaffAsync(), () => IsStaff);
-    public ICommand CloseStaffCommand => zl ??= new RelayCommand(() => { StaffDraft = null; ConvoyEditor = null; IsStaffOpen = false; });
-    public ICommand RefreshStaffCommand => zm ??= new RelayCommand(() => LoadStaffSectionAsync(), () => IsStaff && !IsStaffLoading);
-    public ICommand ShowConvoysCommand => zn ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Convoys), () => CanStaffConvoys);
-    public ICommand ShowOffencesCommand => zo ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Offences), () => CanStaffOffences);
-    public ICommand ShowStreamersCommand => zp ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Streamers), () => CanStaffStreamers);
-    public ICommand ShowJournalCommand => zq ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Journal), () => CanStaffJournal);
-    public ICommand NewConvoyCommand => zr ??= new RelayCommand(() => OpenConvoyEditorAsync(null), () => CanStaffConvoys && ConvoyEditor is null);
+    public ICommand OpenStaffCommand => _staffCommand1 ??= new RelayCommand(() => OpenStaffAsync(), () => IsStaff);
+    public ICommand CloseStaffCommand => _staffCommand2 ??= new RelayCommand(() => { StaffDraft = null; ConvoyEditor = null; IsStaffOpen = false; });
+    public ICommand RefreshStaffCommand => _staffCommand3 ??= new RelayCommand(() => LoadStaffSectionAsync(), () => IsStaff && !IsStaffLoading);
+    public ICommand ShowConvoysCommand => _convoyCommand1 ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Convoys), () => CanStaffConvoys);
+    public ICommand ShowOffencesCommand => _convoyCommand2 ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Offences), () => CanStaffOffences);
+    public ICommand ShowStreamersCommand => _convoyCommand3 ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Streamers), () => CanStaffStreamers);
+    public ICommand ShowJournalCommand => _convoyCommand4 ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Journal), () => CanStaffJournal);
+    public ICommand NewConvoyCommand => _convoyCommand5 ??= new RelayCommand(() => OpenConvoyEditorAsync(null), () => CanStaffConvoys && ConvoyEditor is null);
 
     public async Task OpenStaffAsync()
     {
@@ -176,7 +176,7 @@ public sealed partial class CommunityViewModel : ObservableObject
                     () => BeginDecision(streamer, option.Decision),
                     () => option.Enabled && IsStaff && StaffDraft is null),
                 option.Decision == StreamerDecision.Approve
-                    || option.Decision == StreamerDecision.Impersonate))
+                    || option.Decision == StreamerDecision.ApproveInGame))
             .ToList();
         // The card shows the reason of the first disabled action only; null when every action is
         // enabled.
@@ -249,11 +249,11 @@ public sealed partial class CommunityViewModel : ObservableObject
         // refusal uses the section's own wording, or the streamer refusal text when none is given.
         return outcome switch
         {
-            CommunityOutcome.TemporarilyUnavailable or CommunityOutcome.Offline =>
+            CommunityOutcome.ServerError or CommunityOutcome.Offline =>
                 "Le serveur de la communauté ne répond pas pour l'instant. Ton Logbook continue sur ce PC.",
-            CommunityOutcome.Unauthorized =>
+            CommunityOutcome.SignedOut =>
                 "Reconnecte-toi avec Steam pour retrouver la communauté (classement, compagnie).",
-            CommunityOutcome.RateLimited =>
+            CommunityOutcome.TooFast =>
                 "Le serveur de la communauté est occupé : réessaie dans une minute.",
             _ => (refusal ?? Messages.StaffRefusal)(code, status),
         };
@@ -429,7 +429,7 @@ public sealed partial class CommunityViewModel : ObservableObject
             if (convoy.Status == "planned")
             {
                 actions.Add(new StaffActionRow("Confirmer ce dorlavan",
-                    new RelayCommand(() => OpenConvoyEditorAsync(convoy), CanEditConvoy), IsPrimary: true));
+                    new RelayCommand(() => OpenConvoyEditorAsync(convoy), CanEditConvoy), IsLoud: true));
                 actions.Add(new StaffActionRow("Annuler le dorlavan",
                     new RelayCommand(() => BeginConvoyCancel(convoy), CanEditConvoy)));
             }

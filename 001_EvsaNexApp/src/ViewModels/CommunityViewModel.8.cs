@@ -70,17 +70,17 @@ public sealed partial class CommunityViewModel : ObservableObject
 
     public ICommand OffencesYesterdayCommand
     {
-        get => zs ??= new RelayCommand(async () => await LoadOffenceDayAsync("yesterday"), () => CanStaffOffences && !IsStaffLoading, null);
+        get => _convoyCommand6 ??= new RelayCommand(async () => await LoadOffenceDayAsync("yesterday"), () => CanStaffOffences && !IsStaffLoading, null);
     }
 
     public ICommand OffencesTodayCommand
     {
-        get => zt ??= new RelayCommand(async () => await LoadOffenceDayAsync("today"), () => CanStaffOffences && !IsStaffLoading, null);
+        get => _convoyCommand7 ??= new RelayCommand(async () => await LoadOffenceDayAsync("today"), () => CanStaffOffences && !IsStaffLoading, null);
     }
 
     public ICommand OffencesEarlierCommand
     {
-        get => zu ??= new RelayCommand(
+        get => _convoyCommand8 ??= new RelayCommand(
             async () => await LoadOffenceDayAsync(ConvoyRules.ParseDay(_offenceDay?.Day)?.AddDays(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? "yesterday"),
             () => CanStaffOffences && !IsStaffLoading && _offenceDay is not null,
             null);
@@ -88,7 +88,7 @@ public sealed partial class CommunityViewModel : ObservableObject
 
     public ICommand OpenStaffDriverCommand
     {
-        get => zv ??= new RelayCommand<string>(publicId =>
+        get => _convoyCommand9 ??= new RelayCommand<string>(publicId =>
         {
             // Null or empty ids, such as journal entries without a target, do nothing.
             if (publicId is { Length: > 0 })
@@ -230,7 +230,7 @@ public sealed partial class CommunityViewModel : ObservableObject
     /// </summary>
     public bool HasNoStaffCompanies => IsCompaniesSection && !IsStaffLoading && StaffCompanies.Count == 0;
 
-    public ICommand ShowCompaniesCommand => zw ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Companies), () => CanStaffCompanies, null);
+    public ICommand ShowCompaniesCommand => _staffCompaniesCommand ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Companies), () => CanStaffCompanies, null);
 
     private async Task LoadStaffCompaniesAsync()
     {
@@ -416,6 +416,30 @@ public sealed partial class CommunityViewModel : ObservableObject
         Raise(nameof(HasStaffConvoys));
         Raise(nameof(IsStaffEmpty));
     }
+
+    /// <summary>
+    /// A sample convoy, <paramref name="days"/> days from today at 20:00 UTC; a convoy without an
+    /// id stands for a weekly slot still to confirm.
+    /// </summary>
+    private static ConvoyView SampleConvoy(DateTimeOffset now, long? id, string kind, string status, int days,
+        string? theme, string? route, string? host, string? mentor, int? maxPlayers, string? notes)
+    {
+        var start = new DateTimeOffset(now.UtcDateTime.Date.AddDays(days).AddHours(20), TimeSpan.Zero);
+        var duration = ConvoyRules.DefaultDuration(kind);
+        return new ConvoyView(id, kind, status, start, start.AddMinutes(duration), "UTC",
+            start.ToString(ConvoyRules.LocalFormat, CultureInfo.InvariantCulture), duration,
+            id is null ? ConvoyRules.WeekdayName(start.DayOfWeek) + "-" + kind : null,
+            start.ToString(ConvoyRules.DayFormat, CultureInfo.InvariantCulture),
+            theme, status == ConvoyStatus.Planned ? null : SampleCity, route, host ?? string.Empty, mentor,
+            maxPlayers, notes);
+    }
+
+    /// <summary>The staff's view of a sample convoy; a cancelled one says why, and who did it.</summary>
+    private static StaffConvoyView WithCancelReason(ConvoyView convoy, string? reason) =>
+        new(convoy, reason, SampleViewer.PublicId, convoy.StartsAt.AddDays(-14),
+            reason is null ? null : SampleViewer.PublicId, reason is null ? null : convoy.StartsAt.AddDays(-2));
+
+    private StaffConvoyRow SampleConvoyRow(StaffConvoyView view) => RowOf(view, view.Convoy.EndsAt <= DateTimeOffset.UtcNow);
 
     private void FillOffencesSample()
     {

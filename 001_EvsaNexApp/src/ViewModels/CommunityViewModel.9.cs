@@ -112,16 +112,9 @@ public sealed partial class CommunityViewModel : ObservableObject
         RunAsync(CreateCompanyAsync);
     }
 
-    private bool CanCreateCompany()
-    {
-        return !IsBusy
-        && IsConnected
-        && !HasCompany;
-    }
-
     private void InviteMember()
     {
-        RunAsync(() => InviteAsync(InviteName));
+        RunAsync(() => InviteAsync(InviteName, null));
     }
 
     private bool CanInviteMember()

@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Net.Http;
 using System.Windows.Threading;
 using EvsaNex.App.Mvvm;
+using EvsaNex.Core;
 using EvsaNex.Core.Community;
 using EvsaNex.Core.Community.Cards;
 using EvsaNex.Core.Community.Rankings;
@@ -172,7 +173,7 @@ public sealed partial class CommunityViewModel : ObservableObject
                 // The driver card and its staff state are closed before the company card opens, so
                 // only one card is shown at a time.
                 IsDriverOpen = false;
-                ResetDriverStaff();
+                ResetDriverStaff(null, null);
                 _ = OpenCompanyCardAsync(company.Id);
             }
         });
@@ -277,14 +278,12 @@ public sealed partial class CommunityViewModel : ObservableObject
     private MeView? _me;
     private CommunityLeaderboard? _board;
     private DateTimeOffset _boardAt;
-    private string? _message;
     private string? _newCompanyName;
     private string? _newCompanyTag;
     private string? _inviteName;
-    private bool _isBusy;
     private bool _isConfirmingDisband;
 
-    private bool _isDriverOpen, _isEraseOpen, _isRestoring;
+    private bool _isEraseOpen, _isRestoring;
 
     private bool _signInOutage;
 
@@ -302,24 +301,11 @@ public sealed partial class CommunityViewModel : ObservableObject
     internal const string RouteIcon = "M6,3 A2.4,2.4 0 1 1 5.99,3 Z M18,14.5 A2.4,2.4 0 1 1 17.99,14.5 Z M6,8 C6,13 18,8.5 18,14.5";
     internal const string DestinationIcon = "M12,21.5 C12,21.5 5,14.5 5,9.5 A7,7 0 0 1 19,9.5 C19,14.5 12,21.5 12,21.5 Z M12,7 A2.5,2.5 0 1 1 11.99,7 Z";
 
-    private DriverCardView? _driverView;
-    private string? _driverNotice;
     private int _driverAsk;
     private string? _pendingDriver;
-    private FicheView? _fiche;
-    private string? _ficheNotice;
     private const double TrendBarMinHeight = 3d;
     private const double TrendBarMaxHeight = 54d;
-    private string? _driverPublicId;
-    private string? _driverName;
-    private StaffReasonDraft? _driverStaffDraft;
-    private string? _newNoteText;
     private int _recordAsk;
-    private string? _driverStaffMessage;
-    private System.Windows.Input.ICommand? _driverStaffCommand1;
-    private System.Windows.Input.ICommand? _driverStaffCommand2;
-    private System.Windows.Input.ICommand? _driverStaffCommand3;
-    private System.Windows.Input.ICommand? _driverStaffCommand4;
 
     private EventView? _event;
     private MyEventStanding? _myEvent;
@@ -346,7 +332,7 @@ public sealed partial class CommunityViewModel : ObservableObject
     private bool _isConfirmingLeave;
     private bool _isSteppingDown;
     private CompanyMemberView? _successor;
-    private (string, DriverCompany)? _focus;
+    private (string Name, DriverCompany Company)? _focus;
     private CompanyFocusView? _focusedCompany;
 
     private RankingView? _ranking;
@@ -397,6 +383,64 @@ public sealed partial class CommunityViewModel : ObservableObject
     private System.Windows.Input.ICommand? _staffCompaniesCommand;
     private bool _staffCompaniesCaptureDone;
     private bool _staffSample;
+
+    public CommunityViewModel(LauncherServices services, Func<AppSettings> getSettings, Action<AppSettings> saveSettings)
+    {
+        _services = services;
+        _getSettings = getSettings;
+        _saveSettings = saveSettings;
+        // Built on the UI thread: answers that arrive off it are posted back here.
+        _ui = SynchronizationContext.Current;
+        // Each request has its own timeout in the client's options; this one only bounds a request
+        // that hangs past them.
+        _http = LauncherHttp.Create(TimeSpan.FromSeconds(30));
+        _memberCards = new MemberCards();
+        _filterKept = new Dictionary<string, (CommunityLeaderboard, DateTimeOffset)>(StringComparer.Ordinal);
+        _renameName = _renameTag = string.Empty;
+        _newCompanyName = _newCompanyTag = _inviteName = _joinMessage = string.Empty;
+
+        IdentityColours = [];
+        IdentityEmblems = [];
+        EventRows = [];
+        EventPrizeLines = [];
+        Companies = [];
+        MyRequests = [];
+        Requests = [];
+        Crew = [];
+        Successors = [];
+        StaffCards = [];
+
+        // The whole board is the first card of the categories and the last of the verified
+        // strip: an unknown value falls back on them (Select).
+        CategoryChoices =
+        [
+            new FilterChoice(null!, Messages.RankingAllCategories),
+            .. RankingCategory.All.Select(category => new FilterChoice(category.Word, Messages.RankingCategoryShort(category.Word)))
+        ];
+        VerifiedChoices =
+        [
+            new FilterChoice(BoardFilter.VerifiedOnly, Messages.RankingVerifiedOnly),
+            new FilterChoice(BoardFilter.UnverifiedOnly, Messages.RankingUnverifiedOnly),
+            new FilterChoice(null!, Messages.RankingBothBoards)
+        ];
+        Select(BoardFilter.All);
+
+        CreateCompanyCommand = new RelayCommand(CreateCompany, () => !IsBusy && CanCreateCompany);
+        InviteCommand = new RelayCommand(InviteMember, CanInviteMember);
+        LeaveCommand = new RelayCommand(StartLeave, CanStartLeave);
+        DisbandCommand = new RelayCommand(StartDisband, CanStartDisband);
+        ConfirmDisbandCommand = new RelayCommand(ConfirmDisband, CanConfirmDisband);
+        CancelDisbandCommand = new RelayCommand(CancelDisband);
+        OpenEraseCommand = new RelayCommand(ShowSignErasure, CanShowSignErasure);
+        CancelEraseCommand = new RelayCommand(CancelSignErasure);
+        ConfirmEraseCommand = new RelayCommand(EraseSignIn, CanEraseSignIn);
+        CreateCardCommands();
+        CreateManagementCommands();
+        CreateDriverCommands();
+    }
+
+    /// <summary>A word about the rankings from elsewhere in the launcher, shown as the page's message.</summary>
+    public void NotifyRankings(string message) => Message = message;
 
     // ---- The company system (Phase 1): roles, identity and renaming. ---------------------------------
 

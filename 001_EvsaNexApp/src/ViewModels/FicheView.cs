@@ -71,7 +71,7 @@ public sealed class FicheView
     /// permit still shows no permit.
     /// </summary>
     public string PermitKey => RankingMarks.PermitKey(
-        !HasPermit ? PermitState.None : IsSuspended ? PermitState.Suspended : PermitState.Current);
+        !HasPermit ? PermitState.None : IsSuspended ? PermitState.Suspended : PermitState.Valid);
 
     public string PermitTitle { get; private init; } = string.Empty;
 

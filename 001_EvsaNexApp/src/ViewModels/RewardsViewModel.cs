@@ -532,7 +532,7 @@ public sealed class RewardsViewModel : ObservableObject
         }
         _refreshedAt = DateTimeOffset.UtcNow;
         CommunityResponse<RewardsMe> answer = await _community.GetRewardsAsync();
-        _isOffline = answer.Outcome is CommunityOutcome.Offline or CommunityOutcome.ServerRejected;
+        _isOffline = answer.Outcome is CommunityOutcome.Offline or CommunityOutcome.ServerError;
         if (!_isOffline && RewardRulesView.NeedsFetch(_rules, answer.Value))
         {
             CommunityResponse<RewardRulesView?> rules = await _community.GetRewardRulesAsync();

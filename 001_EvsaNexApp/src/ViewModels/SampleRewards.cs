@@ -30,7 +30,7 @@ public static class SampleRewards
             {
                 var date = today.AddDays(-back);
                 // 5400 seconds (90 min) is the counting threshold used throughout: 4380 is 73 min
-                // and falls short, 7560 is 2.1h and counts. The flags that need a locked top slot
+                // and falls short, 7560 is 2.1h and counts. The flags that need a locked candy slot
                 // get the short value.
                 int seconds = back switch
                 {
@@ -48,7 +48,7 @@ public static class SampleRewards
                     _ => null,
                 };
                 // The third argument marks the day as counted, so it must use the same 5400
-                // threshold as RollingMaxSeconds below.
+                // threshold as QualifyingSeconds below.
                 return new RewardDayView(RewardRules.Format(date), seconds, seconds >= 5400, outcome);
             })
             .ToList();
@@ -57,18 +57,17 @@ public static class SampleRewards
         // above.
         var rolling = days[0].RollingSeconds;
 
-        // The top slot has three states:
+        // The candy slot has three states:
         // - "opened": a draw was made for this frame → reveal it.
         // - "ready": the rolling time reaches the window and nothing is drawn yet.
         // - "locked": the rolling time is short of the window.
         var draw = DrawFor(kind);
         // A frame that carries a draw is always shown opened, even when today's time would leave
         // it locked.
-        var topState = kind is "won" or "lost" or "held" ? "opened" : rolling >= 5400 ? "ready" : "locked";
-        // The top draw costs 20,000 points, the same amount every sample draw records as
-        // PointsSpent.
-        var top = new RewardSlot(topState, RewardRules.Format(today), 20_000, draw);
-        var sub = new RewardSlot(
+        var candyState = kind is "won" or "lost" or "held" ? "opened" : rolling >= 5400 ? "ready" : "locked";
+        // The candy's chance is 20,000 ppm (2 %), the same chance every sample draw records.
+        var candy = new RewardSlot(candyState, RewardRules.Format(today), 20_000, draw);
+        var caviar = new RewardSlot(
             rolling >= 5400 ? "ready" : "locked",
             RewardRules.Format(today), 10_000, null);
         // The consent frame shows a prompt, so its streak is held at zero; every other frame shows
@@ -79,28 +78,30 @@ public static class SampleRewards
         // something to explain.
         var discord = kind switch
         {
-            "link" => new RewardDiscordView(Available: false, IsMember: false),
-            _ => new RewardDiscordView(Available: true, IsMember: true),
+            "link" => new RewardDiscordView(Linked: false, RoleOk: false),
+            _ => new RewardDiscordView(Linked: true, RoleOk: true),
         };
 
         return new RewardsMe(
             Enabled: kind != "closed",
+            // The consent frame has accepted no text yet, so the prompt shows; every other frame
+            // has accepted the text this launcher presents.
+            ConsentVersion: kind == "consent" ? 0 : RewardRules.ConsentTextVersion,
+            RequiredConsentVersion: RewardRules.ConsentTextVersion,
+            Today: RewardRules.Format(today),
+            DayEndsAt: now.Date.AddDays(1),
+            TodaySeconds: rolling,
+            QualifyingSeconds: 5400,
+            LastReason: kind is "locked" ? "not_on_server" : "started",
+            LastHeartbeatAt: now,
             Streak: streak,
-            StreakMax: 1,
-            AnchorMonth: RewardRules.Format(today),
-            Resets: now.Date.AddDays(1),
-            RollingSeconds: rolling,
-            RollingMaxSeconds: 5400,
-            RollingReason: kind is "locked" ? "not_on_server" : null,
-            RollingMeasuredAt: now,
-            PointsLast30Days: 3,
-            TopDraw: top,
-            SubDraw: sub,
+            Candy: candy,
+            Caviar: caviar,
             Discord: discord,
-            SkinSlots: 9,
-            SkinSlotsMax: 9,
-            Days: days,
-            Draws: draw is { } done ? [done] : [],
+            CandyStock: 9,
+            CaviarStock: 9,
+            Calendar: days,
+            History: draw is { } done ? [done] : [],
             Fines: null);
     }
 
@@ -112,43 +113,43 @@ public static class SampleRewards
     public static RewardDrawView? DrawFor(string kind) => kind switch
     {
         "won" => new RewardDrawView(
-            Id: 42,
-            DrawDate: "2026-10-31",
-            AnchorMonth: "2026-10-31",
-            KeyKind: "candy",
-            PointsSpent: 20_000,
-            RollingSecondsAt: 7_315,
+            Seq: 42,
+            DrawnOn: "2026-10-31",
+            Day: "2026-10-31",
+            Kind: "candy",
+            ChancePpm: 20_000,
+            RollPpm: 7_315,
             Outcome: "win",
             Prize: new RewardPrizeView(42, "Jeu exemple", "steam", false, "approved", null),
-            KeySignature: "3f9a0c5e7d21b4a8c6e1f0d9b2a7c4e5f8d1a0b3c6e9f2a5d8b1c4e7f0a3d6b9",
-            DrawnAt: default,
-            EnteredCode: ""),
+            Commitment: "3f9a0c5e7d21b4a8c6e1f0d9b2a7c4e5f8d1a0b3c6e9f2a5d8b1c4e7f0a3d6b9",
+            At: default,
+            Salt: ""),
 
         "held" => new RewardDrawView(
-            Id: 43,
-            DrawDate: "2026-10-31",
-            AnchorMonth: "2026-10-31",
-            KeyKind: "candy",
-            PointsSpent: 20_000,
-            RollingSecondsAt: 7_315,
+            Seq: 43,
+            DrawnOn: "2026-10-31",
+            Day: "2026-10-31",
+            Kind: "candy",
+            ChancePpm: 20_000,
+            RollPpm: 7_315,
             Outcome: "win",
             Prize: new RewardPrizeView(43, "Jeu exemple", "steam", false, "held", DateTimeOffset.Now.AddHours(20)),
-            KeySignature: "3f9a0c5e7d21b4a8c6e1f0d9b2a7c4e5f8d1a0b3c6e9f2a5d8b1c4e7f0a3d6b9",
-            DrawnAt: default,
-            EnteredCode: ""),
+            Commitment: "3f9a0c5e7d21b4a8c6e1f0d9b2a7c4e5f8d1a0b3c6e9f2a5d8b1c4e7f0a3d6b9",
+            At: default,
+            Salt: ""),
 
         "lost" => new RewardDrawView(
-            Id: 41,
-            DrawDate: "2026-10-31",
-            AnchorMonth: "2026-10-31",
-            KeyKind: "candy",
-            PointsSpent: 20_000,
-            RollingSecondsAt: 618_204, // 171.7h
+            Seq: 41,
+            DrawnOn: "2026-10-31",
+            Day: "2026-10-31",
+            Kind: "candy",
+            ChancePpm: 20_000,
+            RollPpm: 618_204,
             Outcome: "lose",
             Prize: null,
-            KeySignature: "3f9a0c5e7d21b4a8c6e1f0d9b2a7c4e5f8d1a0b3c6e9f2a5d8b1c4e7f0a3d6b9",
-            DrawnAt: default,
-            EnteredCode: ""),
+            Commitment: "3f9a0c5e7d21b4a8c6e1f0d9b2a7c4e5f8d1a0b3c6e9f2a5d8b1c4e7f0a3d6b9",
+            At: default,
+            Salt: ""),
 
         _ => null,
     };

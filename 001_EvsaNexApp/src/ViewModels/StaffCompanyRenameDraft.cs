@@ -10,6 +10,16 @@ public sealed class StaffCompanyRenameDraft : StaffReasonDraft
 {
     private bool _english;
 
+    public StaffCompanyRenameDraft(CompanySummary company, bool withTag, bool english,
+        Func<StaffCompanyRenameDraft, Task> send, Action close)
+        : base(draft => send((StaffCompanyRenameDraft)draft), close)
+    {
+        Company = company;
+        WithTag = withTag;
+        _english = english;
+        Name = $"{company.Name} [{company.Tag}]";
+    }
+
     public CompanySummary Company { get; }
     public bool WithTag { get; }
     public override string Title => (WithTag ? Messages.StaffCompanyRenameWithTag(_english) : Messages.StaffCompanyRename(_english)).ToUpperInvariant();

@@ -9,6 +9,12 @@ namespace EvsaNex.App.ViewModels;
 /// </summary>
 public sealed class StaffConvoyCancelDraft : StaffReasonDraft
 {
+    public StaffConvoyCancelDraft(ConvoyView convoy, Func<StaffConvoyCancelDraft, Task> send, Action close)
+        : base(draft => send((StaffConvoyCancelDraft)draft), close)
+    {
+        Convoy = convoy;
+    }
+
     public ConvoyView Convoy { get; }
     public override string Title => "Annuler le dorlavan".ToUpperInvariant();
     public override string Name => ConvoyDisplay.Title(Convoy);

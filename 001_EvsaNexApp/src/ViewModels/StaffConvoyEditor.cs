@@ -63,6 +63,8 @@ public sealed partial class StaffConvoyEditor : ObservableObject
 
     public string Title { get; }
     public long? Existing { get; }
+    /// <summary>The form edits a convoy that exists already.</summary>
+    public bool IsEdit => Existing is not null;
     public string? Slot { get; }
     public string? SlotDay { get; }
     /// <summary>

@@ -12,7 +12,7 @@ namespace EvsaNex.App.ViewModels;
 public sealed record SeasonBoardView(string Title, IReadOnlyList<string> Lines);
 
 /// <summary>One button of a staff card: a label, a command, an emphasis.</summary>
-public sealed record StaffActionRow(string Label, ICommand Command, bool IsLoud);
+public sealed record StaffActionRow(string Label, ICommand Command, bool IsLoud = false);
 
 /// <summary>
 /// One card of the switch's queue: the request, in one breath, then what the moderator may do, each
@@ -50,7 +50,7 @@ public sealed class StaffStreamerCard
             // The property pattern covers both a null result and an empty list with one test,
             // falling back to the "no channel" text.
             return channels is { Count: > 0 }
-                ? string.Join("   ", channels.Select(channel => Messages.PlatformName(channel.Platform) + " : " + channel.Handle))
+                ? string.Join("   ", channels.Select(channel => Messages.PlatformName(channel.Platform) + " : " + channel.Url))
                 : "Aucune chaîne";
         }
     }
@@ -281,6 +281,14 @@ public abstract class StaffReasonDraft : ObservableObject
 /// <summary>One person kept at the switch's door, with the word that closed it.</summary>
 public sealed class StaffDecisionDraft : StaffReasonDraft
 {
+    public StaffDecisionDraft(StaffStreamer streamer, StreamerDecision decision,
+        Func<StaffDecisionDraft, Task> send, Action close)
+        : base(draft => send((StaffDecisionDraft)draft), close)
+    {
+        Streamer = streamer;
+        Decision = decision;
+    }
+
     public StaffStreamer Streamer { get; }
 
     public StreamerDecision Decision { get; }
@@ -312,6 +320,14 @@ public sealed record StaffDutyRow(string Text, string ActionLabel, ICommand? Com
 /// </summary>
 public sealed class StaffDutyVoidDraft : StaffReasonDraft
 {
+    public StaffDutyVoidDraft(StaffDutyOffenceView offence, string name,
+        Func<StaffDutyVoidDraft, Task> send, Action close)
+        : base(draft => send((StaffDutyVoidDraft)draft), close)
+    {
+        Offence = offence;
+        Name = name;
+    }
+
     public StaffDutyOffenceView Offence { get; }
 
     /// <summary>
@@ -340,6 +356,15 @@ public sealed class StaffDutyVoidDraft : StaffReasonDraft
 /// </summary>
 public sealed class StaffVerificationDraft : StaffReasonDraft
 {
+    public StaffVerificationDraft(string publicId, string name, VerificationDecision decision,
+        Func<StaffVerificationDraft, Task> send, Action close)
+        : base(draft => send((StaffVerificationDraft)draft), close)
+    {
+        PublicId = publicId;
+        Name = name;
+        Decision = decision;
+    }
+
     public string PublicId { get; }
 
     public VerificationDecision Decision { get; }
@@ -366,6 +391,14 @@ public sealed class StaffVerificationDraft : StaffReasonDraft
 public sealed class StaffDiscordUnblockDraft : StaffReasonDraft
 {
     private string _discordId = string.Empty;
+
+    public StaffDiscordUnblockDraft(string publicId, string name,
+        Func<StaffDiscordUnblockDraft, Task> send, Action close)
+        : base(draft => send((StaffDiscordUnblockDraft)draft), close)
+    {
+        PublicId = publicId;
+        Name = name;
+    }
 
     public string PublicId { get; }
 

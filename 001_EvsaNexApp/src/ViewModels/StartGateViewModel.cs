@@ -32,7 +32,7 @@ public sealed class StartGateViewModel : ObservableObject
     /// </summary>
     private DateTimeOffset  _lastRecheck = DateTimeOffset.UtcNow;
 
-    private StartGate _gate = new(StartGateState.Ready, null, false, false, false, false);
+    private StartGate _gate = new(StartGateState.Open, null, false, false, false, false);
 
     // A screenshot names the state it wants; while one is shown, it decides
     // what the gate shows instead of the observed facts.
@@ -71,9 +71,9 @@ public sealed class StartGateViewModel : ObservableObject
     /// <summary>False while the player is filling in the form that erases their access.</summary>
     public bool IsShown => Blocks && !_community.IsEraseOpen;
     public bool IsChecking => _gate.State == StartGateState.Checking;
-    public bool IsSteamStep => _gate is { State: StartGateState.Steps, Step: StartGateStep.Steam };
-    public bool IsDiscordStep => _gate is { State: StartGateState.Steps, Step: StartGateStep.Discord };
-    public bool IsTermsStep => _gate is { State: StartGateState.Steps, Step: StartGateStep.Terms };
+    public bool IsSteamStep => _gate is { State: StartGateState.Blocked, Step: StartGateStep.Steam };
+    public bool IsDiscordStep => _gate is { State: StartGateState.Blocked, Step: StartGateStep.Discord };
+    public bool IsTermsStep => _gate is { State: StartGateState.Blocked, Step: StartGateStep.Terms };
 
     /// <summary>
     /// Whether the player must sign in again; a sample decides it by its kind.
@@ -93,8 +93,8 @@ public sealed class StartGateViewModel : ObservableObject
     /// The Start page's notices for when the server cannot be reached or the
     /// launcher must be updated.
     /// </summary>
-    public bool ShowsOfflineNotice => _gate.State == StartGateState.Offline;
-    public bool ShowsUpdateNotice  => _gate.State == StartGateState.UpdateRequired;
+    public bool ShowsOfflineNotice => _gate.State == StartGateState.OpenOffline;
+    public bool ShowsUpdateNotice  => _gate.State == StartGateState.OpenNeedsUpdate;
 
     /// <summary>Which of the Start page's two notices stands there, if any.</summary>
     public string? HomeNotice
@@ -141,7 +141,7 @@ public sealed class StartGateViewModel : ObservableObject
         {
             _access.ShowForCapture(sample,
                 code: kind == "discord" ? new DiscordLinkCode("OD-EXEMP-LE234", DateTimeOffset.Now.AddMinutes(10)) : null,
-                applied: kind == "terms" || kind == "changed");
+                termsOpen: kind == "terms" || kind == "changed");
         }
 
         _sample = kind switch
@@ -161,14 +161,14 @@ public sealed class StartGateViewModel : ObservableObject
     /// version of 2 shows changed terms and 0 shows terms never accepted.
     /// </summary>
     private static AccessView SampleView(bool linked, int accepted) => new(
-        Blocked: false,
+        Allowed: false,
         Reason: linked ? "access_terms_required" : "access_discord_required",
         Steam: new("exemple", "Camionneur Démo"),
-        Discord: new(Connected: linked, Linked: linked,
-            ConnectionCheckedAt: linked ? DateTimeOffset.UtcNow : null,
-            LinkedAtLastCheck: linked),
-        Terms: new(Version: 3, AcceptedVersion: accepted, AcceptedAt: null),
-        Reapply: true);
+        Discord: new(Linked: linked, RoleOk: linked,
+            CheckedAt: linked ? DateTimeOffset.UtcNow : null,
+            Fresh: linked),
+        Terms: new(Required: 3, Accepted: accepted, AcceptedAt: null),
+        PublicDownloads: false);
 
     private void OnChanged(object? sender, PropertyChangedEventArgs changed)
     {
@@ -209,7 +209,7 @@ public sealed class StartGateViewModel : ObservableObject
     /// </summary>
     private void OnTick()
     {
-        // While checking, each one-second tick re-evaluates so Waited advances even when no
+        // While checking, each one-second tick re-evaluates so CheckingFor advances even when no
         // property changes.
         if (_gate.State == StartGateState.Checking) Evaluate();
         // Re-checks run only while the gate is open and the player is connected; the timestamp is
@@ -236,14 +236,14 @@ public sealed class StartGateViewModel : ObservableObject
             // answer counts as settled so the gate stops waiting on it.
             bool resolving = connected && _access.View is null && !_access.LastAnswerFailed;
             // The checking clock starts at the first evaluation that finds access unresolved and
-            // keeps that start until the answer arrives or fails, so Waited grows across ticks
+            // keeps that start until the answer arrives or fails, so CheckingFor grows across ticks
             // instead of resetting each time.
             _checkingSince = resolving
                 ? _checkingSince ?? DateTimeOffset.UtcNow
                 : null;
             return new StartGateFacts(_community.HasApi, connected, _community.ApiReachable,
-                _access.View, LastAnswerFailed: _access.LastAnswerFailed,
-                Waited: _checkingSince is { } since ? DateTimeOffset.UtcNow - since : TimeSpan.Zero,
+                _access.View, AccessFailed: _access.LastAnswerFailed,
+                CheckingFor: _checkingSince is { } since ? DateTimeOffset.UtcNow - since : TimeSpan.Zero,
                 SignInOutage: _community.SignInOutage);
         }
 
