@@ -36,8 +36,8 @@ public sealed class DiagnosisViewModel : ObservableObject
 
         foreach (var mode in new[]
         {
-            UpscaleMode.FsrUpscaling, UpscaleMode.DlssSuperResolution, UpscaleMode.XessNpu,
-            UpscaleMode.XessOn,
+            UpscaleMode.Quality, UpscaleMode.Balanced, UpscaleMode.Performance,
+            UpscaleMode.UltraPerformance,
         })
         {
             // The lambda captures this per-iteration copy, so each chip chooses its own mode when
@@ -125,12 +125,12 @@ public sealed class DiagnosisViewModel : ObservableObject
         var log = ReadShared(game, "OptiScaler.log");
 
         _diagnosis = UpscalingDiagnoser.Diagnose(new DiagnosisInput(
-            Resolution: GameResolution.Read(ConfigPath),
+            Game: GameResolution.Read(ConfigPath),
             Install: install,
             Family: UpscalingGuide.FamilyOf(_gpu),
-            DxgiUpscaler: settings is null ? null : OptiScalerIni.ReadValue(settings, "Dx11Upscaler"),
-            OptiScalerLog: install.HasOptiScaler && log is not null ? OptiScalerLogReading.Read(log) : null,
-            Chosen: _chosenMode));
+            IniUpscaler: settings is null ? null : OptiScalerIni.ReadValue(settings, "Dx11Upscaler"),
+            Log: install.HasOptiScaler && log is not null ? OptiScalerLogReading.Read(log) : null,
+            ChosenMode: _chosenMode));
 
         Findings.Clear();
         foreach (var finding in _diagnosis.Findings)

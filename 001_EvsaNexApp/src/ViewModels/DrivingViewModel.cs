@@ -198,7 +198,7 @@ public sealed partial class DrivingViewModel : ObservableObject
 		return result.Outcome switch
 		{
 			ProfileChangeOutcome.Applied => "C'est fait. Ouvre le jeu : ton profil roule avec ces réglages." + Messages.DrivingSharedReminder,
-			ProfileChangeOutcome.Deferred => "Ce sera appliqué au prochain lancement par le bouton Jouer, sauf si tu changes ces réglages dans le jeu d'ici là." + Messages.DrivingSharedReminder,
+			ProfileChangeOutcome.Pending => "Ce sera appliqué au prochain lancement par le bouton Jouer, sauf si tu changes ces réglages dans le jeu d'ici là." + Messages.DrivingSharedReminder,
 			_ => "Ce profil roule déjà avec ces réglages.",
 		};
 	}, "Un fichier config.cfg manque. Lance le jeu une fois avec ce profil, quitte-le, puis réessaie.");
@@ -207,11 +207,11 @@ public sealed partial class DrivingViewModel : ObservableObject
 	{
 		// Only turning this option off can cost a driver their ranking.
 		string? question = null;
-		// Only the Assistance option turned off can cost the ranking. Turning any option on, or
-		// changing any other option, never asks and is written at once.
-		if (row.Option == DrivingOption.Assistance && !isOn && Files() is { } files)
+		// Only the non-synchronized gearbox turned off can cost the ranking. Turning any option on,
+		// or changing any other option, never asks and is written at once.
+		if (row.Option == DrivingOption.NonSynchronizedGearbox && !isOn && Files() is { } files)
 			if (Fingerprint(files) is { } fingerprint)
-				question = RankingAdvice.DownQuestion(_ranking(), RankingAdvice.AfterGearbox(shiftsByHand: false, fingerprint, _shifter()));
+				question = RankingAdvice.DownQuestion(_ranking(), RankingAdvice.AfterGearbox(nonSync: false, fingerprint, _shifter()));
 
 		AskThen(question, () => WriteOption(row, isOn));
 
@@ -227,7 +227,7 @@ public sealed partial class DrivingViewModel : ObservableObject
 		_saveSettings(result.Settings);
 		_services.Log.Info($"Driving option {row.Option} {(isOn ? "on" : "off")} for profile {_profile!.Profile.FolderName}: {result.Outcome}.");
 
-		return result.Outcome == ProfileChangeOutcome.Deferred
+		return result.Outcome == ProfileChangeOutcome.Pending
 			? "Ce sera appliqué au prochain lancement par le bouton Jouer, sauf si tu changes ces réglages dans le jeu d'ici là."
 			: Messages.DrivingOptionApplied(row.Option, isOn);
 	}, "Le fichier config_local.cfg de ce profil manque. Lance le jeu une fois avec ce profil, quitte-le, puis réessaie.");
@@ -326,6 +326,8 @@ public sealed partial class DrivingViewModel : ObservableObject
 	private void Choose(DrivingPresetCard card) => Select(card.Preset);
 
 	private void ApplySelected() => AskThen(Down(SelectedPreset), Apply);
+
+	private bool CanApply() => _profile is not null && SelectedPreset is not null;
 
 	private bool CanRestore() => _profile is not null;
 }

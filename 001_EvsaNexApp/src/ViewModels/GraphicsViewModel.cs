@@ -76,6 +76,7 @@ public sealed class GraphicsViewModel : ObservableObject
     public event Action? RendererChanged;
 
     public const int TabCount = 5;
+    public const int MeasureTab = 2;
     public const int UpscalingTab = 3;
     public const int DiagnosisTab = 4;
 
@@ -453,7 +454,7 @@ public sealed class GraphicsViewModel : ObservableObject
 
         // Rights are checked before the tool is prepared; the elevated path skips this because
         // running as administrator covers the missing group.
-        if (!elevated && PresentMonRunner.CurrentRights() == MeasureRights.NeedsElevation)
+        if (!elevated && PresentMonRunner.CurrentRights() == MeasureRights.NeedsRights)
         {
             ShowRights = true;
             return;
@@ -502,7 +503,7 @@ public sealed class GraphicsViewModel : ObservableObject
                 var stats = ReadStats(csv);
                 switch (PresentMonTool.Classify(run.ExitCode, run.ErrorText, stats))
                 {
-                    case MeasureOutcome.Measured:
+                    case MeasureOutcome.Ok:
                     {
                         _store.Add(new FpsMeasurement(DateTimeOffset.Now, renderer, stats!, _gpu?.Model));
                         ShowRights = false;
@@ -511,7 +512,7 @@ public sealed class GraphicsViewModel : ObservableObject
                         break;
                     }
 
-                    case MeasureOutcome.NeedsElevation:
+                    case MeasureOutcome.AccessDenied:
                         ShowRights = true;
                         break;
 

@@ -34,12 +34,12 @@ public sealed class GuideCardViewModel
     public FeatureSupport Support => _card.Support;
 
     /// <summary>
-    /// Any value other than Available or Unavailable shows the to-check badge.
+    /// Any value other than Yes or No shows the to-check badge.
     /// </summary>
     public string SupportBadge => Support switch
     {
-        FeatureSupport.Available => "TA CARTE PEUT",
-        FeatureSupport.Unavailable => "PAS POUR TA CARTE",
+        FeatureSupport.Yes => "TA CARTE PEUT",
+        FeatureSupport.No => "PAS POUR TA CARTE",
         _ => "À VÉRIFIER",
     };
 

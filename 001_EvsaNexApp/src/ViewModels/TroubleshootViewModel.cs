@@ -189,7 +189,7 @@ public sealed class TroubleshootViewModel : ObservableObject
         }
 
         // A broken feed is logged, not shown.
-        ResolvedRules resolved = await _services.TroubleshootFeed.GetAsync(context.Manifest?.ApiUrl);
+        ResolvedRules resolved = await _services.TroubleshootFeed.GetAsync(context.Manifest?.ApiUrl, CancellationToken.None);
         if (resolved.Problem is { } problem)
         {
             _services.Log.Info(
@@ -241,9 +241,9 @@ public sealed class TroubleshootViewModel : ObservableObject
         };
 
         // A crash file left by an earlier session is mentioned apart, but only when the last
-        // session's end is known; with Unknown the line stays empty.
+        // session's end is known; with NoLog the line stays empty.
         OlderCrashLine = diagnosis is { Crash: { } crash, CrashIsFromThisSession: false }
-            && diagnosis.End != SessionEnd.Unknown
+            && diagnosis.End != SessionEnd.NoLog
             ? Messages.TroubleshootOlderCrash(crash.CreatedLocal)
             : string.Empty;
 
@@ -307,11 +307,11 @@ public sealed class TroubleshootViewModel : ObservableObject
         // The crash file and the launcher log are reread when the zip is prepared, off the UI
         // thread, so the preview lists the files as they are now.
         StaffPackPlan plan = StaffPack.Plan(await Task.Run(() => new StaffPackInput(
-            GameLog: _logText,
-            Crash: GameCrashFile.ReadLastIn(context.DocumentsFolder),
-            LauncherLog: StaffPack.ReadLauncherLog(_services.Paths.LogFolder),
+            GameLogText: _logText,
+            LastCrash: GameCrashFile.ReadLastIn(context.DocumentsFolder),
+            LauncherLogText: StaffPack.ReadLauncherLog(_services.Paths.LogFolder),
             LauncherVersion: context.LauncherVersion,
-            NowLocal: DateTimeOffset.Now,
+            Now: DateTimeOffset.Now,
             Diagnosis: diagnosis,
             Manifest: context.Manifest,
             UserName: Environment.UserName)));

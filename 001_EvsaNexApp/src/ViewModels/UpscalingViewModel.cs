@@ -44,17 +44,17 @@ public sealed partial class UpscalingViewModel : ObservableObject
 
         // The parameter must be the exact name of an UpscalingPath member, or Enum.Parse throws.
         ChoosePathCommand = new RelayCommand<string>(path => Path = Enum.Parse<UpscalingPath>(path));
-        // An Nvidia card that the guide does not put on the DLSS 4 path gets the mod path, so the
-        // button always lands on one of the two Nvidia paths.
+        // A card that the guide does not put on the GTX path gets the RTX path, so the button always
+        // lands on one of the two Nvidia paths.
         ChooseNvidiaCommand = new RelayCommand(() =>
-            Path = UpscalingGuide.PathFor(_gpu) == UpscalingPath.Dlss4 ? UpscalingPath.Dlss4 : UpscalingPath.DlssMod);
+            Path = UpscalingGuide.PathFor(_gpu) == UpscalingPath.NvidiaGtx ? UpscalingPath.NvidiaGtx : UpscalingPath.NvidiaRtx);
         // The CanExecute checks keep Step within the list; the Step setter also clamps, so a stray
         // call cannot index past either end.
         NextStepCommand = new RelayCommand(() => Step++, () => Step < _steps.Count - 1);
         PreviousStepCommand = new RelayCommand(() => Step--, () => Step > 0);
         OpenGameFolderCommand = new RelayCommand(OpenGameFolder);
-        OpenDiagnosisCommand = new RelayCommand(() => showTab((int)AppTab.Diagnosis));
-        OpenMeasureCommand = new RelayCommand(() => showTab((int)AppTab.Measure));
+        OpenDiagnosisCommand = new RelayCommand(() => showTab(GraphicsViewModel.DiagnosisTab));
+        OpenMeasureCommand = new RelayCommand(() => showTab(GraphicsViewModel.MeasureTab));
         OpenNvidiaAppCommand = new RelayCommand(() => OpenLink(_facts.Link("nvidia-app")));
         OpenDlssReleasesCommand = new RelayCommand(() => OpenLink(_facts.Tool("dlss").ReleasePage));
         OpenFrameGenerationCommand = new RelayCommand(() => OpenLink(FrameGenerationLink), () => FrameGenerationLink is not null);
@@ -95,8 +95,8 @@ public sealed partial class UpscalingViewModel : ObservableObject
     /// <summary>The brand of the card whose path it is.</summary>
     public string Brand => _path switch
     {
-        UpscalingPath.DlssMod or UpscalingPath.Dlss4 => "Nvidia",
-        UpscalingPath.Xess => "Intel",
+        UpscalingPath.NvidiaRtx or UpscalingPath.NvidiaGtx => "Nvidia",
+        UpscalingPath.Intel => "Intel",
         _ => "Amd",
     };
 
@@ -137,11 +137,11 @@ public sealed partial class UpscalingViewModel : ObservableObject
     public IReadOnlyList<string> GameFiles => _facts.GameFiles;
 
     /// <summary>
-    /// The settings the guide shows, as "label" and "value". On the mod path, the ones whose
-    /// value mentions OptiScaler are left out.
+    /// The settings the guide shows, as "label" and "value". On the RTX path, which needs no
+    /// OptiScaler, the ones whose value mentions OptiScaler are left out.
     /// </summary>
     public IReadOnlyList<KeyValuePair<string, string>> Keys
-        => _path == UpscalingPath.DlssMod
+        => _path == UpscalingPath.NvidiaRtx
             ? Messages.UpscalingKeys
                 .Where(key => !key.Value.Contains("OptiScaler", StringComparison.Ordinal))
                 .ToList()
@@ -153,11 +153,14 @@ public sealed partial class UpscalingViewModel : ObservableObject
     public string FrameGenerationLink
         => _path switch
         {
-            UpscalingPath.FsrNative => "https://www.amd.com/en/products/software/adrenalin/afmf.html",
-            UpscalingPath.DlssMod => "https://www.nvidia.com/en-us/geforce/news/nvidia-app-global-dlss-overrides-rtx-40-series-smooth-motion/",
-            UpscalingPath.Dlss4 => "https://www.nvidia.com/en-us/geforce/news/nvidia-image-scaler-dlss-rtx-november-2021-updates/",
+            UpscalingPath.Amd => "https://www.amd.com/en/products/software/adrenalin/afmf.html",
+            UpscalingPath.NvidiaRtx => "https://www.nvidia.com/en-us/geforce/news/nvidia-app-global-dlss-overrides-rtx-40-series-smooth-motion/",
+            UpscalingPath.NvidiaGtx => "https://www.nvidia.com/en-us/geforce/news/nvidia-image-scaler-dlss-rtx-november-2021-updates/",
             _ => null,
         };
+
+    /// <summary>True when the card has its row in the table.</summary>
+    public bool IsCardPlaced => UpscalingGuide.FamilyOf(_gpu) is not null;
 
     public string Message
     {
