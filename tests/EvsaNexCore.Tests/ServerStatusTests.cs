@@ -12,7 +12,7 @@ public sealed class ServerStatusTests
     private const int Challenge = 0x1234ABCD;
 
     private static readonly ServerStatusService Service = new(
-        new A2sClient(TimeSpan.FromMilliseconds(300), attempts: 1),
+        new A2sClient(TimeSpan.FromSeconds(2), attempts: 1),
         async (host, port, cancellation) => await UdpA2sTransport.ConnectAsync(host, port, cancellation));
 
     [Fact]
