@@ -458,9 +458,9 @@ public sealed partial class CommunityViewModel : ObservableObject
         {
             // Le serveur ne répond pas au défi : la connexion reste sur ce PC.
             _services.Log.Info($"Community sign-in challenge unavailable ({challenge.Outcome} {challenge.ErrorCode}): signing in on this PC only.");
-            // hasCallSign is passed as true, so StartGate decides whether this failure counts as
-            // our sign-in outage.
-            SignInOutage = StartGate.IsOurSignInOutage(challenge.Outcome, hasCallSign: true);
+            // The failure is read as a challenge's, so StartGate decides whether it counts as our
+            // sign-in outage.
+            SignInOutage = StartGate.IsOurSignInOutage(challenge.Outcome, isChallenge: true);
             return null;
         }
 

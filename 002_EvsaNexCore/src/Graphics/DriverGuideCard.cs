@@ -1,8 +1,9 @@
 namespace EvsaNex.Core.Graphics;
 
 /// <summary>
-/// One driver feature explained for the player's card: what it does, how to turn it on, what it
-/// needs, whether this card can use it, and the vendor page that tells more (none when Link is null).
+/// One driver feature as the graphics screen shows it: what it does, the steps to turn it on in
+/// the vendor's application, what it needs, and whether the player's card has it. Advice and
+/// SupportNote are empty when there is nothing to add; Link is null when no page goes with it.
 /// </summary>
 public sealed record DriverGuideCard(
     string Title,
@@ -12,5 +13,5 @@ public sealed record DriverGuideCard(
     string Advice,
     string SupportNote,
     FeatureSupport Support,
-    string? Link,
-    string LinkLabel);
+    string LinkLabel,
+    string? Link);
