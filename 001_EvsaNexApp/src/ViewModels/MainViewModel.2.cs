@@ -218,12 +218,9 @@ public sealed partial class MainViewModel : ObservableObject
             Community,
             PlayClock.DeviceMark(DeviceId.Read()));
         Journal.LiveRead += (at, snapshot) => Rewards.OnTelemetry(at, snapshot);
-        // Fines are computed from the current session's run kilometres, total kilometres and fines
-        // at the moment Rewards asks, not captured once.
-        Rewards.PlayedFines = () => RatedKm.FinesFor(
-            Journal.SessionRunKm,
-            Journal.SessionKm,
-            Journal.SessionFines);
+        // The fines of the profile played last are read at the moment Rewards asks, not captured
+        // once.
+        Rewards.PlayedFines = () => Journal.PlayedFines;
         Journal.DrivingConsentRequested += AskDrivingConsent;
         Community.EventShareRequested += OnEventShareRequested;
         Overlay = new OverlayViewModel(
@@ -288,19 +285,19 @@ public sealed partial class MainViewModel : ObservableObject
             SaveJournalSettings,
             gpus,
             services.Options.FpsSample);
-        Graphics.RendererChanged += Driving.RebuildDxgiToggle;
+        // The renderer and scale show among the checks, so they are read again after a change.
+        Graphics.RendererChanged += () => _ = RunChecksAsync();
         Notes = new NotesReaderViewModel(services, () => _manifestLocation);
         Poster = new PosterReaderViewModel(services, () => _manifestLocation);
         Troubleshoot = new TroubleshootViewModel(services, TroubleshootContextNow, RunTroubleshootAction);
-        // Once the user has seen the notice, the last game end and the notice link are cleared so
-        // the same crash is not reported again. A missing Troubleshoot section is replaced by a
+        // Once the user has seen the notice, it is cleared; the log it came from stays looked at,
+        // so the same crash is not reported again. A missing Troubleshoot section is replaced by a
         // default one first.
         Troubleshoot.NoticeSeen += () => SaveJournalSettings(_settings with
         {
             Troubleshoot = (_settings.Troubleshoot ?? new TroubleshootSettings()) with
             {
-                LastGameEnd = null,
-                NoticeUrl = null,
+                Notice = null,
             },
         });
         Tutorial = new TutorialViewModel(OpenSitePage, TutorialLanguage.French);
@@ -378,7 +375,7 @@ public sealed partial class MainViewModel : ObservableObject
         };
         Community.PropertyChanged += (_, e) =>
         {
-            if (e.PropertyName == nameof(ServerTrafficViewModel.CurrentGame))
+            if (e.PropertyName == nameof(CommunityViewModel.HasApi))
             {
                 OnPropertyChanged(nameof(ShowsGiftTile));
                 OnPropertyChanged(nameof(GiftState));
