@@ -386,7 +386,7 @@ public sealed class OverlayController
         var logbook = LogbookWindow();
         switch (action)
         {
-            case TabletAction.Focus:
+            case TabletAction.FocusLogbook:
             {
                 if (logbook is null) break;
                 var ahead = NativeOverlay.Foreground();
@@ -407,7 +407,7 @@ public sealed class OverlayController
                 _foregroundKey.Run(() => { if (_viewModel.IsTabletActive && LogbookWindow() is { } again) TakeFocus(again); });
                 break;
             }
-            case TabletAction.GiveBack:
+            case TabletAction.FocusGame:
                 // Fermeture de la Tablette : le jeu reprend la main tout de suite.
                 _foregroundKey?.Cancel();
                 logbook?.SetActivatable(false);
@@ -418,7 +418,7 @@ public sealed class OverlayController
                 _returnTo = IntPtr.Zero;
                 NativeOverlay.Activate(back);
                 break;
-            case TabletAction.HandBack:
+            case TabletAction.Released:
                 // Elle se ferme sans rendre la main elle-même.
                 _foregroundKey?.Cancel();
                 logbook?.SetActivatable(false);

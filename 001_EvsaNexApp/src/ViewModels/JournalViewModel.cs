@@ -157,6 +157,9 @@ public sealed partial class JournalViewModel : ObservableObject
     public string DriverName { get; private set; } = string.Empty;
     public string PermitNumber { get; private set; } = string.Empty;
 
+    /// <summary>A Steam account is signed in, so the journal has someone to be kept for.</summary>
+    public bool HasIdentity => _steamId is not null;
+
     public JournalViewModel(LauncherServices services, Func<AppSettings> getSettings, Action<AppSettings> saveSettings,
         Action requestSignIn, CommunityViewModel community, Func<bool> isModUpdateWaiting)
     {
@@ -711,7 +714,7 @@ public sealed partial class JournalViewModel : ObservableObject
         {
             if (_steamId is not { } id || value == ShareWithCommunity) return;
             _saveSettings(_getSettings().WithPreferences(
-                id, _getSettings().PreferencesOf(id).WithSharing(value)));
+                id, SharingConsent.WithSharing(_getSettings().PreferencesOf(id), value)));
             // A toggled switch means the server is told again on the next send.
             _hasToldServerSharing = false;
             // Clearing the shared signature and the not-before time makes the next tick send in
@@ -753,7 +756,7 @@ public sealed partial class JournalViewModel : ObservableObject
         {
             if (_steamId is not { } id || !ShareWithCommunity || value == ShareTruck) return;
             _saveSettings(_getSettings().WithPreferences(
-                id, _getSettings().PreferencesOf(id).WithTruck(value)));
+                id, SharingConsent.WithTruck(_getSettings().PreferencesOf(id), value)));
             _ = TellTruckConsentAsync();
         }
     }
@@ -768,7 +771,7 @@ public sealed partial class JournalViewModel : ObservableObject
         {
             if (_steamId is not { } id || !ShareWithCommunity || value == ShareLivePosition) return;
             _saveSettings(_getSettings().WithPreferences(
-                id, _getSettings().PreferencesOf(id).WithLivePosition(value)));
+                id, SharingConsent.WithLivePosition(_getSettings().PreferencesOf(id), value)));
             _ = TellConsentAsync(value
                 ? "Ta position, ta vitesse et ta livraison en cours paraissent sur la carte des membres pendant que tu roules."
                 : "Ta position ne part plus : tu as quitté la carte des membres.");
@@ -813,7 +816,7 @@ public sealed partial class JournalViewModel : ObservableObject
 
         var outcome = await _pendingConsents.SendDueAsync(
             now, id, Community.Me,
-            () => Community.SetDrivingConsentAsync(allowed: false),
+            () => Community.SetDrivingConsentAsync(accepted: false),
             version => Community.SetSharingAsync(true, version));
 
         if (outcome is CommunityOutcome.Ok)
@@ -1143,7 +1146,7 @@ public sealed partial class JournalViewModel : ObservableObject
         ? string.Join("  ·  ", new[]
         {
             _live.Has(TruckSwitches.Engine) ? "Moteur en marche" : "Moteur coupé",
-            _live.Has(TruckSwitches.Lights) ? "Phares allumés" : "Phares éteints",
+            _live.Has(TruckSwitches.LowBeam | TruckSwitches.HighBeam) ? "Phares allumés" : "Phares éteints",
             _live.Has(TruckSwitches.Wipers) ? "Essuie-glaces" : null,
             _live.CruiseMs > 0 ? $"Régulateur {_live.CruiseMs * 3.6:0} km/h" : null,
             _live.Has(TruckSwitches.ParkingBrake) ? "Frein de stationnement" : null,
@@ -1437,7 +1440,7 @@ public sealed partial class JournalViewModel : ObservableObject
         Tab = DayTab;
 
         var door = LogbookDoors.For(HasIdentity, HasConsent, _isModUpdateWaiting());
-        if (door == LogbookDoor.Open) { IsOpen = true; return; }
+        if (door == LogbookDoor.Pages) { IsOpen = true; return; }
 
         RequireConsent(() => IsOpen = true);
     }
@@ -1868,7 +1871,7 @@ public sealed partial class JournalViewModel : ObservableObject
                 => "Le serveur de la communauté ne répond pas pour l'instant. Ton Logbook continue sur ce PC.",
             CommunityOutcome.SignedOut
                 => "Reconnecte-toi avec Steam pour retrouver la communauté (classement, compagnie).",
-            CommunityOutcome.RateLimited
+            CommunityOutcome.TooFast
                 => Messages.ShareFailed("le serveur demande une pause; rien n'est perdu"),
             _ => Messages.ShareFailed(Messages.CommunityRefusal(code, false)),
         };

@@ -69,7 +69,7 @@ public sealed class OverlayViewModel : ObservableObject
         _playBeep = playBeep;
         _settings = store.Load();
         _enRoute = OverlayData.EnRoute(null, false, null, 0);
-        _journalToday = OverlayData.JournalToday(null, JournalRules.BuiltIn.Week, DateTimeOffset.Now, false, maximum: 3);
+        _journalToday = OverlayData.JournalToday(null, JournalRules.BuiltIn.Week, DateTimeOffset.Now, false, tripsShown: 3);
         _rewardsToday = OverlayData.RewardsToday(null, false, null);
         _server = OverlayData.Server(null);
 
@@ -390,14 +390,14 @@ public sealed class OverlayViewModel : ObservableObject
         // Any other action changes nothing on screen and returns before events are raised.
         switch (action)
         {
-            case TabletAction.Opened:
+            case TabletAction.FocusLogbook:
                 TabletMessage = "Mode tablette : la flèche est sur le Logbook, tout à la souris. «\u00A0Rendre le jeu\u00A0», Échap ou la même touche te rend le jeu.";
                 break;
             case TabletAction.TooFast:
                 TabletMessage = Messages.OverlayTabletTooFast(_tablet.MaxKmh);
                 break;
-            case TabletAction.Closed:
-            case TabletAction.Refused:
+            case TabletAction.FocusGame:
+            case TabletAction.Released:
                 TabletMessage = null;
                 break;
             default:
@@ -432,7 +432,7 @@ public sealed class OverlayViewModel : ObservableObject
         TabletMessage = null;
         Raise(nameof(IsTabletActive));
         Raise(nameof(ShowsStartClickHint));
-        TabletFocusRequested?.Invoke(TabletAction.Closed);
+        TabletFocusRequested?.Invoke(TabletAction.FocusGame);
     }
 
     public void ReportTabletHotkey(bool registered)
@@ -639,7 +639,7 @@ public sealed class OverlayViewModel : ObservableObject
         Touch();
         switch (action)
         {
-            case OverlayNavAction.Toggle:
+            case OverlayNavAction.ToggleCompact:
                 ToggleCompact();
                 break;
             case OverlayNavAction.PreviousPage:
@@ -657,11 +657,11 @@ public sealed class OverlayViewModel : ObservableObject
                     ScrollRequested?.Invoke(action == OverlayNavAction.ScrollDown ? 1 : -1);
                 }
                 break;
-            case OverlayNavAction.PreviousDay:
-            case OverlayNavAction.NextDay:
+            case OverlayNavAction.Previous:
+            case OverlayNavAction.Next:
                 if (!IsLogbookCompact)
                 {
-                    StepWithinPage(action == OverlayNavAction.NextDay ? 1 : -1);
+                    StepWithinPage(action == OverlayNavAction.Next ? 1 : -1);
                 }
                 break;
         }
@@ -893,7 +893,7 @@ public sealed class OverlayViewModel : ObservableObject
             _journal.Week,
             DateTimeOffset.Now,
             ready,
-            maximum: 3);
+            tripsShown: 3);
         RewardsToday = MapRewards();
     }
 
