@@ -41,7 +41,7 @@ public sealed class PageChoice : ObservableObject
     /// <summary>
     /// Title and Hint have no notifying setters, so both changes are raised here by hand.
     /// </summary>
-    public void Retitle(string title, string? hint)
+    public void Retitle(string title, string? hint = null)
     {
         Title = title;
         Hint = hint;

@@ -105,7 +105,7 @@ public sealed class RankingsViewModel : ObservableObject
             // With no viewer id there is no card to open, so the notice for a driver not
             // registered is shown instead.
             if (YouId is { Length: > 0 } me) _ = _community.OpenDriverAsync(me);
-            else _community.ShowDriverNotice(_text.OwnMissing(OwnCardGap.NotRegistered));
+            else _community.ShowDriverNotice(_text.OwnMissing(OwnCardGap.NotShared));
         });
 
         _community.BoardChanged += () => OnBoardChanged();
@@ -213,12 +213,12 @@ public sealed class RankingsViewModel : ObservableObject
         {
             [RankingList.Distance] = "M4,20 L10,4 M20,20 L14,4 M12,6 L12,8 M12,11 L12,13 M12,16 L12,18",
             [RankingList.Deliveries] = "M3.5,7 L12,3 L20.5,7 V17 L12,21 L3.5,17 Z M3.5,7 L12,11 L20.5,7 M12,11 V21",
-            [RankingList.Hours] = "M12,3 A9,9 0 1 1 11.99,3 Z M12,7 V12 L15.5,14.5",
+            [RankingList.OnTime] = "M12,3 A9,9 0 1 1 11.99,3 Z M12,7 V12 L15.5,14.5",
             [RankingList.Habits] = "M12,3 L19,6 V11 C19,15.5 16,19 12,21 C8,19 5,15.5 5,11 V6 Z M8.8,12 L11,14.2 L15.5,9.5",
-            [RankingList.Logbook] = "M2.5,5 H21.5 V19 H2.5 Z M5.5,9 H10.5 V15 H5.5 Z M13.5,10 H18.5 M13.5,14 H17",
-            [RankingList.Earners] = "M12,3 V21 M16.5,7 C16.5,5 14.5,4.5 12,4.5 C9.5,4.5 7.5,5.5 7.5,7.8 C7.5,12.5 16.5,10 16.5,15.5 C16.5,18 14.5,19.5 12,19.5 C9.5,19.5 7.5,18.5 7.3,16.5",
-            [RankingList.BestHabits] = "M12,3 L19,6 V11 C19,15.5 16,19 12,21 C8,19 5,15.5 5,11 V6 Z M8.8,12 L11,14.2 L15.5,9.5",
-            [RankingList.Longest] = "M3,17 C7,17 7,7 12,7 C17,7 17,17 21,17",
+            [RankingList.PermitKept] = "M2.5,5 H21.5 V19 H2.5 Z M5.5,9 H10.5 V15 H5.5 Z M13.5,10 H18.5 M13.5,14 H17",
+            [RankingList.Revenue] = "M12,3 V21 M16.5,7 C16.5,5 14.5,4.5 12,4.5 C9.5,4.5 7.5,5.5 7.5,7.8 C7.5,12.5 16.5,10 16.5,15.5 C16.5,18 14.5,19.5 12,19.5 C9.5,19.5 7.5,18.5 7.3,16.5",
+            [RankingList.Clean] = "M12,3 L19,6 V11 C19,15.5 16,19 12,21 C8,19 5,15.5 5,11 V6 Z M8.8,12 L11,14.2 L15.5,9.5",
+            [RankingList.Hauls] = "M3,17 C7,17 7,7 12,7 C17,7 17,17 21,17",
             [RankingList.Worst] = "M12,3 L22,20 H2 Z M12,9 V14 M12,17 V17.2",
             [RankingList.Companies] = "M7,9 A2.6,2.6 0 1 1 6.99,9 Z M17,9 A2.6,2.6 0 1 1 16.99,9 Z M12,6.5 A3,3 0 1 1 11.99,6.5 Z M2.5,19 C2.5,15.5 4.6,13.5 7,13.5 M21.5,19 C21.5,15.5 19.4,13.5 17,13.5 M6.5,20 C6.5,15.8 9,13.2 12,13.2 C15,13.2 17.5,15.8 17.5,20",
         };
@@ -478,7 +478,7 @@ public sealed class RankingsViewModel : ObservableObject
         // With no viewer id the card is cleared without asking the service, and the gap is shown
         // as not registered.
         if (mine is null or { Length: 0 })
-        { _ownCard = null; _ownId = null; _ownGap = OwnCardGap.NotRegistered; return; }
+        { _ownCard = null; _ownId = null; _ownGap = OwnCardGap.NotShared; return; }
         var response = await _community.GetCardAsync(mine);
         // The answer belongs to an older load; a newer load sets the card.
         if (ask != _loadAsk) return;
@@ -491,8 +491,8 @@ public sealed class RankingsViewModel : ObservableObject
         // registered; for any other failure, a viewer known not to share still reads as not
         // registered and every other viewer as unavailable.
         _ownGap = response.ErrorCode == "driver_not_found"
-            ? (sharing == true ? OwnCardGap.NotOnBoards : OwnCardGap.NotRegistered)
-            : (sharing == false ? OwnCardGap.NotRegistered : OwnCardGap.Unavailable);
+            ? (sharing == true ? OwnCardGap.NotAccepted : OwnCardGap.NotShared)
+            : (sharing == false ? OwnCardGap.NotShared : OwnCardGap.Unavailable);
     }
 
     /// <summary>The viewer the page ranks and marks: a stand-in on the sample when the
@@ -675,9 +675,9 @@ public sealed class RankingsViewModel : ObservableObject
                 entry.PublicId == you, RankingMarks.Book(entry.Logbook), RankingMarks.Permit(entry.Permit), null)).ToList();
         return _list switch
         {
-            RankingList.Earners => Drivers(board.TopEarners, entry => _text.Money(entry.Revenue), entry => _text.Deliveries(entry.Deliveries)),
-            RankingList.BestHabits => Drivers(board.BestHabits, entry => _text.Number(entry.OffencesPer1000Km, "0.0"), entry => _text.Km(entry.DistanceKm) + " · " + Offences(entry.Offences)),
-            RankingList.Longest => Drivers(board.LongestHauls, entry => _text.Km(entry.LongestKm), entry => entry.LongestRoute ?? string.Empty),
+            RankingList.Revenue => Drivers(board.TopEarners, entry => _text.Money(entry.Revenue), entry => _text.Deliveries(entry.Deliveries)),
+            RankingList.Clean => Drivers(board.BestHabits, entry => _text.Number(entry.OffencesPer1000Km, "0.0"), entry => _text.Km(entry.DistanceKm) + " · " + Offences(entry.Offences)),
+            RankingList.Hauls => Drivers(board.LongestHauls, entry => _text.Km(entry.LongestKm), entry => entry.LongestRoute ?? string.Empty),
             RankingList.Worst => Drivers(board.WorstHabits, entry => _text.Number(entry.OffencesPer1000Km, "0.0"), entry => PointsLost(entry.PointsLost) + " · " + _text.Km(entry.DistanceKm)),
             RankingList.Companies => CompanyRows(board),
             _ => Drivers(board.TopDistance, entry => _text.Km(entry.DistanceKm), entry => _text.Deliveries(entry.Deliveries)),
@@ -692,7 +692,7 @@ public sealed class RankingsViewModel : ObservableObject
         IReadOnlyList<RankRow> Companies(IReadOnlyList<CompanyBoardEntry> entries,
             Func<CompanyBoardEntry, string> value, Func<CompanyBoardEntry, string> extra) =>
             entries.Select((entry, index) => new RankRow(index + 1, string.Empty, entry.Name, entry.Tag,
-                extra(entry), value(entry), entry.CompanyId == mine, BookState.Absent, PermitState.Absent,
+                extra(entry), value(entry), entry.CompanyId == mine, BookState.None, PermitState.None,
                 open ? entry.CompanyId : null)).ToList();
         return _companySub switch
         {
@@ -722,7 +722,7 @@ public sealed class RankingsViewModel : ObservableObject
             {
                 RankingList.Distance => _text.Km((double)entry.Value),
                 RankingList.Habits => _text.Number((double)entry.Value, "0.00"),
-                RankingList.Logbook => $"{(int)entry.Value} / {maxPoints}",
+                RankingList.PermitKept => $"{(int)entry.Value} / {maxPoints}",
                 _ => ((int)entry.Value).ToString(CultureInfo.InvariantCulture),
             },
             entry.PublicId == you, RankingMarks.Book(entry.Logbook), RankingMarks.Permit(entry.Permit), null))];
