@@ -129,6 +129,79 @@ public sealed class GraphicsTests
         Assert.Null(FrameStats.From([0.0, 0.0], [null, null]));
     }
 
+    [Fact]
+    public void Dx12Guard_watches_a_DirectX12_departure_until_the_game_log_tells_it_started()
+    {
+        using var folder = new TempFolder();
+        var config = folder.Write("docs/config.cfg", Config.Replace("dx11", "dx12"));
+        var open = new Dx12Guard(new GameOpen(), TimeProvider.System);
+
+        var settings = open.Departure(new GraphicsSettings(), config);
+        var waiting = open.Check(settings);
+        GameLog(folder, "dx12|sm|close", 1);
+        var closed = new Dx12Guard(new FolderProcessProbe(folder.Combine("game")), TimeProvider.System).Check(settings);
+
+        Assert.Equal(config, settings.Dx12Watch?.ConfigPath);
+        Assert.Equal(new Dx12GuardResult(settings, new Dx12WatchVerdict(Dx12WatchOutcome.Waiting)), waiting);
+        Assert.Equal(new Dx12WatchVerdict(Dx12WatchOutcome.Started, RunTime: TimeSpan.FromSeconds(3)), closed.Verdict);
+        Assert.Equal(new GraphicsSettings { Dx12LastStartedAt = settings.Dx12Watch!.Since }, closed.Settings);
+        Assert.Equal(new Dx12GuardResult(closed.Settings, null), open.Check(closed.Settings));
+        File.WriteAllText(config, Config);
+        Assert.Null(open.Departure(settings, config).Dx12Watch);
+        Assert.Same(closed.Settings, open.Departure(closed.Settings, config));
+    }
+
+    [Theory]
+    [InlineData("dx12|error|close", false, 1, Dx12WatchOutcome.Failed, Dx12FailureReason.RendererError, "00:00:02.000 : [dx12] Unable to create swap chain")]
+    [InlineData("option dx11|dx11|close", false, 1, Dx12WatchOutcome.LaunchOptionOverride, null, "dx11")]
+    [InlineData("option dx12|dx12|sm", true, 1, Dx12WatchOutcome.Started, null, null)]
+    [InlineData("dx11|close", false, 1, Dx12WatchOutcome.Failed, Dx12FailureReason.NotUsed, "DirectX 11")]
+    [InlineData("dx12", false, 1, Dx12WatchOutcome.Failed, Dx12FailureReason.EarlyExit, null)]
+    [InlineData("dx12|close", false, 1, Dx12WatchOutcome.Expired, null, null)]
+    [InlineData("dx12", true, 1, Dx12WatchOutcome.Waiting, null, null)]
+    [InlineData("dx12|sm|close", false, -1, Dx12WatchOutcome.Expired, null, null)]
+    [InlineData("dx12|sm|close", true, -1, Dx12WatchOutcome.Waiting, null, null)]
+    public void Dx12Guard_judges_the_run_the_game_logged_after_the_departure(
+        string lines, bool running, int minutesAfter, Dx12WatchOutcome outcome, Dx12FailureReason? reason, string? detail)
+    {
+        using var folder = new TempFolder();
+        var config = folder.Write("docs/config.cfg", Config.Replace("dx11", "dx12"));
+        IProcessProbe probe = running ? new GameOpen() : new FolderProcessProbe(folder.Combine("game"));
+        var guard = new Dx12Guard(probe, TimeProvider.System);
+        var settings = guard.Departure(new GraphicsSettings { LaunchOptionDevice = "gl" }, config);
+        GameLog(folder, lines, minutesAfter);
+
+        var result = guard.Check(settings);
+
+        Assert.Equal((outcome, reason, detail), (result.Verdict!.Outcome, result.Verdict.Reason, result.Verdict.Detail));
+        Assert.Equal(outcome == Dx12WatchOutcome.Waiting, result.Settings.Dx12Watch is not null);
+        Assert.Equal(reason, result.Settings.Rollback?.Reason);
+        Assert.Equal(outcome switch { Dx12WatchOutcome.Waiting or Dx12WatchOutcome.Expired => "gl", Dx12WatchOutcome.LaunchOptionOverride => "dx11", _ => null },
+            result.Settings.LaunchOptionDevice);
+    }
+
+    [Fact]
+    public void PresentMon_csv_of_the_game_gives_its_frame_stats()
+    {
+        using var folder = new TempFolder();
+        var csv = folder.Write("fps/run.csv", "Application,ProcessID,FrameType,MsBetweenPresents\r\n" +
+            "amtrucks.exe,42,Application,10.0\r\nexplorer.exe,7,Application,100\r\namtrucks.exe,42,AMD_AFMF,10\r\n" +
+            "amtrucks.exe,42,Application,NA\r\nAMTRUCKS.EXE,42,,30\r\namtrucks.exe\r\n");
+
+        using var reader = new StreamReader(csv);
+        var (times, frames) = PresentMonCsv.Read(reader, PresentMonTool.GameExe);
+        var stats = FrameStats.From(times, frames)!;
+        var older = PresentMonCsv.Read(new StringReader("Application,MsBetweenAppStart\namtrucks.exe,12.5\n"), PresentMonTool.GameExe);
+
+        Assert.Equal([10.0, 10.0, 30.0], times);
+        Assert.Equal(["Application", "AMD_AFMF", ""], frames);
+        Assert.Equal((3, 0.05, 30.0, 1), (stats.FrameCount, stats.Seconds, stats.P99FrameTimeMs, stats.GeneratedFrames));
+        Assert.Equal((60.0, 1000 / 30.0), (stats.AverageFps, stats.OnePercentLowFps));
+        Assert.Equal([12.5], older.Times);
+        Assert.Equal([null], older.Frames);
+        Assert.Null(FrameStats.From(PresentMonCsv.Read(new StringReader("Application,Fps\namtrucks.exe,60\n"), PresentMonTool.GameExe).Times, []));
+    }
+
     [Theory]
     [InlineData("dx11", null, true, "dx11")]
     [InlineData("dx12", "gl", false, "gl")]
@@ -205,6 +278,21 @@ public sealed class GraphicsTests
 
         Assert.Equal(new UpscalingInstall(snowyMoon, optiScaler), UpscalingInstall.Detect(folder.Combine("game")));
         Assert.Equal(new UpscalingInstall(false, false), UpscalingInstall.Detect(folder.Combine("absent")));
+    }
+
+    /// <summary>Writes game.log.txt beside config.cfg, dated that many minutes from now; keys name the game's lines.</summary>
+    private static void GameLog(TempFolder folder, string keys, int minutesAfter)
+    {
+        var log = folder.Write("docs/" + GameLogFile.FileName, string.Join("\r\n", keys.Split('|').Select((key, index) =>
+            $"00:00:0{index + 1}.000 : " + key switch
+            {
+                "dx12" or "dx11" => $"[gfx] Selected rendering device '{key}'",
+                "option dx11" or "option dx12" => $"[gfx] Detected -rdevice / -r_device request for override of rendering device '{key[7..]}'",
+                "sm" => "[dx12] Using SM 6.6",
+                "error" => "[dx12] Unable to create swap chain",
+                _ => RendererLogPatterns.CleanShutdown,
+            })) + "\r\n");
+        File.SetLastWriteTimeUtc(log, DateTime.UtcNow.AddMinutes(minutesAfter));
     }
 
     private sealed class GameRunning : IProcessProbe

@@ -311,4 +311,23 @@ public sealed class JournalTests
         var back = VerificationEngine.FirstSaveSwitch(SaveSwitch.ClockBacks(book.State, book.State.DrivingRuns!).Values, T0, 60);
         Assert.Equal(minutes > 60, back is not null);
     }
+
+    [Theory]
+    [InlineData(7UL, true)]
+    [InlineData(125911583999999999UL, true)]
+    [InlineData(125911584000000000UL, false)]
+    [InlineData(null, false)]
+    public void A_last_reading_from_the_plugin_test_host_is_dropped_when_a_saved_journal_is_loaded(ulong? session, bool removed)
+    {
+        using var folder = new TempFolder();
+        var sample = new DriveSample(T0, session ?? (ulong)T0.ToFileTime(), 600, false, 20, 25, 1234.5, true, 300);
+        Assert.True(new JournalStore(folder.Path, "1").Save(new JournalState { LastSample = sample }));
+        var store = new JournalStore(folder.Path, "1");
+        var journal = store.Load();
+
+        Assert.Equal(removed ? sample : null, TestHostReading.Remove(journal));
+        Assert.True(store.Save(journal));
+        Assert.Equal(removed ? null : sample, new JournalStore(folder.Path, "1").Load().LastSample);
+        Assert.Null(TestHostReading.Remove(new JournalState()));
+    }
 }

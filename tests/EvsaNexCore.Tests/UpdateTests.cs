@@ -17,7 +17,7 @@ public sealed class UpdateTests
     private static readonly Version Release = new(2, 4, 1);
 
     [Fact]
-    public async Task FolderUpdateInstaller_stages_the_package_from_the_feed_and_refuses_a_wrong_hash()
+    public async Task The_signed_feed_from_the_server_leads_FolderUpdateInstaller_to_stage_its_package_and_refuse_a_wrong_hash()
     {
         using var folder = new TempFolder();
         using var server = new LoopbackHttpServer();
@@ -25,9 +25,20 @@ public sealed class UpdateTests
         var exe = folder.Write("EvsaNex/" + Branding.ExeFileName, Launcher("2.3.0"));
         folder.Write("EvsaNex/" + LauncherPackage.MarkerFileName, Marker);
         var zip = Package(Launcher("2.4.1+c0ffee"));
-        var feed = Feed(server.Serve("EvsaNex-2.4.1.zip", zip), zip, Convert.ToHexStringLower(SHA256.HashData(zip)));
+        var zipUrl = server.Serve("EvsaNex-2.4.1.zip", zip);
+        var key = new Ed25519PrivateKeyParameters(RandomNumberGenerator.GetBytes(32));
+        var json = FeedJson.Replace("https://127.0.0.1/a.exe", new Uri(server.BaseAddress, "a.exe").ToString())
+            .Replace("\"zip\":null", $$"""
+                "zip":{"url":"{{zipUrl}}","sizeBytes":{{zip.Length}},"sha256":"{{Convert.ToHexString(SHA256.HashData(zip))}}"}
+                """);
+        var feedUrl = Publish(server, json, key);
         var installer = new FolderUpdateInstaller(new VerifiedDownloader(http), folder.Combine("downloads"));
 
+        var feed = await new UpdateClient(http, Trusting(key)).GetFeedAsync(feedUrl);
+
+        Assert.Equal(["/update.json", "/update.json" + TrustedSignatures.PurposeSuffix], server.Requests);
+        Assert.Equal((Release, new Version(2, 0, 0), "Corrections"), (feed.Version, feed.MinimumVersion, feed.Notes));
+        Assert.Equal(new UpdateFeed.Package(zipUrl, zip.Length, Convert.ToHexStringLower(SHA256.HashData(zip))), feed.Zip);
         Assert.Equal(UpdateKind.Optional, UpdateFeedParser.Evaluate(feed, new Version(2, 3, 0, 0)));
         Assert.Null(FolderUpdateInstaller.RefusalReason(Path.GetDirectoryName(exe)!));
         var staged = await installer.DownloadAsync(feed, exe, null, CancellationToken.None);
@@ -41,6 +52,41 @@ public sealed class UpdateTests
         Assert.Equal(ModVerificationFailure.WrongHash, refused.Failure);
         Assert.False(Directory.Exists(Path.GetDirectoryName(staged)));
         Assert.Empty(Directory.GetFileSystemEntries(folder.Combine("downloads")));
+    }
+
+    [Theory]
+    [InlineData("ftp", "", "", "L'adresse de mise à jour doit commencer par https://.")]
+    [InlineData("absent", "", "", "Impossible de joindre le serveur de mise à jour : ")]
+    [InlineData("padded", "", "", "trop grande")]
+    [InlineData("unsigned", "", "", "n'est pas signée par ta communauté")]
+    [InlineData("signed other bytes", "", "", "n'est pas signée par ta communauté")]
+    [InlineData("", "{", "[{", "illisible : ")]
+    [InlineData("", "\"version\":\"2.4.1\"", "\"version\":\"2.4.1-beta\"", "illisible : version illisible.")]
+    [InlineData("", "\"version\":\"2.4.1\"", "\"version\":241", "illisible : ")]
+    [InlineData("", "\"minimumVersion\":\"2.0\"", "\"minimumVersion\":\"deux\"", "version minimale illisible")]
+    [InlineData("", "https://127.0.0.1/a.exe", "http://example.com/a.exe", "l'adresse du fichier doit commencer par https://")]
+    [InlineData("", "\"sizeBytes\":10", "\"sizeBytes\":0", "taille du fichier illisible")]
+    [InlineData("", "\"sha256\":\"a", "\"sha256\":\"g", "empreinte SHA-256 illisible")]
+    [InlineData("", "\"zip\":null", "\"zip\":\"a.zip\"", "« zip » n'est pas un objet")]
+    [InlineData("", "\"zip\":null", "\"zip\":{\"url\":\"https://127.0.0.1/a.zip\",\"sizeBytes\":5,\"sha256\":\"ab\"}", "empreinte SHA-256 illisible")]
+    public async Task UpdateClient_refuses_a_feed_it_cannot_reach_read_or_trust(string mode, string field, string replaced, string reason)
+    {
+        using var server = new LoopbackHttpServer();
+        using var http = new HttpClient();
+        var key = new Ed25519PrivateKeyParameters(RandomNumberGenerator.GetBytes(32));
+        var json = (field == "" ? FeedJson : FeedJson.Replace(field, replaced)) + (mode == "padded" ? new string(' ', 70_000) : "");
+        var url = mode switch
+        {
+            "ftp" => "ftp://127.0.0.1/update.json",
+            "absent" => new Uri(server.BaseAddress, "update.json").ToString(),
+            "signed other bytes" => Publish(server, json, key, signed: FeedJson.Replace("2.4.1", "2.4.2")),
+            _ => server.Serve("update.json", json).ToString(),
+        };
+        var client = new UpdateClient(http, mode.Contains("signed") ? Trusting(key) : null);
+
+        var refused = await Assert.ThrowsAsync<UpdateFeedException>(() => client.GetFeedAsync(url));
+
+        Assert.Contains(reason, refused.Reason);
     }
 
     [Theory]
@@ -138,6 +184,21 @@ public sealed class UpdateTests
         if (variant == "tampered") content[^2] ^= 1;
 
         Assert.Equal(expected, list.IsSignedByTrustedKey(content, text));
+    }
+
+    private static readonly string FeedJson =
+        "{\"version\":\"2.4.1\",\"url\":\"https://127.0.0.1/a.exe\",\"sizeBytes\":10,\"sha256\":\"" + new string('a', 64) +
+        "\",\"notes\":\"Corrections\",\"minimumVersion\":\"2.0\",\"zip\":null}";
+
+    private static TrustedSignatures Trusting(Ed25519PrivateKeyParameters key) =>
+        new([Convert.ToBase64String(key.GeneratePublicKey().GetEncoded())], SigningPurpose.Update, isFromBuild: true);
+
+    /// <summary>Serves the feed and the update signature of <paramref name="signed"/> (the feed itself unless given) beside it.</summary>
+    private static string Publish(LoopbackHttpServer server, string json, Ed25519PrivateKeyParameters key, string? signed = null)
+    {
+        server.Serve("update.json" + TrustedSignatures.PurposeSuffix, Convert.ToBase64String(BouncySign(key,
+            [.. Encoding.ASCII.GetBytes(TrustedSignatures.Domain(SigningPurpose.Update)), .. Encoding.UTF8.GetBytes(signed ?? json)])));
+        return server.Serve("update.json", json).ToString();
     }
 
     private const string Marker = "{\"entries\":[\"EvsaNex.App.exe\",\"EvsaNex.package.json\"]}";
