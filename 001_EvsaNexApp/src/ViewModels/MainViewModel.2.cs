@@ -232,22 +232,24 @@ public sealed partial class MainViewModel : ObservableObject
             new BeepPlayer(services.Log).Play);
         Journal.FinesTurnedOff += Overlay.ClearFinesNotice;
         Journal.FinesTurnedOn += Overlay.ClearFinesNotice;
-        // Appends the amended names after a dash only when there is at least one, so an empty list
-        // yields just the message.
+        // The profiles left with fines off are set back on, and the rankings say so. Appends the
+        // amended names after a dash only when there is at least one, so an empty list yields just
+        // the message.
         Journal.GameClosedWithFinesOff += amended =>
         {
+            _ = TurnFinesBackOnAsync(amended);
             string names = string.Join(", ", amended);
             Community.NotifyRankings(
                 Messages.FinesTurnedOffByGame(Tutorial.Language)
                 + (names.Length == 0 ? string.Empty : " — " + names));
         };
-        // Tracks the last connection state so the profile consent is reapplied only when the state
+        // Tracks the last connection state so the profile consent is offered only when the state
         // flips, not on every Community property change. Connected means an API session, or a
-        // journal that writes and is verified; a null Verification counts as not verified.
+        // journal that writes (its consent given) for a known identity.
         bool wasConnected = false;
         Community.PropertyChanged += (_, e) =>
         {
-            bool now = Community.HasApi || (Journal.Writes && Journal.Verification?.IsVerified == true);
+            bool now = Community.HasApi || (Journal.HasConsent && Journal.HasIdentity);
             // Returns early when nothing changed, so a burst of Community notifications triggers
             // at most one OfferConsentUpgrade per transition.
             if (now == wasConnected)

@@ -2,6 +2,7 @@ using System.Net;
 using EvsaNex.Core.Game;
 using EvsaNex.Core.Manifest;
 using EvsaNex.Core.Steam;
+using EvsaNex.Core.Tutorial;
 
 namespace EvsaNex.Core.Localization;
 
@@ -128,6 +129,12 @@ public static partial class Messages
             + "background:#111;color:#eee;text-align:center;padding-top:15%\"><h1>"
             + WebUtility.HtmlEncode(title) + "</h1><p>" + WebUtility.HtmlEncode(line) + "</p></body></html>";
     }
+
+    // The rankings' note after a game that closed with its fines switched off, in the tutorial's
+    // language.
+    public static string FinesTurnedOffByGame(TutorialLanguage language) => language == TutorialLanguage.English
+        ? "The game's fines were switched off during your session"
+        : "Les amendes du jeu ont été coupées pendant ta partie";
 
     // A sign-in that failed for a reason nobody planned for.
     public static string SignInUnexpected(string detail) => "La connexion Steam a échoué : " + detail;
