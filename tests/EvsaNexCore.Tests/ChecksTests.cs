@@ -4,6 +4,7 @@ using EvsaNex.Core.Game;
 using EvsaNex.Core.Manifest;
 using EvsaNex.Core.Mods;
 using EvsaNex.Core.Settings;
+using EvsaNex.Core.Telemetry;
 using EvsaNex.Core.Tests.Support;
 
 namespace EvsaNex.Core.Tests;
@@ -257,6 +258,61 @@ public sealed class ChecksTests
         Assert.Equal(["config.cfg.evsanex-20240101-000000.bak", .. keptFiles, ConfigBackups.OriginFileName],
             Directory.GetFiles(folder).Select(Path.GetFileName).Order(StringComparer.Ordinal));
         Assert.True(config.HasKeptCopy(game.GlobalConfig, ".overdrive-avant"));
+    }
+
+    private static readonly byte[] Plugin = [0x4D, 0x5A, 0x90, 1, 2, 3];
+
+    [Fact]
+    public async Task Plugin_fixes_put_the_plugin_in_the_game_folder_and_take_it_out_never_while_the_game_runs()
+    {
+        using var game = new MadeGame();
+        var processes = new FolderProcessProbe(game.GamePath);
+        var installer = new PluginInstaller(processes);
+        var environment = game.Detector().Detect();
+        var items = await new CheckRunner(game.Config(processes), new ModFileChecker(), Plugin).RunAsync(environment, Manifest(), CancellationToken.None);
+        var install = Assert.IsType<FixAction.InstallPlugin>(items.Single(item => item.Id == "journal.plugin").Fix);
+
+        Assert.Throws<GameRunningException>(() => new PluginInstaller(new GameOpen()).Install(install.GameInstallPath, Plugin));
+        Assert.False(Directory.Exists(Path.Combine(game.GamePath, "bin", "win_x64", "plugins")));
+        installer.Install(install.GameInstallPath, Plugin);
+
+        var file = Path.Combine(game.GamePath, "bin", "win_x64", "plugins", PluginInstaller.FileName);
+        Assert.Equal(Plugin, File.ReadAllBytes(file));
+        var installed = CheckRunner.CheckPlugin(environment, Plugin);
+        Assert.Equal(CheckStatus.Ok, installed.Status);
+        var remove = Assert.IsType<FixAction.RemovePlugin>(installed.Fix);
+        Assert.Throws<GameRunningException>(() => new PluginInstaller(new GameOpen()).Remove(remove.GameInstallPath));
+        Assert.True(File.Exists(file));
+        installer.Remove(remove.GameInstallPath);
+        installer.Remove(remove.GameInstallPath);
+        Assert.False(File.Exists(file));
+        Assert.IsType<FixAction.InstallPlugin>(CheckRunner.CheckPlugin(environment, Plugin).Fix);
+    }
+
+    [Theory]
+    [InlineData(null, PluginState.GameMissing, CheckStatus.Info, null, "")]
+    [InlineData("", PluginState.Absent, CheckStatus.Info, "InstallPlugin", "")]
+    [InlineData("TruckyTelemetry.dll ets2-ats-telemetry-plugin.dll scs-telemetry.dll autre.dll notes.txt",
+        PluginState.Absent, CheckStatus.Info, "InstallPlugin", "autre.dll|SCS Telemetry (RenCloud)|Trucky")]
+    [InlineData("overdrive_telemetry.dll=ancien SimHub.dll", PluginState.Outdated, CheckStatus.Warning, "InstallPlugin", "SimHub")]
+    [InlineData("overdrive_telemetry.dll", PluginState.Installed, CheckStatus.Ok, "RemovePlugin", "")]
+    public void Plugin_check_tells_our_file_from_an_old_one_and_names_the_other_plugins(
+        string? files, PluginState state, CheckStatus status, string? fix, string others)
+    {
+        using var game = new MadeGame();
+        var folder = Path.Combine(game.GamePath, "bin", "win_x64", "plugins");
+        if (files == "")
+            Directory.CreateDirectory(folder);
+        foreach (var file in files?.Split(' ', StringSplitOptions.RemoveEmptyEntries) ?? [])
+            game.Folder.Write(Path.Combine(folder, file.Split('=')[0]), file.Contains('=') ? Encoding.UTF8.GetBytes(file.Split('=')[1]) : Plugin);
+        var environment = game.Detector(gameFolder: files is null ? game.Folder.Combine("Ailleurs") : null).Detect();
+
+        var check = PluginInstaller.Check(environment.Ats?.InstallPath, Plugin);
+        var item = CheckRunner.CheckPlugin(environment, Plugin);
+
+        Assert.Equal(state, check.State);
+        Assert.Equal(others, string.Join("|", check.OtherPlugins));
+        Assert.Equal((status, fix), (item.Status, item.Fix?.GetType().Name));
     }
 
     private sealed class FixedClock : TimeProvider

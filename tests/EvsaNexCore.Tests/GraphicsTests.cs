@@ -280,6 +280,69 @@ public sealed class GraphicsTests
         Assert.Equal(new UpscalingInstall(false, false), UpscalingInstall.Detect(folder.Combine("absent")));
     }
 
+    [Fact]
+    public void The_upscaling_guide_from_the_build_leads_a_Radeon_RX_9070_to_its_tools_preset_and_steps()
+    {
+        var facts = UpscalingFacts.Load();
+        var gpu = new GpuInfo(GpuVendor.Amd, "AMD Radeon RX 9070 XT", "32.0.21001.9");
+
+        var path = UpscalingGuide.PathFor(gpu);
+
+        Assert.Equal((UpscalingPath.Amd, GpuFamily.Rx9000), (path, UpscalingGuide.FamilyOf(gpu)));
+        Assert.Equal(["snowymoon", "optiscaler", "fakenvapi"], facts.ToolsFor(path).Select(tool => tool.Id));
+        Assert.Contains("OptiScaler.ini", facts.FilesToRemoveFor(path));
+        Assert.DoesNotContain("nvngx_dlss.dll", facts.FilesToRemoveFor(path));
+        Assert.Equal(["dxgi.dll", "dinput8.dll", "nvngx_dlss.dll"], facts.FilesToRemoveFor(UpscalingPath.NvidiaRtx));
+        Assert.Single(UpscalingGuide.Table, row => row.Family == GpuFamily.Rx9000);
+        Assert.Contains(UpscalingStepKind.Preset, UpscalingGuide.StepsOf(path));
+        Assert.DoesNotContain(UpscalingStepKind.Preset, UpscalingGuide.StepsOf(UpscalingPath.NvidiaRtx));
+        Assert.Equal(UpscalingGuide.StepsOf(path), UpscalingGuide.Steps(path).Select(step => step.Kind));
+        Assert.StartsWith("https://", facts.Link("nvidia-app"));
+    }
+
+    [Theory]
+    [InlineData(GpuFamily.Gtx10To16, "optiscaler-fsr31.ini", "fsr31")]
+    [InlineData(GpuFamily.Rx5000, "optiscaler-fsr31.ini", "fsr31")]
+    [InlineData(GpuFamily.Rx6000To7000, "optiscaler-fsr31.ini", "fsr31")]
+    [InlineData(GpuFamily.Rx9000, "optiscaler-fsr4.ini", "fsr31_12")]
+    [InlineData(GpuFamily.Arc, "optiscaler-xess.ini", "xess")]
+    [InlineData(GpuFamily.Rtx40To50, null, null)]
+    [InlineData(GpuFamily.Older, null, null)]
+    public void Each_shipped_preset_sets_the_upscaler_the_diagnosis_expects_for_its_family(GpuFamily family, string? file, string? upscaler)
+    {
+        var preset = UpscalingFacts.Load().PresetFor(family);
+        Assert.Equal(file, preset?.File);
+        if (preset is null) return;
+
+        var ini = OptiScalerIni.ReadValue(UpscalingFacts.PresetText(preset.File), OptiScalerIni.Dx11Upscaler);
+        Diagnosis Diagnose(string? chosen) => UpscalingDiagnoser.Diagnose(new DiagnosisInput(
+            new GameResolution(1920, 1080, 1, 1), new UpscalingInstall(true, true), family, chosen, null, null));
+
+        Assert.Equal(upscaler, ini);
+        Assert.Equal(Diagnose(null).Findings, Diagnose(ini).Findings);
+        Assert.NotEqual(Diagnose(null).Findings, Diagnose(upscaler == "xess" ? "fsr31" : "xess").Findings);
+    }
+
+    [Theory]
+    [InlineData(GpuVendor.Nvidia, "NVIDIA GeForce RTX 4070 Ti", GpuFamily.Rtx40To50, UpscalingPath.NvidiaRtx)]
+    [InlineData(GpuVendor.Nvidia, "NVIDIA GeForce RTX 3060 Laptop GPU", GpuFamily.Rtx20To30, UpscalingPath.NvidiaRtx)]
+    [InlineData(GpuVendor.Nvidia, "NVIDIA GeForce GTX 1660 SUPER", GpuFamily.Gtx10To16, UpscalingPath.NvidiaGtx)]
+    [InlineData(GpuVendor.Nvidia, "NVIDIA GeForce GTX 970", GpuFamily.Older, UpscalingPath.NvidiaGtx)]
+    [InlineData(GpuVendor.Nvidia, "NVIDIA RTX A4000", null, UpscalingPath.NvidiaRtx)]
+    [InlineData(GpuVendor.Amd, "AMD Radeon RX 7800 XT", GpuFamily.Rx6000To7000, UpscalingPath.Amd)]
+    [InlineData(GpuVendor.Amd, "Radeon RX 580", GpuFamily.Older, UpscalingPath.Amd)]
+    [InlineData(GpuVendor.Amd, "AMD Radeon(TM) Graphics", null, UpscalingPath.Amd)]
+    [InlineData(GpuVendor.Intel, "Intel(R) Arc(TM) A770 Graphics", GpuFamily.Arc, UpscalingPath.Intel)]
+    [InlineData(GpuVendor.Intel, "Intel(R) UHD Graphics 770", GpuFamily.Older, UpscalingPath.Intel)]
+    [InlineData(GpuVendor.Other, "Microsoft Basic Render Driver", null, UpscalingPath.Amd)]
+    [InlineData(null, "", null, UpscalingPath.Amd)]
+    public void A_card_is_placed_in_its_family_and_path_from_its_model(GpuVendor? vendor, string model, GpuFamily? family, UpscalingPath path)
+    {
+        var gpu = vendor is { } known ? new GpuInfo(known, model, "1.0") : null;
+
+        Assert.Equal((family, path), (UpscalingGuide.FamilyOf(gpu), UpscalingGuide.PathFor(gpu)));
+    }
+
     /// <summary>Writes game.log.txt beside config.cfg, dated that many minutes from now; keys name the game's lines.</summary>
     private static void GameLog(TempFolder folder, string keys, int minutesAfter)
     {

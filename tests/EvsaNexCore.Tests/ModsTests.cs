@@ -1,10 +1,14 @@
+using System.Net;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text.Json;
+using EvsaNex.Core.Checks;
+using EvsaNex.Core.Community;
 using EvsaNex.Core.Game;
 using EvsaNex.Core.Manifest;
 using EvsaNex.Core.Mods;
 using EvsaNex.Core.Tests.Support;
+using EvsaNex.Core.Workshop;
 
 namespace EvsaNex.Core.Tests;
 
@@ -256,6 +260,172 @@ public sealed class ModsTests
         var findings = ModOrderRules.Evaluate(manifest, mods);
 
         Assert.Equal(expected, string.Join(";", findings.Select(f => $"{f.Rule}/{f.Severity}/{f.Mod}")));
+    }
+
+    [Fact]
+    public async Task Checks_gather_a_changed_mod_and_the_required_ones_missing_into_one_update_set()
+    {
+        using var game = new MadeGame();
+        var checks = new CheckRunner(game.Config(), new ModFileChecker());
+        var map = game.Folder.Write(Path.Combine(game.Documents, "mod", "evsa_map.scs"), Payload.Reverse().ToArray());
+
+        var set = CheckRunner.ModUpdateIn(await checks.RunAsync(game.Detector().Detect(), Manifest(), CancellationToken.None));
+
+        Assert.NotNull(set);
+        Assert.Equal([("evsa_map.scs", true), ("evsa_sons.scs", false)], set.Fixes.Select(fix => (fix.Mod.FileName, fix.IsUpdate)));
+        Assert.All(set.Fixes, fix => Assert.Equal(Path.GetDirectoryName(map), fix.ModFolder));
+        var rest = set.Rest(1);
+        Assert.Equal(["evsa_sons.scs"], rest!.Fixes.Select(fix => fix.Mod.FileName));
+        Assert.True(rest.IsWithin(set));
+        Assert.False(set.IsWithin(rest));
+        Assert.Null(set.Rest(2));
+        File.WriteAllBytes(map, Payload);
+        Assert.Null(CheckRunner.ModUpdateIn(await checks.RunAsync(game.Detector().Detect(), Manifest(), CancellationToken.None)));
+    }
+
+    private static readonly Uri Api = new("https://api.convoi.example/");
+
+    private static ModEntry Cabin(string url) => Mod(new Uri(url), "evsa_cabine.scs") with { Name = "Cabine", Required = false };
+
+    [Fact]
+    public async Task Optional_mods_offered_to_the_member_are_read_from_the_mod_folder()
+    {
+        using var folder = new TempFolder();
+        var cabin = Cabin("https://api.convoi.example/v1/mods/evsa_cabine.scs");
+        var manifest = Manifest() with { ApiUrl = Api, OptionalMods = [cabin] };
+
+        var offered = Assert.Single(OptionalMods.Allowed(manifest, Access(true, "evsa_cabine.scs")));
+
+        Assert.Equal(OptionalModState.Absent, await OptionalMods.StateAsync(offered, folder.Path, CancellationToken.None));
+        folder.Write("evsa_cabine.scs", Payload.Reverse().ToArray());
+        Assert.Equal(OptionalModState.Different, await OptionalMods.StateAsync(offered, folder.Path, CancellationToken.None));
+        folder.Write("evsa_cabine.scs", Payload);
+        Assert.Equal(OptionalModState.UpToDate, await OptionalMods.StateAsync(offered, folder.Path, CancellationToken.None));
+    }
+
+    [Theory]
+    [InlineData("https://api.convoi.example/v1/mods/evsa_cabine.scs", null, true, "evsa_cabine.scs", true)]
+    [InlineData("https://api.convoi.example/v1/mods/evsa_cabine.scs", null, false, "evsa_cabine.scs", false)]
+    [InlineData("https://api.convoi.example/v1/mods/evsa_cabine.scs", null, true, "evsa_cabine2.scs", false)]
+    [InlineData("https://api.convoi.example/v1/files/evsa_cabine.scs", null, true, "evsa_cabine.scs", false)]
+    [InlineData("https://cdn.convoi.example/mods/evsa_cabine.scs", null, true, "evsa_cabine.scs", false)]
+    [InlineData("https://cdn.convoi.example/mods/evsa_cabine.scs", "https://cdn.convoi.example", true, "evsa_cabine.scs", true)]
+    public void Optional_mods_are_offered_only_for_a_members_file_the_access_names(
+        string url, string? origin, bool allowed, string served, bool offered)
+    {
+        var manifest = Manifest() with { ApiUrl = Api, OptionalMods = [Cabin(url)] };
+
+        var mods = OptionalMods.Allowed(manifest, Access(allowed, served), origin is null ? [] : [origin]);
+
+        Assert.Equal(offered, mods.Count == 1);
+    }
+
+    private static AccessView Access(bool allowed, string served) =>
+        new(allowed, "", new("1", "Jean"), new(true, true, null, true), new(3, 3, null), false)
+        {
+            OptionalMods = [new OptionalModFile(served, Payload.Length, Hex(Payload).ToUpperInvariant())],
+        };
+
+    [Theory]
+    [InlineData(false, true, "live", false, false, ModSwitchResult.Disabled, "copy")]
+    [InlineData(false, true, "live copy", false, false, ModSwitchResult.Disabled, "copy")]
+    [InlineData(false, true, "copy", true, false, ModSwitchResult.Enabled, "live")]
+    [InlineData(false, true, "copy", true, true, ModSwitchResult.WaitsForGameToClose, "copy")]
+    [InlineData(false, true, "live", true, true, ModSwitchResult.Unchanged, "live")]
+    [InlineData(true, true, "live", false, false, ModSwitchResult.Unchanged, "live")]
+    [InlineData(false, false, "live", false, false, ModSwitchResult.Unchanged, "live")]
+    public void Default_on_mod_is_set_aside_and_brought_back_as_wanted(
+        bool required, bool byDefault, string files, bool wanted, bool gameRunning, ModSwitchResult expected, string after)
+    {
+        using var folder = new TempFolder();
+        var mod = Mod(null) with { Required = required, InstallByDefault = byDefault };
+        foreach (var file in files.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            folder.Write(file == "live" ? "evsa_map.scs" : "evsa_map.scs.disabled", file);
+
+        var result = OptionalModSwitch.Apply(folder.Path, mod, wanted, gameRunning ? new GameOpen() : new FolderProcessProbe(folder.Combine("game")));
+
+        Assert.Equal(expected, result);
+        Assert.Equal(after, string.Join(" ", Directory.GetFiles(folder.Path).Order().Select(path => path.EndsWith(".disabled") ? "copy" : "live")));
+        Assert.Equal(after.Contains("copy"), OptionalModSwitch.HasSetAsideCopy(folder.Path, mod));
+    }
+
+    [Fact]
+    public async Task WorkshopApi_reads_the_collection_in_its_order_then_the_details_of_its_items()
+    {
+        var steam = new SteamStandIn(form => form.StartsWith("collectioncount")
+            ? """{"response":{"collectiondetails":[{"result":1,"children":[{"publishedfileid":"222","sortorder":2},{"publishedfileid":"111","sortorder":1},{"publishedfileid":"x1"},{"publishedfileid":"333"}]}]}}"""
+            : """{"response":{"publishedfiledetails":[{"publishedfileid":"111","result":1,"title":"Trafic","file_size":"2048","time_updated":1700000000,"preview_url":"http://images.example/p.jpg"},{"publishedfileid":"222","result":9},{"publishedfileid":333,"result":1,"file_size":"-5","time_updated":0}]}}""");
+        var workshop = new WorkshopApi(new HttpClient(steam));
+
+        var ids = await workshop.GetCollectionItemsAsync("99", CancellationToken.None);
+        var files = await workshop.GetFileDetailsAsync(ids, CancellationToken.None);
+
+        Assert.Equal(["111", "222", "333"], ids);
+        Assert.Equal(
+            [new WorkshopFileInfo("111", "Trafic", 2048, DateTimeOffset.FromUnixTimeSeconds(1700000000), null), new WorkshopFileInfo("333", "333", 0, null, null)],
+            files);
+        Assert.Equal(["collectioncount=1&publishedfileids%5B0%5D=99", "itemcount=3&publishedfileids%5B0%5D=111&publishedfileids%5B1%5D=222&publishedfileids%5B2%5D=333"],
+            steam.Asked);
+        Assert.Empty(await workshop.GetFileDetailsAsync([], CancellationToken.None));
+        Assert.Equal(2, steam.Asked.Count);
+    }
+
+    [Theory]
+    [InlineData(HttpStatusCode.InternalServerError, "{}", -1)]
+    [InlineData(HttpStatusCode.OK, "<html>", 0)]
+    public async Task WorkshopApi_reads_a_failed_answer_as_an_error_and_a_bad_body_as_nothing(HttpStatusCode status, string body, int count)
+    {
+        var workshop = new WorkshopApi(new HttpClient(new SteamStandIn(_ => body, status)));
+
+        if (count < 0)
+            await Assert.ThrowsAsync<HttpRequestException>(() => workshop.GetFileDetailsAsync(["1"], CancellationToken.None));
+        else
+            Assert.Equal(count, (await workshop.GetFileDetailsAsync(["1"], CancellationToken.None)).Count);
+    }
+
+    [Theory]
+    [InlineData("111", WorkshopItemState.Installed)]
+    [InlineData("222", WorkshopItemState.UpdatePending)]
+    [InlineData("333", WorkshopItemState.Downloading)]
+    [InlineData("444", WorkshopItemState.Absent)]
+    [InlineData("555", WorkshopItemState.Downloading)]
+    public void Workshop_state_is_read_from_the_steam_library(string id, WorkshopItemState state)
+    {
+        using var library = new TempFolder();
+        library.Write("steamapps/workshop/appworkshop_270880.acf", """
+            "AppWorkshop"
+            {
+                "WorkshopItemsInstalled"
+                {
+                    "111" { "manifest" "5" }
+                    "222" { "manifest" "6" }
+                    "444" { "manifest" "7" }
+                }
+                "WorkshopItemDetails"
+                {
+                    "111" { "latest_manifest" "5" }
+                    "222" { "latest_manifest" "8" }
+                    "333" { "latest_manifest" "9" }
+                }
+            }
+            """);
+        foreach (var folder in new[] { "content/270880/111", "content/270880/222", "downloads/270880/555" })
+            Directory.CreateDirectory(library.Combine("steamapps", "workshop", folder));
+
+        Assert.Equal(state, WorkshopLocalState.Read(library.Path).GetState(id));
+    }
+
+    // Plays the Steam Web API inside the process: nothing leaves the machine.
+    private sealed class SteamStandIn(Func<string, string> answer, HttpStatusCode status = HttpStatusCode.OK) : HttpMessageHandler
+    {
+        public List<string> Asked { get; } = [];
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            var form = await request.Content!.ReadAsStringAsync(cancellationToken);
+            Asked.Add(form);
+            return new HttpResponseMessage(status) { Content = new StringContent(answer(form)) };
+        }
     }
 
     private sealed class Probe(bool running) : IProcessProbe

@@ -1,5 +1,7 @@
+using System.Globalization;
 using System.Text.Json;
 using EvsaNex.Core.IO;
+using EvsaNex.Core.Journal;
 using EvsaNex.Core.Overlay;
 using EvsaNex.Core.Settings;
 using EvsaNex.Core.Tests.Support;
@@ -259,6 +261,115 @@ public sealed class OverlayTests
         Assert.Equal((0.25, 0.5), OverlayLayout.FractionOf(placed, second, 1.5));
         Assert.Equal((0.0, 0.5), OverlayLayout.FractionOf(placed with { Width = 3000 }, second, 1.5));
     }
+
+    [Fact]
+    public void Holding_Ctrl_alone_opens_the_tablet_which_takes_the_mouse_until_driving_off_hands_the_keyboard_back()
+    {
+        var hold = new CtrlHold();
+        var tablet = new TabletMode(JournalRules.BuiltIn.HoursOfService.ActionMaxKmh);
+        var at = TimeSpan.FromSeconds(10);
+
+        Assert.False(hold.Sample(at, isControlDown: true, isOtherKeyDown: false));
+        Assert.True(OverlayInput.TakesMouse(false, tablet.IsActive, isControlDown: true, false));
+        Assert.True(hold.Sample(at + CtrlHold.DefaultHold, true, false));
+        Assert.Equal(TabletAction.FocusLogbook, tablet.CtrlHeld(-3, isLogbookShown: true));
+        Assert.False(hold.Sample(at + 4 * CtrlHold.DefaultHold, true, false));
+        Assert.True(OverlayInput.TakesMouse(false, tablet.IsActive, false, false) && OverlayInput.CanDrag(false, tablet.IsActive, false));
+        Assert.False(OverlayInput.TabletLost(tablet.IsActive, isOursInFront: false, OverlayInput.TabletFocusGrace - TimeSpan.FromMilliseconds(1)));
+        Assert.True(OverlayInput.TabletLost(tablet.IsActive, isOursInFront: false, OverlayInput.TabletFocusGrace));
+
+        Assert.Equal(TabletAction.None, tablet.Follow(tablet.MaxKmh, true));
+        Assert.Equal(TabletAction.FocusGame, tablet.Follow(tablet.MaxKmh + 0.5, true));
+        Assert.False(OverlayInput.TakesMouse(false, tablet.IsActive, false, false) || OverlayInput.CanDrag(false, tablet.IsActive, false));
+        Assert.True(OverlayInput.TakesMouse(false, false, false, isGameCursorShown: true) && !OverlayInput.CanDrag(false, false, false));
+    }
+
+    [Theory]
+    [InlineData("H_s H9h", "FocusLogbook FocusGame")]
+    [InlineData("H0h C0h F0h", "None None None")]
+    [InlineData("H-9s H8s", "TooFast FocusLogbook")]
+    [InlineData("C9s C-8s", "None FocusLogbook")]
+    [InlineData("H0s C20h", "FocusLogbook FocusLogbook")]
+    [InlineData("C0s F_s F0h", "FocusLogbook None FocusGame")]
+    [InlineData("H0s L L E", "FocusLogbook Released None None")]
+    [InlineData("C0s R R", "FocusLogbook FocusGame None")]
+    [InlineData("H0s E H0s", "FocusLogbook FocusGame FocusLogbook")]
+    public void TabletMode_gives_the_keyboard_to_the_logbook_only_when_shown_and_slow(string script, string actions)
+    {
+        // H hotkey, C Ctrl held, F follow, L focus left, E Escape, R return button; then the speed (_ none) and s shown / h hidden.
+        var tablet = new TabletMode(8);
+        var done = script.Split(' ').Select(step =>
+        {
+            double? speed = step.Length > 2 && step[1..^1] != "_" ? double.Parse(step[1..^1], CultureInfo.InvariantCulture) : null;
+            var shown = step[^1] == 's';
+            return step[0] switch
+            {
+                'H' => tablet.Hotkey(speed, shown),
+                'C' => tablet.CtrlHeld(speed, shown),
+                'F' => tablet.Follow(speed, shown),
+                'L' => tablet.FocusLeft(),
+                'E' => tablet.Escape(),
+                _ => tablet.ReturnButton(),
+            };
+        });
+
+        Assert.Equal(actions, string.Join(' ', done));
+    }
+
+    [Theory]
+    [InlineData("0c 4c 5c 9c", "0010")]
+    [InlineData("0c 2o 9c 20c", "0000")]
+    [InlineData("0c 3- 4c 8c 9c", "00001")]
+    [InlineData("0c 5c 6- 7c 12c", "01001")]
+    public void CtrlHold_promotes_once_per_clean_press_held_long_enough(string samples, string promoted)
+    {
+        // Tenths of a second, then c Ctrl alone, o Ctrl with another key, - Ctrl released.
+        var hold = new CtrlHold();
+
+        var results = samples.Split(' ').Select(sample => hold.Sample(
+            TimeSpan.FromSeconds(int.Parse(sample[..^1], CultureInfo.InvariantCulture) / 10.0), sample[^1] != '-', sample[^1] == 'o'));
+
+        Assert.Equal(promoted, string.Concat(results.Select(result => result ? '1' : '0')));
+    }
+
+    [Theory]
+    [InlineData(150, 150, false)]
+    [InlineData(100, 100, false)]
+    [InlineData(300, 150, true)]
+    [InlineData(150, 200, true)]
+    [InlineData(420, 10, false)]
+    [InlineData(450, 10, true)]
+    public void The_logbook_pointer_passes_through_over_our_windows_and_is_centred_elsewhere(double x, double y, bool centred)
+    {
+        (double X, double Y)? expected = centred ? (200, 150) : null;
+
+        Assert.Equal(expected, OverlayInput.PointerFor(new PixelRect(100, 100, 200, 100), x, y, [new PixelRect(400, 0, 50, 50)]));
+    }
+
+    [Theory]
+    [InlineData("J", false, 0x4000u, 0x4Au, "Ctrl+J")]
+    [InlineData("Alt+J", true, 0x4001u, 0x4Au, "Ctrl+Alt+J")]
+    [InlineData("Ctrl+Alt+K", true, 0x4003u, 0x4Bu, "Ctrl+Alt+Maj+K")]
+    [InlineData("F7", true, 0x4000u, 0x76u, "Ctrl+F7")]
+    [InlineData("Maj+Fin", true, 0x4004u, 0x23u, "Ctrl+Maj+Fin")]
+    [InlineData("Ctrl+Q", false, 0x4002u, 0u, "Ctrl+Maj+Q")]
+    public void A_hotkey_registers_its_key_and_modifiers_and_a_lone_letter_is_refused(string text, bool valid, uint modifiers, uint virtualKey, string edit)
+    {
+        var hotkey = Key(text);
+
+        Assert.Equal((text, valid, modifiers, virtualKey, edit), (hotkey.Display, hotkey.IsValid, hotkey.Modifiers, hotkey.VirtualKey, hotkey.EditVariant.Display));
+    }
+
+    [Theory]
+    [InlineData("Alt+J", 1, "Ctrl+Alt+J")]
+    [InlineData("Alt+J", -1, "Page suiv")]
+    [InlineData("Page suiv", 1, "Alt+J")]
+    [InlineData("Alt+Maj+J", 1, "Ctrl+Alt+J")]
+    [InlineData("Ctrl+F7", -1, "F6")]
+    [InlineData("Maj+K", 1, "Ctrl+Alt+L")]
+    [InlineData("Ctrl+Q", 1, "Alt+J")]
+    public void Step_turns_through_the_presets_from_the_nearest_one(string from, int direction, string expected) =>
+        Assert.Equal(Key(expected), Key(from).Step(direction));
 
     private static OverlayHotkey Key(string text)
     {

@@ -49,13 +49,7 @@ public sealed class PlayTests
     {
         using var folder = new TempFolder();
         var name = "evsa" + Guid.NewGuid().ToString("N")[..8];
-        var (program, arguments) = OperatingSystem.IsWindows()
-            ? (Path.Combine(Environment.SystemDirectory, "PING.EXE"), "-n 60 127.0.0.1")
-            : ("/bin/sleep", "60");
-        var copy = folder.Combine("Game", name + Path.GetExtension(program));
-        Directory.CreateDirectory(Path.GetDirectoryName(copy)!);
-        File.Copy(program, copy);
-        using var process = Process.Start(new ProcessStartInfo(copy, arguments) { UseShellExecute = false })!;
+        using var process = StartCopy(folder.Combine("Game"), name);
         try
         {
             var probe = new FolderProcessProbe(folder.Combine(probed));
@@ -136,5 +130,90 @@ public sealed class PlayTests
 
         Assert.Equal(released, convoy.ReleaseWinterWeather(game.Files));
         Assert.Equal(after, ConfigCfgService.ReadValue(game.ProfileConfig, WinterWeather.Cvar));
+    }
+
+    // A long-running program copied under the given name into the folder, then started.
+    private static Process StartCopy(string folder, string name)
+    {
+        var (program, arguments) = OperatingSystem.IsWindows()
+            ? (Path.Combine(Environment.SystemDirectory, "PING.EXE"), "-n 60 127.0.0.1")
+            : ("/bin/sleep", "60");
+        var copy = Path.Combine(folder, name + Path.GetExtension(program));
+        Directory.CreateDirectory(folder);
+        File.Copy(program, copy);
+        return Process.Start(new ProcessStartInfo(copy, arguments) { UseShellExecute = false })!;
+    }
+
+    private static readonly DateTimeOffset T0 = new(2025, 3, 1, 20, 0, 0, TimeSpan.Zero);
+
+    [Fact]
+    public void Game_run_watch_follows_the_game_from_launch_to_exit_and_sees_the_profile_settings_changed_meanwhile()
+    {
+        using var game = Game();
+        var processes = new FolderProcessProbe(game.GamePath);
+        var environment = game.Detector().Detect();
+        var watch = new GameRunWatch();
+        var runs = new List<DrivingRun>();
+        // The game's own process name would be seen by the other tests' probes, which count a closing process as running.
+        var name = "evsa" + Guid.NewGuid().ToString("N")[..8];
+        bool Look(int minute) => watch.Observe(T0.AddMinutes(minute),
+            () =>
+            {
+                var up = processes.IsRunningQuick(name);
+                return (up, up ? processes.IdentityOfQuick(name)! : null!);
+            },
+            () => GameRunWatch.ReadAll(environment.Profiles, environment.AtsDocumentsPath!), runs);
+
+        Assert.False(Look(0));
+        string identity;
+        using (var process = StartCopy(Path.Combine(game.GamePath, "bin"), name))
+        {
+            try
+            {
+                identity = process.Id + "@";
+                Assert.True(Look(1));
+                File.AppendAllText(game.ProfileConfig, "uset g_truck_stability \"0.0\"\r\n");
+                Assert.False(Look(2));
+            }
+            finally
+            {
+                process.Kill();
+                process.WaitForExit();
+            }
+        }
+        Assert.True(Look(3));
+
+        var run = Assert.Single(runs);
+        Assert.Equal((T0.AddMinutes(1), T0.AddMinutes(3)), (run.StartedAt, run.EndedAt));
+        Assert.StartsWith(identity, run.Process);
+        Assert.Equal([environment.LastPlayedProfile!.FolderName], run.ChangedProfiles());
+        Assert.Equal("0.0", run.AfterExit[environment.LastPlayedProfile.FolderName].Values["g_truck_stability"]);
+    }
+
+    // Looks: "-" game closed, a letter the game running under that identity, "!" the process list unreadable.
+    // Runs: S (start seen) or F (only first seen), the identity, then .E ended or .U end unseen.
+    [Theory]
+    [InlineData("", "- a -", "Sa.E", 2)]
+    [InlineData("", "a -", "Fa.E", 2)]
+    [InlineData("", "- a a b", "Sa.U Fb", 2)]
+    [InlineData("", "- a - - a", "Sa.E Sa", 3)]
+    [InlineData("", "- ! a", "Sa", 1)]
+    [InlineData("x", "x", "Fx", 0)]
+    [InlineData("x", "a", "Fx.U Fa", 1)]
+    [InlineData("x", "-", "Fx", 0)]
+    public void Game_run_watch_opens_and_closes_runs_by_what_each_look_sees(string before, string looks, string expected, int changes)
+    {
+        var watch = new GameRunWatch();
+        var runs = before.Length == 0 ? new List<DrivingRun>() : [new() { Id = "0", FirstSeenAt = T0, Process = before }];
+        var minute = 0;
+
+        var changed = looks.Split(' ').Count(look => watch.Observe(T0.AddMinutes(++minute),
+            () => look == "!" ? throw new InvalidOperationException() : (look != "-", look),
+            () => new Dictionary<string, DrivingFingerprint>(), runs));
+
+        Assert.Equal(expected, string.Join(" ", runs.Select(run =>
+            (run.StartedAt is null ? "F" : "S") + run.Process + (run.EndedAt is not null ? ".E" : run.IsEndUnseen ? ".U" : ""))));
+        Assert.Equal(changes, changed);
+        Assert.Equal(looks.Count(look => look == '!'), watch.ProbeFailures);
     }
 }

@@ -3,7 +3,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using EvsaNex.Core.A2S;
+using EvsaNex.Core.Api;
 using EvsaNex.Core.Manifest;
+using EvsaNex.Core.Tests.Support;
 
 namespace EvsaNex.Core.Tests;
 
@@ -75,6 +77,81 @@ public sealed class ServerStatusTests
     {
         Assert.Equal(isPrivate, ServerStatusService.IsPrivateAddress(host));
     }
+
+    [Fact]
+    public async Task ServerStatusProvider_takes_fresh_cards_from_the_api_and_asks_the_stale_ones_directly()
+    {
+        using var responder = new A2sResponder(Answer);
+        using var api = new LoopbackHttpServer();
+        using var http = new HttpClient();
+        var now = DateTimeOffset.UtcNow;
+        var silent = LoopbackHttpServer.FreeTcpPort();
+        api.Serve("communaute/v1/status", $$"""{"generatedAt":"{{now:O}}","pollSeconds":30,"servers":[{{Card("s1", silent, now.AddSeconds(-120))}},{{Card("s2", responder.Port, now.AddSeconds(-121))}}]}""");
+        var manifest = Manifest(Entry(silent), Entry(responder.Port)) with { ApiUrl = new Uri(api.BaseAddress, "communaute/") };
+
+        var readings = await new ServerStatusProvider(new ApiStatusClient(http), Service).QueryAsync(manifest, CancellationToken.None);
+
+        Assert.Equal(["/communaute/v1/status"], api.Requests);
+        Assert.Equal((true, "s1", now.AddSeconds(-120)), (readings[0].IsFromApi, readings[0].ApiId, readings[0].CheckedAt));
+        var card = readings[0].Status.Info!;
+        Assert.Equal(("Carte API", "usa", 12), (card.Name, card.Map, card.Players));
+        Assert.Equal([3, null], readings[0].History!);
+        Assert.Equal(TimeSpan.Zero, Assert.Single(readings[0].Status.Players).Duration);
+        Assert.Equal((false, "s2", null), (readings[1].IsFromApi, readings[1].ApiId, readings[1].CheckedAt));
+        Assert.Equal("Convoi du Nord #1", readings[1].Status.Info!.Name);
+    }
+
+    [Theory]
+    [InlineData(500, "{}")]
+    [InlineData(200, "<html>")]
+    [InlineData(200, "null")]
+    [InlineData(200, "big")]
+    [InlineData(200, "slow")]
+    public async Task ServerStatusProvider_asks_the_servers_directly_when_the_api_cannot_answer(int status, string body)
+    {
+        using var responder = new A2sResponder(Answer);
+        using var api = new LoopbackHttpServer();
+        using var http = new HttpClient { Timeout = TimeSpan.FromMilliseconds(300) };
+        api.Serve("v1/status", body == "big" ? new string(' ', (1 << 20) + 1) + "{}" : body, status);
+        if (body == "slow")
+            api.Answer = _ => { Thread.Sleep(600); return (200, "{}"); };
+        var client = new ApiStatusClient(http);
+
+        await Assert.ThrowsAsync<ApiUnavailableException>(() => client.GetAsync(api.BaseAddress, CancellationToken.None));
+        var reading = Assert.Single(await new ServerStatusProvider(client, Service).QueryAsync(
+            Manifest(Entry(responder.Port)) with { ApiUrl = api.BaseAddress }, CancellationToken.None));
+
+        Assert.Equal((false, true, null), (reading.IsFromApi, reading.Status.IsOnline, reading.ApiId));
+    }
+
+    [Theory]
+    [InlineData(1, "127.0.0.1:27015 Serveur.Convoi.fr:27015", "serveur.convoi.FR:27015", "1")]
+    [InlineData(2, "127.0.0.1:27015 127.0.0.1:27016", "127.0.0.1:27016", "1")]
+    [InlineData(1, "10.0.0.9:27017", "serveur.convoi.fr:27015", "0")]
+    [InlineData(2, "10.0.0.9:27017", "serveur.convoi.fr:27015", null)]
+    [InlineData(1, "10.0.0.9:27017 10.0.0.9:27018", "serveur.convoi.fr:27015", null)]
+    [InlineData(1, "", "serveur.convoi.fr:27015", null)]
+    public void ServerStatusProvider_matches_a_card_by_host_and_port_or_one_to_one(int entries, string cards, string entry, string? id)
+    {
+        static (string Host, int Port) Split(string address) => (address.Split(':')[0], int.Parse(address.Split(':')[1]));
+        var (host, port) = Split(entry);
+        var wanted = new ServerEntry("Serveur", host, port, "", 0, "", 64, "");
+        var manifest = Manifest([.. Enumerable.Repeat(wanted, entries)]);
+        var status = new ApiStatus(DateTimeOffset.UnixEpoch, 30, cards.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select((card, index) =>
+            new ApiServer($"{index}", "", Split(card).Host, Split(card).Port, true, 0, 64, "", "", null, [], [], [])).ToList());
+
+        Assert.Equal(id, ServerStatusProvider.Find(manifest, wanted, status)?.Id);
+        Assert.Null(ServerStatusProvider.Find(manifest, wanted, null));
+    }
+
+    private static CommunityManifest Manifest(params ServerEntry[] servers) =>
+        new(1, "Convoi du Nord", null, new GameRequirements("1.53", 128), [], servers, []);
+
+    private static string Card(string id, int port, DateTimeOffset checkedAt) => $$"""
+        {"id":"{{id}}","name":"Carte API","host":"127.0.0.1","queryPort":{{port}},"online":true,"players":12,"maxPlayers":64,"map":"usa",
+         "searchId":"x/1","checkedAt":"{{checkedAt:O}}","playerNames":[{"name":"Jean","seconds":-4}],"mods":[],
+         "history":[{"at":"{{checkedAt:O}}","players":3},{"at":"{{checkedAt:O}}","players":null}]}
+        """;
 
     private static ServerEntry Entry(int port) => new("Serveur 1", "127.0.0.1", port, "", 27016, "", 64, "");
 

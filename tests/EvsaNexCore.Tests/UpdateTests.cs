@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Security.Cryptography;
 using System.Text;
+using EvsaNex.Core.Manifest;
 using EvsaNex.Core.Mods;
 using EvsaNex.Core.Signing;
 using EvsaNex.Core.Tests.Support;
@@ -185,6 +186,91 @@ public sealed class UpdateTests
 
         Assert.Equal(expected, list.IsSignedByTrustedKey(content, text));
     }
+
+    [Fact]
+    public async Task UpdateInstaller_stages_the_verified_program_from_the_server_swaps_it_in_and_sweeps_once_it_came_up()
+    {
+        using var folder = new TempFolder();
+        using var server = new LoopbackHttpServer();
+        using var http = new HttpClient();
+        var exe = folder.Write(Branding.ExeFileName, Launcher("2.3.0"));
+        folder.Write("Autre.exe.old", "");
+        var release = Launcher("2.4.1");
+        var sha256 = Convert.ToHexStringLower(SHA256.HashData(release));
+        var feed = new UpdateFeed(Release, server.Serve(Branding.ExeFileName, release), release.Length, sha256);
+        var installer = new UpdateInstaller(new VerifiedDownloader(http), SiteMirror.BuildMirror);
+
+        Assert.True(UpdateInstaller.CanWriteBeside(exe));
+        var staged = await installer.DownloadAsync(feed, exe, null, CancellationToken.None);
+
+        Assert.Equal(UpdateInstaller.StagedPath(exe), staged);
+        Assert.Equal(release, File.ReadAllBytes(staged));
+        using (UpdateInstaller.OpenVerified(staged, sha256.ToUpperInvariant())) { }
+        Assert.Throws<ModVerificationException>(() => UpdateInstaller.OpenVerified(staged, new string('0', 64)));
+        Assert.Equal(exe, UpdateInstaller.InstalledPath(exe));
+        UpdateInstaller.Apply(staged, exe, exe);
+
+        Assert.Equal(release, File.ReadAllBytes(exe));
+        Assert.False(UpdateInstaller.IsMarkedHealthy(exe, 4242));
+        UpdateInstaller.MarkHealthy(exe, 4242);
+        Assert.Equal((true, false), (UpdateInstaller.IsMarkedHealthy(exe, 4242), UpdateInstaller.IsMarkedHealthy(exe, 4243)));
+        Assert.Equal([staged], UpdateInstaller.CleanUp(exe, keepRollback: true));
+        Assert.Equal([exe + UpdateInstaller.OldSuffix], UpdateInstaller.CleanUp(exe));
+        Assert.Equal("Autre.exe.old EvsaNex.App.exe EvsaNex.App.exe.healthy", Files(folder.Path));
+    }
+
+    [Theory]
+    [InlineData("launcher", 1, true, ModVerificationFailure.WrongSize)]
+    [InlineData("launcher", 0, false, ModVerificationFailure.WrongHash)]
+    [InlineData("PK\u0003\u0004 archive", 0, true, ModVerificationFailure.WrongHash)]
+    [InlineData("M", 0, true, ModVerificationFailure.WrongHash)]
+    public async Task UpdateInstaller_refuses_a_download_that_is_not_the_announced_program(string served, int extraBytes, bool rightHash, ModVerificationFailure failure)
+    {
+        using var folder = new TempFolder();
+        using var server = new LoopbackHttpServer();
+        using var http = new HttpClient();
+        var exe = folder.Write(Branding.ExeFileName, "exe");
+        var bytes = served == "launcher" ? Launcher("2.4.1") : Encoding.ASCII.GetBytes(served);
+        var feed = new UpdateFeed(Release, server.Serve("new.exe", bytes), bytes.Length + extraBytes,
+            Convert.ToHexStringLower(SHA256.HashData(rightHash ? bytes : [.. bytes, 0])));
+
+        var refused = await Assert.ThrowsAsync<ModVerificationException>(() =>
+            new UpdateInstaller(new VerifiedDownloader(http)).DownloadAsync(feed, exe, null, CancellationToken.None));
+
+        Assert.Equal(failure, refused.Failure);
+        Assert.Equal(Branding.ExeFileName, Files(folder.Path));
+    }
+
+    [Theory]
+    [InlineData("none", "EvsaNex.App.exe", "EvsaNex.App.exe EvsaNex.App.exe.old Lanceur.update.exe")]
+    [InlineData(Branding.AppName, "EvsaNex.App.exe", "EvsaNex.App.exe EvsaNex.App.exe.old Lanceur.update.exe")]
+    [InlineData("Other", "Lanceur.exe", "EvsaNex.App.exe Lanceur.exe Lanceur.exe.old Lanceur.update.exe")]
+    public void A_renamed_launcher_is_swapped_in_under_the_brand_name_unless_another_program_holds_it(string holder, string installedName, string afterSwap)
+    {
+        using var folder = new TempFolder();
+        var previous = Launcher("2.3.0");
+        var running = folder.Write("Lanceur.exe", previous);
+        var staged = folder.Write(Path.GetFileName(UpdateInstaller.StagedPath(running)), Launcher("2.4.1"));
+        var brand = folder.Combine(Branding.ExeFileName);
+        if (holder != "none") File.WriteAllBytes(brand, Launcher("2.2.0", holder));
+        var before = Files(folder.Path);
+
+        var installed = UpdateInstaller.InstalledPath(running);
+
+        Assert.Equal(installedName, Path.GetFileName(installed));
+        if (holder == "Other") Assert.Throws<IOException>(() => UpdateInstaller.Apply(staged, brand, running));
+        Assert.Equal(before, Files(folder.Path));
+        UpdateInstaller.Apply(staged, installed, running);
+        Assert.Equal(afterSwap, Files(folder.Path));
+        File.WriteAllText(installed + UpdateInstaller.FailedSuffix, "earlier");
+        Assert.True(UpdateInstaller.Rollback(installed, running));
+        Assert.Equal(File.ReadAllBytes(staged), File.ReadAllBytes(installed + UpdateInstaller.FailedSuffix));
+        Assert.Equal(previous, File.ReadAllBytes(running));
+        Assert.False(UpdateInstaller.Rollback(installed, running));
+    }
+
+    private static string Files(string folder) =>
+        string.Join(' ', Directory.GetFiles(folder).Select(Path.GetFileName).Order(StringComparer.Ordinal));
 
     private static readonly string FeedJson =
         "{\"version\":\"2.4.1\",\"url\":\"https://127.0.0.1/a.exe\",\"sizeBytes\":10,\"sha256\":\"" + new string('a', 64) +

@@ -164,10 +164,12 @@ public static partial class UpscalingGuide
                 }
 
                 // Any GTX model numbered 1000 or more counts as a 10/16 card: "GTX 1660" gives
-                // 1660 and "GTX 1080" gives 1080, while "GTX 970" gives 970 and falls to Older, as
-                // does a model with no GTX number at all.
+                // 1660 and "GTX 1080" gives 1080, while "GTX 970" gives 970 and falls to Older. A
+                // model with no RTX or GTX number gives no clue, so it has no family.
                 var gtx = GtxPattern().Match(gpu.Model);
-                return gtx.Success && int.Parse(gtx.Groups["number"].Value, CultureInfo.InvariantCulture) >= 1000
+                if (!gtx.Success)
+                    return null;
+                return int.Parse(gtx.Groups["number"].Value, CultureInfo.InvariantCulture) >= 1000
                     ? GpuFamily.Gtx10To16 : GpuFamily.Older;
 
             case GpuVendor.Amd:
