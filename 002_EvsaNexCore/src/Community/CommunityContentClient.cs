@@ -61,23 +61,7 @@ public sealed class CommunityContentClient(HttpClient http, TrustedSignatures si
             : new CommunityContentResult(CommunityContentOutcome.Loaded, content);
     }
 
-    private async Task<byte[]> ReadCappedAsync(Uri address, int maxBytes,
-        CancellationToken cancellation)
-    {
-        // ResponseHeadersRead lets the length check run before the body is buffered.
-        using var response = await http.GetAsync(address,
-                HttpCompletionOption.ResponseHeadersRead, cancellation)
-            .ConfigureAwait(false);
-        response.EnsureSuccessStatusCode();
-        // The declared length is checked up front, but the capped stream still guards bodies that
-        // lie about or omit it.
-        if (response.Content.Headers.ContentLength is { } length && length > maxBytes)
-            throw new TooLargeException(maxBytes);
-        var network = await response.Content.ReadAsStreamAsync(cancellation)
-            .ConfigureAwait(false);
-        await using var stream = new CappedReadStream(network, maxBytes);
-        using var buffer = new MemoryStream();
-        await stream.CopyToAsync(buffer, cancellation).ConfigureAwait(false);
-        return buffer.ToArray();
-    }
+    private Task<byte[]> ReadCappedAsync(Uri address, int maxBytes,
+        CancellationToken cancellation) =>
+        CappedReadStream.ReadBodyAsync(http, address, maxBytes, cancellation);
 }

@@ -46,6 +46,27 @@ public sealed class CappedReadStream(Stream inner, long maxBytes) : Stream
     public override void SetLength(long value) => throw new NotSupportedException();
     public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException();
 
+    /// <summary>
+    /// The body of a GET, held under <paramref name="maxBytes"/>: a declared length over it is
+    /// refused before the body is read, and the capped stream still guards a body that lies about
+    /// or omits its length.
+    /// </summary>
+    public static async Task<byte[]> ReadBodyAsync(HttpClient http, Uri address, long maxBytes,
+        CancellationToken cancellation)
+    {
+        // ResponseHeadersRead lets the length check run before the body is buffered.
+        using var response = await http.GetAsync(address, HttpCompletionOption.ResponseHeadersRead, cancellation)
+            .ConfigureAwait(false);
+        response.EnsureSuccessStatusCode();
+        if (response.Content.Headers.ContentLength is { } length && length > maxBytes)
+            throw new TooLargeException(maxBytes);
+        await using var stream = new CappedReadStream(
+            await response.Content.ReadAsStreamAsync(cancellation).ConfigureAwait(false), maxBytes);
+        using var buffer = new MemoryStream();
+        await stream.CopyToAsync(buffer, cancellation).ConfigureAwait(false);
+        return buffer.ToArray();
+    }
+
     protected override void Dispose(bool disposing)
     {
         if (disposing)

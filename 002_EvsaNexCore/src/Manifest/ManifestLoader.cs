@@ -199,8 +199,7 @@ public sealed class ManifestLoader
     /// Loopback addresses skip the check only when the keys did not come from the build, which
     /// allows local testing with configured keys.
     /// </summary>
-    private bool RequiresSignature(Uri url) =>
-        _signatures is { HasKeys: true } && (_signatures.IsFromBuild || !url.IsLoopback);
+    private bool RequiresSignature(Uri url) => _signatures?.RequiredFor(url) == true;
 
     public static bool IsWebAddress(string location) =>
         location.StartsWith(Uri.UriSchemeHttp + Uri.SchemeDelimiter, StringComparison.OrdinalIgnoreCase)

@@ -81,6 +81,12 @@ public sealed class TrustedSignatures
     public bool IsFromBuild { get; }
 
     /// <summary>
+    /// Whether a document fetched from <paramref name="url"/> must carry a signature by these keys:
+    /// always with keys from the build, and with other keys everywhere but loopback.
+    /// </summary>
+    public bool RequiredFor(Uri url) => HasKeys && (IsFromBuild || !url.IsLoopback);
+
+    /// <summary>
     /// The intent signatures for this list are bound to, or null for a plain signature.
     /// </summary>
     public SigningPurpose? Purpose { get; }

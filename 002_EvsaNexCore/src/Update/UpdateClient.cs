@@ -114,8 +114,7 @@ public sealed class UpdateClient
         new("L'annonce de mise à jour est illisible : " + detail + ".");
 
     /// <summary>The manifest's rule: loopback skips the check only for keys that did not come from the build.</summary>
-    private bool RequiresSignature(Uri url) =>
-        _signatures is { HasKeys: true } && (_signatures.IsFromBuild || !url.IsLoopback);
+    private bool RequiresSignature(Uri url) => _signatures?.RequiredFor(url) == true;
 
     private async Task EnsureSignedAsync(Uri url, byte[] feed)
     {
@@ -136,19 +135,6 @@ public sealed class UpdateClient
                 "L'annonce de mise à jour n'est pas signée par ta communauté (signature absente ou invalide). Elle a été refusée.");
     }
 
-    /// <summary>Refused from the declared length, or cut at the cap whatever the server declared.</summary>
-    private async Task<byte[]> GetLimitedAsync(Uri url)
-    {
-        using var response = await _http.GetAsync(url, HttpCompletionOption.ResponseHeadersRead)
-            .ConfigureAwait(false);
-        response.EnsureSuccessStatusCode();
-        if (response.Content.Headers.ContentLength is > MaxFeedBytes)
-            throw new TooLargeException(MaxFeedBytes);
-
-        await using var stream = new CappedReadStream(
-            await response.Content.ReadAsStreamAsync().ConfigureAwait(false), MaxFeedBytes);
-        using var memory = new MemoryStream();
-        await stream.CopyToAsync(memory).ConfigureAwait(false);
-        return memory.ToArray();
-    }
+    private Task<byte[]> GetLimitedAsync(Uri url) =>
+        CappedReadStream.ReadBodyAsync(_http, url, MaxFeedBytes, CancellationToken.None);
 }
