@@ -261,7 +261,7 @@ public sealed class GraphicsTests
         var config = folder.Write("docs/config.cfg", Config);
 
         Assert.Throws<ArgumentOutOfRangeException>(() => new RenderScaleService(Service(folder)).SetScale(config, value));
-        Assert.Throws<GameRunningException>(() => new RenderScaleService(Service(folder, new GameRunning())).SetScale(config, 0.5));
+        Assert.Throws<GameRunningException>(() => new RenderScaleService(Service(folder, new GameOpen())).SetScale(config, 0.5));
         Assert.Equal(Config, File.ReadAllText(config));
     }
 
@@ -356,10 +356,5 @@ public sealed class GraphicsTests
                 _ => RendererLogPatterns.CleanShutdown,
             })) + "\r\n");
         File.SetLastWriteTimeUtc(log, DateTime.UtcNow.AddMinutes(minutesAfter));
-    }
-
-    private sealed class GameRunning : IProcessProbe
-    {
-        public bool IsRunning(string processName) => true;
     }
 }

@@ -229,8 +229,7 @@ public static partial class Messages
         // Game minute 0 is Monday 00:00; minute 1440 × 8 + 75 is "mardi 01:15". Negative values
         // would index out of range.
         string[] days = ["lundi", "mardi", "mercredi", "jeudi", "vendredi", "samedi", "dimanche"];
-        var minuteOfDay = gameMinutes % 1440;
-        return $"{days[gameMinutes / 1440 % 7]} {minuteOfDay / 60:00}:{minuteOfDay % 60:00}";
+        return $"{days[gameMinutes / 1440 % 7]} {FormatClock(gameMinutes)}";
     }
     /// <summary>
     /// The time of day of a game minute, without its day: minute 1440 × 3 + 75 is "01:15".
