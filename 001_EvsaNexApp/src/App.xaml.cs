@@ -33,7 +33,8 @@ public partial class App : Application
 
         StartupOptions options = StartupOptions.Parse(e.Args);
         AppPaths paths = options.DataFolder is { } dataFolder ? new AppPaths(dataFolder) : AppPaths.Default();
-        ILog log = new FileLogger(paths.LogFolder, TimeProvider.System);
+        var log = new FileLogger(paths.LogFolder, TimeProvider.System);
+        log.DeleteOldFiles();
         Version version = typeof(App).Assembly.GetName().Version ?? new Version(0, 0, 0);
         log.Info($"{Branding.AppName} {version.ToString(3)} starting.");
 

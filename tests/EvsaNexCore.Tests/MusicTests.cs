@@ -128,4 +128,19 @@ public sealed class MusicTests
     [InlineData("radio.station.example/live", false)]
     public void Only_the_community_radio_addresses_count_as_the_retired_station(string address, bool expected) =>
         Assert.Equal(expected, RetiredRadio.IsOverdriveRadio(address));
+
+    [Fact]
+    public void The_launchers_shipped_catalogue_parses_and_names_its_songs_by_their_true_size_and_hash()
+    {
+        var folder = Path.Combine(AppContext.BaseDirectory, "music");
+        var catalog = MusicCatalog.Parse(File.ReadAllText(Path.Combine(folder, MusicCatalog.FileName)));
+
+        Assert.NotNull(catalog);
+        Assert.All(catalog.Songs, song =>
+        {
+            var bytes = File.ReadAllBytes(Path.Combine(folder, song.File));
+            Assert.Equal(song.SizeBytes, bytes.Length);
+            Assert.Equal(song.Sha256, Convert.ToHexStringLower(SHA256.HashData(bytes)));
+        });
+    }
 }

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Threading;
 using EvsaNex.App.ViewModels;
 using EvsaNex.Core.Game;
@@ -216,6 +217,11 @@ public sealed class OverlayController
         if (_panels.TryGetValue(kind.Id, out var existing)) return existing;
         var window = new OverlayPanelWindow(kind.Id, kind.Title, !kind.IsData) { DataContext = _viewModel };
         window.Released += OnReleased;
+        // Escape pressed in a panel while the Tablet holds the keyboard gives it back to the game.
+        window.KeyDown += (_, pressed) =>
+        {
+            if (pressed.Key == Key.Escape) _viewModel.TabletEscape();
+        };
         // Quand la fenêtre passe d'un écran à l'autre, sa taille en pixels change : sans recalcul elle
         // peut se retrouver hors de l'écran.
         window.DpiChanged += (_, _) =>

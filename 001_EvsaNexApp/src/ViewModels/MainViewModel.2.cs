@@ -11,6 +11,7 @@ using EvsaNex.Core.Community;
 using EvsaNex.Core.Community.Rankings;
 using EvsaNex.Core.Game;
 using EvsaNex.Core.Graphics;
+using EvsaNex.Core.Journal;
 using EvsaNex.Core.Localization;
 using EvsaNex.Core.Manifest;
 using EvsaNex.Core.Mods;
@@ -153,7 +154,7 @@ public sealed partial class MainViewModel : ObservableObject
         SubscribeCollectionCommand = new RelayCommand(SubscribeToCollection, () => HasCollection);
         SignInCommand = new RelayCommand(BeginSignInAsync, () => !IsSigningIn, onError: Report);
         CancelSignInCommand = new RelayCommand(() => _signIn?.Cancel());
-        SignOutCommand = new RelayCommand(SignOut, () => Community.Me is not null);
+        SignOutCommand = new RelayCommand(SignOut, CanSignOut);
 
         _refreshTimer.Tick += async (_, _) => await SafeRefreshAsync();
         _ageTimer.Tick += (_, _) => AgeServers();
@@ -230,7 +231,9 @@ public sealed partial class MainViewModel : ObservableObject
             ReadServerForOverlay,
             WatchServersForOverlay,
             new BeepPlayer(services.Log).Play);
-        Journal.FinesTurnedOff += Overlay.ClearFinesNotice;
+        // The ranking's own change delay wins, as in RankingAdvice; the journal's default otherwise.
+        Journal.FinesTurnedOff += () => Overlay.ShowFinesOff(
+            Community.Ranking?.ChangeDelayHours ?? JournalRules.BuiltIn.Rankings.ChangeDelayHours);
         Journal.FinesTurnedOn += Overlay.ClearFinesNotice;
         // The profiles left with fines off are set back on, and the rankings say so. Appends the
         // amended names after a dash only when there is at least one, so an empty list yields just
@@ -317,6 +320,14 @@ public sealed partial class MainViewModel : ObservableObject
                 OnPropertyChanged(nameof(InGameKicker));
                 OnPropertyChanged(nameof(GiftTitle));
                 OnPropertyChanged(nameof(GiftLine));
+                // The choice is kept for the next start and for the screens that read the settings.
+                bool english = Tutorial.Language == TutorialLanguage.English;
+                if (Messages.IsEnglish(_settings.Language) != english)
+                {
+                    SaveJournalSettings(_settings with { Language = english ? "en" : "fr-CA" });
+                }
+                Gate.LanguageChanged();
+                Guide.LanguageChanged();
             }
         };
         OpenTutorialCommand = new RelayCommand(() => OpenTutorialOnRequest(0));

@@ -278,6 +278,9 @@ public sealed partial class MainViewModel : ObservableObject
             grant = granted;
         }
 
+        // The music falls silent while a mod installs (MusicRules).
+        _isInstallingMod = true;
+        Audio.SetInstalling(true);
         try
         {
             await _services.Mods.InstallAsync(mod, modFolder, progress, new ModInstallOptions
@@ -313,6 +316,11 @@ public sealed partial class MainViewModel : ObservableObject
         {
             _services.Log.Error($"Installing {mod.FileName} failed", exception);
             return exception.Message;
+        }
+        finally
+        {
+            _isInstallingMod = false;
+            Audio.SetInstalling(false);
         }
     }
 
@@ -543,6 +551,8 @@ public sealed partial class MainViewModel : ObservableObject
         }
 
         Journal.SetIdentity(null, string.Empty);
+        Access.Reset();
+        Rewards.Reset();
         RaiseAccount();
     }
 

@@ -166,6 +166,10 @@ public sealed partial class MainViewModel : ObservableObject
                 await Task.Run(() => RemoveRetiredRadio(environment));
             }
 
+            // The optional mods installed by default follow the settings before the checks read the
+            // mod folder; a settings save reloads through here too.
+            await Task.Run(() => ApplyDefaultOnMods(manifest, environment));
+
             LookAtModOrder(environment.AtsDocumentsPath);
             ModOrderSettings modOrder = _settings.ModOrder;
             bool aligns = _settings.AlignConvoyAtDeparture;

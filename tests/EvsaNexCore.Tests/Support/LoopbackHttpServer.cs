@@ -81,13 +81,25 @@ public sealed class LoopbackHttpServer : IDisposable
         }
     }
 
+    private static readonly HashSet<int> Given = [];
+
+    /// <summary>
+    /// A free port that no other server of this test run was given: the system may hand a port
+    /// just released to the next probe, and two servers of parallel tests would share it.
+    /// </summary>
     public static int FreeTcpPort()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
+        while (true)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            lock (Given)
+            {
+                if (Given.Add(port)) return port;
+            }
+        }
     }
 
     public void Dispose()
