@@ -90,9 +90,9 @@ public sealed class Community
     public List<StaffConvoyView> Convoys { get; } = [];
     public List<ConvoyCity> Cities { get; } =
     [
-        new("montreal", "Montréal", "QC", "base"),
-        new("quebec", "Québec", "QC", "base"),
-        new("toronto", "Toronto", "ON", "base"),
+        new("montreal", "Montréal", "QC", ""),
+        new("quebec", "Québec", "QC", ""),
+        new("toronto", "Toronto", "ON", ""),
     ];
     public List<StaffStreamer> Streamers { get; } = [];
     public List<StaffAuditEntry> Audit { get; } = [];

@@ -1,7 +1,9 @@
 using System.Globalization;
+using System.Text;
 using System.Text.Json;
 using EvsaNex.Core.Api;
 using EvsaNex.Core.Community;
+using EvsaNex.Core.Signing;
 using EvsaNex.Core.Steam;
 using EvsaNex.Core.Tests.Support;
 
@@ -256,5 +258,28 @@ public sealed class CommunityClientTests
         Assert.Equal([2, 2, 1], server.Received.Select(request =>
             JsonDocument.Parse(request.Body).RootElement.GetProperty("deliveries").GetArrayLength()));
         Assert.All(server.Received, request => Assert.Equal(("POST", "/v1/journal"), (request.Method, request.Path)));
+    }
+
+    [Theory]
+    [InlineData(true, CommunityContentOutcome.Loaded)]
+    [InlineData(false, CommunityContentOutcome.Refused)]
+    public async Task CommunityContentClient_with_pinned_keys_refuses_content_signed_by_another_key(bool byPinnedKey, CommunityContentOutcome outcome)
+    {
+        using var server = new LoopbackHttpServer();
+        using var http = new HttpClient();
+        var (pinnedSeed, pinnedKey) = Ed25519.GenerateKeyPair();
+        var (otherSeed, _) = Ed25519.GenerateKeyPair();
+        var bytes = Encoding.UTF8.GetBytes("""{"schemaVersion":1,"revision":3,"streamers":[]}""");
+        var address = server.Serve("contenu.json", bytes);
+        server.Serve("contenu.json" + CommunityContentClient.SignatureSuffix, TrustedSignatures.CreateSignatureText(
+            bytes, byPinnedKey ? pinnedSeed : otherSeed, SigningPurpose.CommunityContent));
+        // Pinned as ForCommunityContent pins the keys a build carries.
+        var client = new CommunityContentClient(http,
+            new TrustedSignatures([Convert.ToBase64String(pinnedKey)], SigningPurpose.CommunityContent, isFromBuild: true));
+
+        var result = await client.LoadAsync(address, 1, CancellationToken.None);
+
+        Assert.Equal(outcome, result.Outcome);
+        Assert.Equal(byPinnedKey ? 3 : null, result.Content?.Revision);
     }
 }

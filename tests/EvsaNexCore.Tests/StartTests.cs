@@ -1,7 +1,9 @@
+using System.Text;
 using System.Text.Json;
 using EvsaNex.Core.IO;
 using EvsaNex.Core.Manifest;
 using EvsaNex.Core.Settings;
+using EvsaNex.Core.Signing;
 using EvsaNex.Core.Tests.Support;
 
 namespace EvsaNex.Core.Tests;
@@ -31,6 +33,36 @@ public sealed class StartTests
         Assert.True(loaded.IsLocalFile);
         await Assert.ThrowsAsync<ManifestException>(() =>
             loader.LoadAsync(folder.Write("broken.json", Manifest[..40]), CancellationToken.None));
+    }
+
+    [Theory]
+    [InlineData("pinned", true)]
+    [InlineData("other", false)]
+    [InlineData("missing", false)]
+    public async Task ManifestLoader_with_pinned_keys_refuses_a_served_manifest_unsigned_or_signed_by_another_key(string signer, bool loads)
+    {
+        using var server = new LoopbackHttpServer();
+        using var http = new HttpClient();
+        var (pinnedSeed, pinnedKey) = Ed25519.GenerateKeyPair();
+        var (otherSeed, _) = Ed25519.GenerateKeyPair();
+        var bytes = Encoding.UTF8.GetBytes(Manifest);
+        var url = server.Serve("manifest.json", bytes).ToString();
+        if (signer != "missing")
+            server.Serve("manifest.json" + TrustedSignatures.PurposeSuffix, TrustedSignatures.CreateSignatureText(
+                bytes, signer == "pinned" ? pinnedSeed : otherSeed, SigningPurpose.Manifest));
+        // Keys pinned as a build that carries its own gives them: loopback is checked too.
+        var loader = new ManifestLoader(http, new TrustedSignatures([Convert.ToBase64String(pinnedKey)], SigningPurpose.Manifest, isFromBuild: true));
+
+        if (loads)
+        {
+            var loaded = await loader.LoadWithCacheAsync(url, CancellationToken.None);
+            Assert.Equal(("Convoi du Nord", true), (loaded.Manifest.CommunityName, loaded.IsSigned));
+        }
+        else
+        {
+            var refused = await Assert.ThrowsAsync<ManifestException>(() => loader.LoadWithCacheAsync(url, CancellationToken.None));
+            Assert.Contains("n'est pas signé par ta communauté", refused.Message);
+        }
     }
 
     [Fact]
