@@ -2,6 +2,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using EvsaNex.App.Services;
 using EvsaNex.App.ViewModels;
 using EvsaNex.Core;
@@ -68,13 +69,83 @@ public partial class App : Application
         }
 
         MainWindow = window;
-        window.Show();
+        if (options.Offscreen)
+        {
+            window.OpenOffscreen(options.OffscreenMotion);
+        }
+        else
+        {
+            window.Show();
+        }
+
         await main.InitializeAsync();
+
+        if (options.ScreenshotPath is { } screenshotPath)
+        {
+            await CaptureAsync(window, options, screenshotPath);
+            log.Info($"Capture written: {screenshotPath} ({options.ScreenshotFrames} frame(s)).");
+        }
 
         if (options.SmokeReport is { } smokeReport)
         {
             await SmokeProbe.RunAsync(main, Dispatcher, smokeReport, log);
+        }
+
+        // A capture run, which a smoke report is part of, ends once its files are written.
+        if (options.ScreenshotPath is not null)
+        {
             Shutdown();
+        }
+    }
+
+    /// <summary>
+    /// The capture <c>--screenshot</c> asks for: after its delay (and the still that
+    /// <c>--motion-still</c> names), the window's content as PNG, numbered when several frames
+    /// are taken.
+    /// </summary>
+    private static async Task CaptureAsync(MainWindow window, StartupOptions options, string path)
+    {
+        var content = (FrameworkElement)window.Content;
+        LayOut();
+        await Task.Delay(options.ScreenshotDelayMs);
+        if (options.MotionStill is { } still)
+        {
+            await Task.Delay(window.StartMotionStill(still));
+        }
+
+        // GetFullPath gives a bare file name the working folder, so there is always a folder.
+        string folder = Path.GetDirectoryName(Path.GetFullPath(path))!;
+        Directory.CreateDirectory(folder);
+        for (var frame = 1; frame <= options.ScreenshotFrames; frame++)
+        {
+            if (frame > 1)
+            {
+                await Task.Delay(options.ScreenshotEveryMs);
+            }
+
+            LayOut();
+            var target = new RenderTargetBitmap((int)content.ActualWidth, (int)content.ActualHeight, 96, 96, PixelFormats.Pbgra32);
+            target.Render(content);
+            var encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(target));
+            string file = options.ScreenshotFrames == 1
+                ? path
+                : Path.Combine(folder, $"{Path.GetFileNameWithoutExtension(path)}-{frame:000}{Path.GetExtension(path)}");
+            using var output = File.Create(file);
+            encoder.Save(output);
+        }
+
+        // A window opened offscreen is never shown, so nothing but this lays its content out.
+        void LayOut()
+        {
+            if (!window.IsVisible)
+            {
+                var size = new Size(window.Width, window.Height);
+                content.Measure(size);
+                content.Arrange(new Rect(size));
+            }
+
+            content.UpdateLayout();
         }
     }
 

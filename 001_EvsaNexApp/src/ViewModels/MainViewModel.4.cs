@@ -247,6 +247,11 @@ public sealed partial class MainViewModel : ObservableObject
         }
 
         ApplyOnlineSampleForCapture();
+        if (_services.Options.UpdateSample is { } updateSample)
+        {
+            Update.ShowSample(updateSample);
+        }
+
         switch (_services.Options.OpenOverlay)
         {
             // Only opens when some news item has notes; otherwise nothing opens.
