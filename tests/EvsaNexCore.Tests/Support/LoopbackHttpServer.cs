@@ -104,7 +104,8 @@ public sealed class LoopbackHttpServer : IDisposable
 
     public void Dispose()
     {
-        _listener.Stop();
+        // Close alone: after a Stop, Close asks for the port again to let it go, and a socket
+        // that took the port meanwhile makes it throw "Address already in use".
         _listener.Close();
         try { _loop.Wait(TimeSpan.FromSeconds(2)); } catch (AggregateException) { }
     }
