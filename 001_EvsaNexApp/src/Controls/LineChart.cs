@@ -83,7 +83,7 @@ public sealed class LineChart : ChartCanvas
             var label = Label(points[index].Label, 12, Muted);
             label.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
             // Labels are kept within the chart horizontally so the end ones are not cut off.
-            Place(label, Math.Clamp(X(index) - label.DesiredSize.Width / 2, AxisWidth, size.Width - label.DesiredSize.Width), Top + plotHeight + 4);
+            Place(label, Math.Clamp(X(index) - label.DesiredSize.Width / 2, AxisWidth, Math.Max(AxisWidth, size.Width - label.DesiredSize.Width)), Top + plotHeight + 4);
             Children.Add(label);
         }
 
