@@ -89,6 +89,8 @@ public sealed class PermitPoints : WrapPanel
 
         };
 
+        Rebuild();
+
     }
 
 
