@@ -341,6 +341,11 @@ public sealed class GraphicsViewModel : ObservableObject
         {
             return "Le fichier config.cfg n'existe pas encore. Lance le jeu une fois, quitte-le, puis reviens ici.";
         }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            _services.Log.Error("r_device change failed", ex);
+            return ex.Message;
+        }
     }
 
     // Lit la carte une seule fois, à la première ouverture de l'écran, et décide des fiches à montrer.
