@@ -343,7 +343,7 @@ public sealed class ModUpdateViewModel : ObservableObject
             Detail = IsGameRunning ? Messages.ModUpdateOfferGameRunning(set) : Messages.ModUpdateOffer(set);
 
             // Armed by an offer or by access coming back: starts once the game is closed.
-            if (_autoStartArmed && !IsGameRunning && _needsAccess(set) && _hasAccess())
+            if (_autoStartArmed && !IsGameRunning && (!_needsAccess(set) || _hasAccess()))
             {
                 // It is disarmed first, so a later poll cannot start it a second time.
                 _autoStartArmed = false;
