@@ -126,7 +126,7 @@ public sealed class NotesReaderViewModel : ObservableObject
         }
 
         // Reopening the same item keeps what was downloaded (and the search); a different one resets them.
-        if (_item != item || Message is not null)
+        if (_item != item || Message is not null || Lines.Count == 0)
         {
             _item = item;
             Raise(nameof(Title));
@@ -173,7 +173,7 @@ public sealed class NotesReaderViewModel : ObservableObject
             _services.Log.Error($"Notes '{item.Notes!.File}' not shown: {error.InnerException?.Message ?? error.Message}", null);
             Message = error.Message;
         }
-        catch (OperationCanceledException) when (loading.IsCancellationRequested && _item == item && IsOpen)
+        catch (OperationCanceledException) when (loading.IsCancellationRequested && ReferenceEquals(_loading, loading) && _item == item && IsOpen)
         {
             Message = "Impossible de télécharger les notes : le site de la communauté ne répond pas. Vérifie ta connexion Internet, puis réessaie.";
         }
