@@ -499,6 +499,10 @@ public sealed class OverlayViewModel : ObservableObject
                     _journal.DayPage.GoToToday();
                     _journal.DriverFile.Restore(_settings.LogbookDriverFile);
                     Refresh();
+                    Raise(nameof(HasRankingNotice));
+                    Raise(nameof(RankingNoticeHeadline));
+                    Raise(nameof(RankingNoticeWhy));
+                    Raise(nameof(RankingNoticeHeadlineEn));
                     // The server line is read at once and then every 5 seconds, and server
                     // watching runs only while the drawer is open.
                     Server = OverlayData.Server(_readServer());
