@@ -92,9 +92,9 @@ public sealed class PosterReaderViewModel : ObservableObject
         if (item.Image is null)
             return;
 
-        // Reopening the same poster reuses the shown picture; a different item, or a previous
-        // failure with its message, loads again.
-        if (_item != item || Message is not null)
+        // Reopening the same poster reuses the shown picture; a different item, a previous
+        // failure with its message, or a download cut short by closing, loads again.
+        if (_item != item || Image is null)
         {
             _item = item;
             Raise(nameof(Title));
@@ -145,7 +145,7 @@ public sealed class PosterReaderViewModel : ObservableObject
             _services.Log.Error($"Poster '{item.Image!.File}' not readable: {exception.Message}");
             Message = MessagePosterUnreadable;
         }
-        catch (OperationCanceledException) when (loading.IsCancellationRequested && _item == item && IsOpen)
+        catch (OperationCanceledException) when (loading.IsCancellationRequested && ReferenceEquals(_loading, loading) && _item == item && IsOpen)
         {
             // The deadline fired while the reader was still waiting:
             // say why, next to the Retry button.  A closed reader, or one
