@@ -143,27 +143,27 @@ public partial class TutorialView : UserControl
             && Scrim.Data is RectangleGeometry sized
             && sized.Rect.Width == ActualWidth && sized.Rect.Height == ActualHeight)
             return;
-        // This is the only place _ringShown is written, so it always holds the rect last drawn, or
-        // null for a ringless draw.
+        // This is the only place _ringShown is written, so it always holds the target rect last
+        // placed, or null when no target was found.
         _ringShown = target;
         _placedWithoutRing = target is null;
 
         var full = new RectangleGeometry(new Rect(0, 0, ActualWidth, ActualHeight));
-        if (target is null)
+        // The hole is the target grown by 8 on each side. For example, a 100x40 target at (50,20)
+        // gives a 116x56 hole at (42,12). The hole is then clipped to the view so the halo never
+        // extends past the edge.
+        var hole = target is { } found ? Rect.Inflate(found, RingPadding, RingPadding) : Rect.Empty;
+        hole.Intersect(new Rect(0, 0, ActualWidth, ActualHeight));
+        if (hole.IsEmpty)
         {
-            // No matching element: full scrim, card centred, no ring.
+            // No matching element, or one wholly outside the view: full scrim, card centred, no
+            // ring.
             Scrim.Data = full;
             Halo.Visibility = Visibility.Collapsed;
             Halo.BeginAnimation(OpacityProperty, null);
             Card.VerticalAlignment = VerticalAlignment.Center;
             return;
         }
-
-        // The hole is the target grown by 8 on each side. For example, a 100x40 target at (50,20)
-        // gives a 116x56 hole at (42,12). The hole is then clipped to the view so the halo never
-        // extends past the edge.
-        var hole = Rect.Inflate(target.Value, RingPadding, RingPadding);
-        hole.Intersect(new Rect(0, 0, ActualWidth, ActualHeight));
 
         Scrim.Data = new CombinedGeometry(GeometryCombineMode.Exclude, full,
             new RectangleGeometry(hole, 6, 6));
