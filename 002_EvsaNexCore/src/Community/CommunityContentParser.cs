@@ -62,6 +62,7 @@ public static partial class CommunityContentParser
                 || !schema.TryGetInt32(out var schemaVersion) || schemaVersion != SchemaVersion)
                 return (null, "schemaVersion is not 1");
             if (!root.TryGetProperty("revision", out var revisionElement)
+                || revisionElement.ValueKind != JsonValueKind.Number
                 || !revisionElement.TryGetInt32(out var revision) || revision < 1)
                 return (null, "revision missing or below 1");
             if (!root.TryGetProperty("streamers", out var list) || list.ValueKind != JsonValueKind.Array)
