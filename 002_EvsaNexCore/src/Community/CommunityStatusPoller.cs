@@ -54,10 +54,10 @@ public sealed class CommunityStatusPoller : IAsyncDisposable
     public bool IsOffline => ConsecutiveFailures > 0;
 
     /// <summary>
-    /// Fired after every status fetch. The flag is the negation of
-    /// <c>CommunityResponse.IsOk</c>: whether that fetch failed.
+    /// Fired after every status fetch, with the last status known, null until a fetch succeeds.
+    /// The flag is the negation of <c>CommunityResponse.IsOk</c>: whether that fetch failed.
     /// </summary>
-    public event Action<CommunityStatus, bool>? Updated;
+    public event Action<CommunityStatus?, bool>? Updated;
 
     /// <summary>Idempotent; restarting after <see cref="StopAsync"/> is fine.</summary>
     public void Start()
@@ -124,7 +124,7 @@ public sealed class CommunityStatusPoller : IAsyncDisposable
 
         // On failure Last keeps the previous status, so listeners still see the last known convoy
         // state along with the failed flag.
-        Updated?.Invoke(Last!, !response.IsOk);
+        Updated?.Invoke(Last, !response.IsOk);
     }
 
     private async Task RunAsync(CancellationToken cancellation)
