@@ -16,7 +16,7 @@ public static class EventWindow
 {
     /// <summary>The first launcher version that reads the event surfaces according to <c>announce_from</c>. An OLDER launcher
     /// ignores the knob and keeps the v0.9.27 window behavior.</summary>
-    public static readonly Version AnnounceLauncher = new(0, 9, 9);
+    public static readonly Version AnnounceLauncher = new(0, 9, 28);
 
     /// <summary>Whether this launcher honors the announcement.</summary>
     public static bool ShowsAnnouncement(Version? launcher) => launcher != null && launcher >= AnnounceLauncher;
