@@ -45,7 +45,8 @@ public static class DrivingLevel
         var level = presets.Any(preset => preset is null)
             ? Custom
             : NameOf(presets.Min());
-        var nonSync = readings.All(reading => reading.IsNonSynchronized) &&
+        var nonSync = readings.Count == 2 &&
+                      readings.All(reading => reading.IsNonSynchronized) &&
                       shifter == "hshifter";
         return level + "/" + (nonSync ? NonSync : Sync);
     }
