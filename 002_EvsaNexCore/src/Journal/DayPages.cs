@@ -77,12 +77,12 @@ public static class DayPages
 
         // A trip still being driven shows on today's page.
         var open = today && log.Trip is { } trip && trip.StartGameMinute < end ? trip : null;
-        // Elapsed minutes use NowMinute without the profile, so they can run ahead of the Today
+        // Elapsed minutes use NowMinute for the same profile, so they match the Today
         // computed for this profile.
         return new DayPage(
             day,
             today,
-            today ? NowMinute(state) - start : null,
+            today ? NowMinute(state, profile) - start : null,
             duty,
             DutyTotals.Of(duty),
             remarks,
