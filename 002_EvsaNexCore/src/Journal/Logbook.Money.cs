@@ -104,6 +104,11 @@ public sealed partial class Logbook
             {
                 // A voided offence with no stored points comes back with zero.
                 offence.Points = offence.PointsBeforeVoid.GetValueOrDefault();
+                if (offence.Charged == 0)
+                {
+                    offence.Charged = offence.Points;
+                }
+
                 offence.PointsBeforeVoid = null;
                 offence.IsVoided = false;
                 offence.IsBeforeOpening = false;
