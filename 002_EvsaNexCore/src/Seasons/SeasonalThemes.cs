@@ -24,7 +24,7 @@ public static class SeasonalThemes
     /// <summary>
     /// Only windows listed here are consulted by the date-only overloads.
     /// </summary>
-    public static IReadOnlyList<SeasonWindow> Windows { get; } = [Winter2026];
+    public static IReadOnlyList<SeasonWindow> Windows { get; } = [Halloween2026, Winter2026];
 
     /// <summary>
     /// The season displayed on this day. <paramref name="enabled"/> false forces the normal
