@@ -282,4 +282,14 @@ public sealed class CommunityClientTests
         Assert.Equal(outcome, result.Outcome);
         Assert.Equal(byPinnedKey ? 3 : null, result.Content?.Revision);
     }
+
+    [Fact]
+    public void Community_content_with_a_revision_that_is_not_a_number_is_refused_with_a_reason()
+    {
+        var (content, reason) = CommunityContentParser.Parse(
+            Encoding.UTF8.GetBytes("""{"schemaVersion":1,"revision":"3","streamers":[]}"""), isSigned: false);
+
+        Assert.Null(content);
+        Assert.Equal("revision missing or below 1", reason);
+    }
 }
