@@ -330,4 +330,28 @@ public sealed class JournalTests
         Assert.Equal(removed ? null : sample, new JournalStore(folder.Path, "1").Load().LastSample);
         Assert.Null(TestHostReading.Remove(new JournalState()));
     }
+
+    [Fact]
+    public void A_named_profile_s_day_page_counts_its_elapsed_minutes_on_its_own_clock()
+    {
+        var pages = new DayLogState { Last = new DriveSample(T0, 7, 1500, false, 0, 25, 1000, false, 300) };
+        var book = new Logbook(Rules, new JournalState { ProfileDays = { ["Jean"] = pages } });
+
+        var page = DayPages.Build(book, 1, "Jean");
+
+        Assert.True(page.IsToday);
+        Assert.Equal(60, page.NowMinuteOfDay);
+    }
+
+    [Fact]
+    public void A_fine_voided_before_the_permit_model_changed_costs_the_clean_week_bonus_again_once_restored()
+    {
+        var fine = new Offence { Id = "f1", At = T0, Type = "red_signal", IsFromGame = true, IsVoided = true };
+        var trip = new Trip { Id = "t1", At = T0.AddHours(1), Outcome = TripOutcome.Delivered };
+        var book = new Logbook(Rules, new JournalState { Offences = [fine], Trips = [trip] });
+
+        Assert.True(book.ApplyCorrections([], T0.AddDays(-1)));
+
+        Assert.Equal((4, 0L), (fine.Points, book.Week(T0.AddHours(2)).Bonus));
+    }
 }
