@@ -16,7 +16,7 @@ namespace EvsaNex.App.Controls;
 
 
 
-// Jauge de base de la maquette 92 : une barre de fond, un remplissage coloré.
+// Jauge de base : une barre de fond, un remplissage coloré.
 
 // À l'affichage, le remplissage part de zéro ; ensuite il se déplace quand la valeur change.
 

@@ -20,7 +20,7 @@ namespace EvsaNex.App.Controls;
 
 
 
-// Maquette 97 : douze cases ; les points acquis sont remplis et numérotés,
+// Douze cases ; les points acquis sont remplis et numérotés,
 
 // les autres portent une croix posée comme un sceau.
 

@@ -11,7 +11,7 @@ namespace EvsaNex.App.Controls;
 
 
 // Encres tablette : couleur par statut via JournalPaint.Brush(), plus trois teintes fixes.
-// Palette fixée maquette 25 — RGB fixes, indépendants du thème.
+// Palette fixée — RGB fixes, indépendants du thème.
 static class TabletPaint
 {
     /// <summary>

@@ -4,7 +4,7 @@ using System.Linq;
 namespace EvsaNex.Core.Community;
 
 /// <summary>
-/// The single record a staff moderation screen renders (cycle 7, Test 50). It
+/// The single record a staff moderation screen renders. It
 /// joins the application to the submitting player WITH the StaffAccess
 /// per-record classification and the player-ban — the two things only the
 /// SERVER decides, and, deliberately, the two things the player-facing view
@@ -60,7 +60,7 @@ public sealed record StaffStreamer(
 );
 
 /// <summary>
-/// The session's staff role, decoded off <c>MeView.role</c> (Test 50).
+/// The session's staff role, decoded off <c>MeView.role</c>.
 ///
 /// <c>role</c> is the encrypted cookie's own claim (AuthService.MeView) — staff
 /// READ it locally and gate on it; it is a UI affordance, never authority. The
@@ -100,7 +100,7 @@ public sealed record StaffViewer(string? Role, string? PublicId, bool Banned = f
 /// STAYS UI-agnostic: it takes the bool (<see cref="Enabled"/>) and forwards the control's disabled attribute, never
 /// the reason.
 /// </summary>
-/// <param name="Decision">The verdict this option stands for — the moderation-intelligence recorder (Test 53) must never have to parse a button's
+/// <param name="Decision">The verdict this option stands for — the moderation-intelligence recorder must never have to parse a button's
 /// display label; a renamed atom is a compile error here instead of drift through a string compare. The verdict WIRE VALUE for the decision checkpoint's `decision` field lives with the whole checkpoint on <see cref="StreamerDecision"/>, not here, so a label change cannot reach it.</param>
 /// <param name="Enabled">True when the transition is legal AND the loaded account can take it — false routes the control's disabled attribute, the only wiring.</param>
 /// <param name="Why">The reason a control is disabled: the transition is from a different status, or the account already holds the verdict the action sets. Comes LAST, NO DEFAULT, on purpose: making (Decision, Enabled, Why) THE constructor means every caller proves its verdict by construction.</param>

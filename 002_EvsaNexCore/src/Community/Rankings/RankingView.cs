@@ -21,7 +21,7 @@ using System.Text.Json.Serialization;
 /// <param name="LostAt">When a moderator-applied restriction ended.</param>
 /// <param name="LostReason">What that moderator wrote, or null when nothing was said.</param>
 /// <param name="Fines">What is known about the member's fine record: linked and clean, not linked at all, or whether one could not be read just now.</param>
-/// <param name="ShownFrom">When the member showed up on any board — a line on their own page, not the gate (#610).</param>
+/// <param name="ShownFrom">When the member showed up on any board — a line on their own page, not the gate.</param>
 /// <param name="Shown">Whether they are on a board right now; <see cref="ShownFrom"/> null when this is false.</param>
 /// <param name="PromotionDays">The promotion clock, in whole days for the CLI; <see cref="PromotionHours"/> is the same delay to the hour.</param>
 /// <param name="PromotionHours">How long a fine takes to count, in hours — what the member is waiting out while it waits, and what it drops to once they earn this record.</param>
@@ -55,7 +55,7 @@ public sealed record RankingView(
     ///
     /// "You're on the board" reads as a promotion to the person whose name just went up — and as either
     /// an error or a demotion to the person who watched their name leave it, which is the person most
-    /// likely to be wrong and say so (#610). A line that <b>ages</b> reads nothing at all, so what has
+    /// likely to be wrong and say so. A line that <b>ages</b> reads nothing at all, so what has
     /// a reason to say changes the screen and what has nothing left to say stays put.
     /// </summary>
     public static bool Same(RankingView? left, RankingView? right)
