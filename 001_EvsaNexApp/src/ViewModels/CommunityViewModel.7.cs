@@ -99,14 +99,14 @@ public sealed partial class CommunityViewModel : ObservableObject
     public event Action? ConvoysUpdated;
     public event Action<string>? DriverCardRequested;
 
-    public ICommand OpenStaffCommand => _staffCommand1 ??= new RelayCommand(() => OpenStaffAsync(), () => IsStaff);
-    public ICommand CloseStaffCommand => _staffCommand2 ??= new RelayCommand(() => { StaffDraft = null; ConvoyEditor = null; IsStaffOpen = false; });
-    public ICommand RefreshStaffCommand => _staffCommand3 ??= new RelayCommand(() => LoadStaffSectionAsync(), () => IsStaff && !IsStaffLoading);
-    public ICommand ShowConvoysCommand => _convoyCommand1 ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Convoys), () => CanStaffConvoys);
-    public ICommand ShowOffencesCommand => _convoyCommand2 ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Offences), () => CanStaffOffences);
-    public ICommand ShowStreamersCommand => _convoyCommand3 ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Streamers), () => CanStaffStreamers);
-    public ICommand ShowJournalCommand => _convoyCommand4 ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Journal), () => CanStaffJournal);
-    public ICommand NewConvoyCommand => _convoyCommand5 ??= new RelayCommand(() => OpenConvoyEditorAsync(null), () => CanStaffConvoys && ConvoyEditor is null);
+    public ICommand OpenStaffCommand => _openStaffCommand ??= new RelayCommand(() => OpenStaffAsync(), () => IsStaff);
+    public ICommand CloseStaffCommand => _closeStaffCommand ??= new RelayCommand(() => { StaffDraft = null; ConvoyEditor = null; IsStaffOpen = false; });
+    public ICommand RefreshStaffCommand => _refreshStaffCommand ??= new RelayCommand(() => LoadStaffSectionAsync(), () => IsStaff && !IsStaffLoading);
+    public ICommand ShowConvoysCommand => _showConvoysCommand ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Convoys), () => CanStaffConvoys);
+    public ICommand ShowOffencesCommand => _showOffencesCommand ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Offences), () => CanStaffOffences);
+    public ICommand ShowStreamersCommand => _showStreamersCommand ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Streamers), () => CanStaffStreamers);
+    public ICommand ShowJournalCommand => _showJournalCommand ??= new RelayCommand(() => ShowSectionAsync(StaffSection.Journal), () => CanStaffJournal);
+    public ICommand NewConvoyCommand => _newConvoyCommand ??= new RelayCommand(() => OpenConvoyEditorAsync(null), () => CanStaffConvoys && ConvoyEditor is null);
 
     public async Task OpenStaffAsync()
     {

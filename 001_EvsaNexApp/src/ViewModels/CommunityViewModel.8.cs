@@ -70,17 +70,17 @@ public sealed partial class CommunityViewModel : ObservableObject
 
     public ICommand OffencesYesterdayCommand
     {
-        get => _convoyCommand6 ??= new RelayCommand(async () => await LoadOffenceDayAsync("yesterday"), () => CanStaffOffences && !IsStaffLoading, null);
+        get => _offencesYesterdayCommand ??= new RelayCommand(async () => await LoadOffenceDayAsync("yesterday"), () => CanStaffOffences && !IsStaffLoading, null);
     }
 
     public ICommand OffencesTodayCommand
     {
-        get => _convoyCommand7 ??= new RelayCommand(async () => await LoadOffenceDayAsync("today"), () => CanStaffOffences && !IsStaffLoading, null);
+        get => _offencesTodayCommand ??= new RelayCommand(async () => await LoadOffenceDayAsync("today"), () => CanStaffOffences && !IsStaffLoading, null);
     }
 
     public ICommand OffencesEarlierCommand
     {
-        get => _convoyCommand8 ??= new RelayCommand(
+        get => _offencesEarlierCommand ??= new RelayCommand(
             async () => await LoadOffenceDayAsync(ConvoyRules.ParseDay(_offenceDay?.Day)?.AddDays(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? "yesterday"),
             () => CanStaffOffences && !IsStaffLoading && _offenceDay is not null,
             null);
@@ -88,7 +88,7 @@ public sealed partial class CommunityViewModel : ObservableObject
 
     public ICommand OpenStaffDriverCommand
     {
-        get => _convoyCommand9 ??= new RelayCommand<string>(publicId =>
+        get => _openStaffDriverCommand ??= new RelayCommand<string>(publicId =>
         {
             // Null or empty ids, such as journal entries without a target, do nothing.
             if (publicId is { Length: > 0 })
