@@ -276,7 +276,7 @@ public partial class MainWindow : Window
     public const double NarrowBelow = 1240;
     public const double ShortBelow = 660;
     public const double CompactBelow = 760;
-    public const double CompactMenuHeight = 820;
+    public const double SmallestTabsBelow = 820;
     public const double BodyRoom = 560;
     public const double TitleRoomWide = 560;
     public const double TitleRoomNarrow = 430;
@@ -308,7 +308,7 @@ public partial class MainWindow : Window
         ArrangeFooter(size.Width, isCompact);
 
         // The journal's tab size steps down with the window's width.
-        var tabSize = size.Width < CompactMenuHeight ? 10.5
+        var tabSize = size.Width < SmallestTabsBelow ? 10.5
             : size.Width < StackedBelow ? 13.0
             : size.Width < NarrowBelow ? 15.5
             : 17.0;

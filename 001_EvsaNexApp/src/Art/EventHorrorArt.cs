@@ -213,10 +213,10 @@ public static class EventHorrorArt
         {
             var sx = x - half * 0.42;
             var top = band + fillet + 1;
-            var length2 = attach - 1;
+            var streakEnd = attach - 1;
             var hw = Math.Max(0.5, half * 0.22);
             path.Append(CultureInfo.InvariantCulture,
-                $"M{F(sx)},{F(top)} Q{F(sx - hw)},{F((top + length2) / 2)} {F(sx)},{F(length2)} Q{F(sx + hw)},{F((top + length2) / 2)} {F(sx)},{F(top)} Z ");
+                $"M{F(sx)},{F(top)} Q{F(sx - hw)},{F((top + streakEnd) / 2)} {F(sx)},{F(streakEnd)} Q{F(sx + hw)},{F((top + streakEnd) / 2)} {F(sx)},{F(top)} Z ");
         }
 
         // The bulb spot sits up and to the left of the bulb centre; the drip's lean is not

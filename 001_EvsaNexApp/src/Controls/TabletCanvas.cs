@@ -174,22 +174,22 @@ public sealed class TabletLoanLine : FrameworkElement
         var rule = new Pen(TabletPaint.Rule, 1);
         for (int step = 0; step <= 3; step++) { var y = Math.Round(labelYTop + plot * step / 3) + 0.5; context.DrawLine(rule, new Point(0, y), new Point(ActualWidth, y)); }
         var area = new StreamGeometry();
-        using (StreamGeometryContext area0 = area.Open())
+        using (StreamGeometryContext areaContext = area.Open())
         {
             // The area figure is closed along the baseline so the fill reaches down to zero under
             // the curve.
-            area0.BeginFigure(new Point(0, labelYTop + plot), true, true);
-            for (int i = 0; i < line.Count; i++) area0.LineTo(new Point(X(i), Y(line[i].Amount)), false, false);
-            area0.LineTo(new Point(ActualWidth, labelYTop + plot), false, false);
+            areaContext.BeginFigure(new Point(0, labelYTop + plot), true, true);
+            for (int i = 0; i < line.Count; i++) areaContext.LineTo(new Point(X(i), Y(line[i].Amount)), false, false);
+            areaContext.LineTo(new Point(ActualWidth, labelYTop + plot), false, false);
         }
         area.Freeze(); context.DrawGeometry(TabletPaint.Area, null, area);
         var stroke = new StreamGeometry();
-        using (StreamGeometryContext stroke0 = stroke.Open())
+        using (StreamGeometryContext strokeContext = stroke.Open())
         {
             // The stroke starts at the first point's own height, not at the baseline like the area
             // does.
-            stroke0.BeginFigure(new Point(0, Y(line[0].Amount)), false, false);
-            for (int i = 1; i < line.Count; i++) stroke0.LineTo(new Point(X(i), Y(line[i].Amount)), true, false);
+            strokeContext.BeginFigure(new Point(0, Y(line[0].Amount)), false, false);
+            for (int i = 1; i < line.Count; i++) strokeContext.LineTo(new Point(X(i), Y(line[i].Amount)), true, false);
         }
         stroke.Freeze();
         var sodium = JournalPaint.Brush(nameof(PaperLedger.SodiumBrush));
@@ -256,9 +256,9 @@ public sealed class TabletDutyGrid : FrameworkElement
         context.DrawRectangle(TabletPaint.Area, null, new Rect(LabelWidth, HeaderHeight, plotWidth, plotBottom - HeaderHeight));
         for (int hour = 0; hour <= 24; hour++)
         {
-            var became = X(hour / 24.0) + 0.5;
+            var hourX = X(hour / 24.0) + 0.5;
             // Every sixth hour gets the heavier pen, as do the day's two ends.
-            context.DrawLine(hour % 6 == 0 ? carbon : rule, new Point(became, HeaderHeight), new Point(became, plotBottom));
+            context.DrawLine(hour % 6 == 0 ? carbon : rule, new Point(hourX, HeaderHeight), new Point(hourX, plotBottom));
             // Captions every two hours only; hour 24 has none, since the TOTAL header sits at that
             // end.
             if (hour % 2 != 0 || hour == 24) continue;
@@ -266,7 +266,7 @@ public sealed class TabletDutyGrid : FrameworkElement
             var text = JournalPaint.Text(this, caption, 14, mark, FontWeights.SemiBold, nameof(PaperLedger.DisplayFont));
             // Hour captions are centred on their line but clamped so they neither start left of
             // zero nor run into the totals column.
-            context.DrawText(text, new Point(Math.Clamp(became - text.Width / 2, 0, Math.Max(0, ActualWidth - TotalWidth - text.Width)), 3));
+            context.DrawText(text, new Point(Math.Clamp(hourX - text.Width / 2, 0, Math.Max(0, ActualWidth - TotalWidth - text.Width)), 3));
         }
         var total = JournalPaint.Text(this, "TOTAL", 14, mark, FontWeights.ExtraBold, nameof(PaperLedger.DisplayFont));
         context.DrawText(total, new Point(ActualWidth - total.Width, 3));
@@ -275,17 +275,17 @@ public sealed class TabletDutyGrid : FrameworkElement
         List<DutyBand> ruled = (Bands ?? Array.Empty<object>()).OfType<DutyBand>().OrderBy(band => band.From).ToList();
         for (int i = 0; i < Rows.Length; i++)
         {
-            var passed = Math.Round(HeaderHeight + i * rowHeight) + 0.5;
-            context.DrawLine(carbon, new Point(LabelWidth, passed), new Point(LabelWidth + plotWidth, passed));
+            var rowLineY = Math.Round(HeaderHeight + i * rowHeight) + 0.5;
+            context.DrawLine(carbon, new Point(LabelWidth, rowLineY), new Point(LabelWidth + plotWidth, rowLineY));
             DutyStatus status = Rows[i];
             var isDriving = status == DutyStatus.Driving;
-            var ink0 = JournalPaint.Brush(isDriving ? nameof(PaperLedger.SodiumBrush) : nameof(PaperLedger.TextBrush));
+            var totalInk = JournalPaint.Brush(isDriving ? nameof(PaperLedger.SodiumBrush) : nameof(PaperLedger.TextBrush));
             var text = JournalPaint.Text(this, Messages.DutyStatusText(status).ToUpperInvariant(), 17, isDriving ? ink : mark, FontWeights.ExtraBold, nameof(PaperLedger.DisplayFont));
             context.DrawText(text, new Point(LabelWidth - 14 - text.Width, RowY(status) - text.Height / 2));
             // Band lengths are day fractions, so ×1440 gives minutes; e.g. a band from 0.25 to 0.5
             // counts 0.25 × 1440 = 360 minutes. Overlapping bands of one status are counted twice.
             long minutes = (long)Math.Round(ruled.Where(band => band.Status == status).Sum(band => band.To - band.From) * 1440);
-            var sum = JournalPaint.Text(this, Messages.FormatGameDuration(minutes), 21, isDriving ? ink0 : ink, FontWeights.ExtraBold, nameof(PaperLedger.DisplayFont));
+            var sum = JournalPaint.Text(this, Messages.FormatGameDuration(minutes), 21, isDriving ? totalInk : ink, FontWeights.ExtraBold, nameof(PaperLedger.DisplayFont));
             context.DrawText(sum, new Point(ActualWidth - sum.Width, RowY(status) - sum.Height / 2));
         }
         context.DrawLine(carbon, new Point(LabelWidth, plotBottom + 0.5), new Point(LabelWidth + plotWidth, plotBottom + 0.5));
@@ -308,17 +308,17 @@ public sealed class TabletDutyGrid : FrameworkElement
         }
         if (Now is >= 0 and <= 1)
         {
-            var got = X(Now);
+            var nowX = X(Now);
             // Shades the part of the day still to come, from the current-time marker to the right
             // edge of the plot.
-            context.DrawRectangle(JournalPaint.Brush(nameof(PaperLedger.NightDeepBrush)), null, new Rect(got, HeaderHeight + 1, LabelWidth + plotWidth - got, plotBottom - HeaderHeight - 1));
-            context.DrawRectangle(JournalPaint.Brush(nameof(PaperLedger.SignalBrush)), null, new Rect(got - 1, HeaderHeight - 4, 2, plotBottom - HeaderHeight + 8));
+            context.DrawRectangle(JournalPaint.Brush(nameof(PaperLedger.NightDeepBrush)), null, new Rect(nowX, HeaderHeight + 1, LabelWidth + plotWidth - nowX, plotBottom - HeaderHeight - 1));
+            context.DrawRectangle(JournalPaint.Brush(nameof(PaperLedger.SignalBrush)), null, new Rect(nowX - 1, HeaderHeight - 4, 2, plotBottom - HeaderHeight + 8));
             // Now is a fraction of the day, so 0.5 gives 720 minutes for the label.
             var stamp = (long)Math.Round(Now * 1440);
             var flag = JournalPaint.Text(this, "MAINTENANT  ·  " + Messages.FormatGameDuration(stamp), 14, JournalPaint.Brush(nameof(PaperLedger.SignalBrush)), FontWeights.ExtraBold, nameof(PaperLedger.DisplayFont));
             // The flag is centred on the marker but kept between the label column and the totals
             // column.
-            context.DrawText(flag, new Point(Math.Clamp(got - flag.Width / 2, LabelWidth, Math.Max(LabelWidth, ActualWidth - TotalWidth - flag.Width)), plotBottom + 6));
+            context.DrawText(flag, new Point(Math.Clamp(nowX - flag.Width / 2, LabelWidth, Math.Max(LabelWidth, ActualWidth - TotalWidth - flag.Width)), plotBottom + 6));
         }
     }
 }

@@ -205,17 +205,17 @@ public sealed class SmokeProbe
             rankings.OpenRowCommand.Execute(first);
             // The panel gets 60 s, much longer than the default wait, because this is judged as a
             // page miss, not a slow network.
-            bool opened2 = await UntilAsync(() => community.HasFiche, wait: TimeSpan.FromSeconds(60));
-            string age = string.Empty;
-            if (!opened2)
+            bool cardOpened = await UntilAsync(() => community.HasFiche, wait: TimeSpan.FromSeconds(60));
+            string missNote = string.Empty;
+            if (!cardOpened)
             {
                 // A card that never arrives is a miss of the page, not of the network:
                 // the answer of the same request gives its outcome.
-                CommunityResponse<Core.Community.DriverCard> age2 = await community.GetCardAsync(first.PublicId);
-                age = $" (panel open {community.IsDriverOpen}, notice « {community.FicheNotice} » ; GET /v1/drivers: {age2.Outcome} {age2.Status} {age2.ErrorCode})";
+                CommunityResponse<Core.Community.DriverCard> cardAnswer = await community.GetCardAsync(first.PublicId);
+                missNote = $" (panel open {community.IsDriverOpen}, notice « {community.FicheNotice} » ; GET /v1/drivers: {cardAnswer.Outcome} {cardAnswer.Status} {cardAnswer.ErrorCode})";
             }
-            Check("driver-card", opened2,
-                opened2 ? $"the card of « {first.Name} » is open" : $"no card for « {first.Name} »{age}");
+            Check("driver-card", cardOpened,
+                cardOpened ? $"the card of « {first.Name} » is open" : $"no card for « {first.Name} »{missNote}");
             community.CloseDriverCommand.Execute(null);
         }
         else

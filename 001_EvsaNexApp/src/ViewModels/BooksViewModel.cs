@@ -490,14 +490,14 @@ public sealed class BooksViewModel : ObservableObject
 
         // Community-only measures: fines counted in the weekly tally and the clean-week bonus.
         // They never enter the game's money.
-        WeekSummary week2 = logbook.Week(_now, _profile);
+        WeekSummary thisWeek = logbook.Week(_now, _profile);
         CommunityTiles = Same(CommunityTiles,
         [
-            new StatTile("AMENDES DU DORLAVAN", Messages.FormatMoney(week2.CommunityFines),
-                week2.PointsLost > 0 ? $"{week2.PointsLost} point(s) perdu(s)" : "aucun point perdu"),
-            new StatTile("PRIME SANS FAUTE", week2.Bonus > 0 ? Messages.FormatMoney(week2.Bonus) : "—",
-                week2.Bonus > 0 ? "semaine propre"
-                    : week2.Deliveries == 0
+            new StatTile("AMENDES DU DORLAVAN", Messages.FormatMoney(thisWeek.CommunityFines),
+                thisWeek.PointsLost > 0 ? $"{thisWeek.PointsLost} point(s) perdu(s)" : "aucun point perdu"),
+            new StatTile("PRIME SANS FAUTE", thisWeek.Bonus > 0 ? Messages.FormatMoney(thisWeek.Bonus) : "—",
+                thisWeek.Bonus > 0 ? "semaine propre"
+                    : thisWeek.Deliveries == 0
                         ? "livre pour y avoir droit"
                         : "perdue cette semaine"),
         ]);

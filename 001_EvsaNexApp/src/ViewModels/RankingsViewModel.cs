@@ -292,10 +292,10 @@ public sealed class RankingsViewModel : ObservableObject
             // When the viewer's filter is already All, one read serves both boards, so the same
             // month is not asked for twice.
             var allRead = own.IsAll ? byOwn : _community.GetMonthBoardAsync(BoardFilter.All);
-            var own1 = await byOwn;
-            var all1 = await allRead;
-            month = own1.IsOk ? own1.Value : null;
-            allMonth = all1.IsOk ? all1.Value : null;
+            var ownMonthRead = await byOwn;
+            var allMonthRead = await allRead;
+            month = ownMonthRead.IsOk ? ownMonthRead.Value : null;
+            allMonth = allMonthRead.IsOk ? allMonthRead.Value : null;
             // Both answers go into the month cache with the time they were stored, so a later
             // LoadMonthAsync within FilterKeptFor reuses them.
             foreach (var (filter, board) in new[] { (own, month), (BoardFilter.All, allMonth) })

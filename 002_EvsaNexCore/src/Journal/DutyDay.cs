@@ -341,8 +341,8 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
         var from = now.AddDays(-Hours.CycleDays);
         // Days kept are counted by their end time, and the open day is added only while it is
         // started. Trimming to MaxDays also limits how far back the cycle can reach.
-        var days = State.Days.Where(day => day.End > from).Sum(day => day.OnDutySeconds) + (IsDayStarted ? State.OnDutySeconds : 0);
-        return days / 60d;
+        var seconds = State.Days.Where(day => day.End > from).Sum(day => day.OnDutySeconds) + (IsDayStarted ? State.OnDutySeconds : 0);
+        return seconds / 60d;
     }
 
     /// <summary>The truck leaves: the phase becomes driving, a missing inspection is charged once.</summary>

@@ -101,10 +101,10 @@ public sealed record ZipLayout(IReadOnlyList<ZipRecord> Records, long CentralDir
 
         // Safe to cast: entries is at most size / 46, and size is within int range.
         var raw = new List<(string, uint, long, long, long)>((int)entries);
-        var at0 = 0;
+        var entryAt = 0;
         for (long no = 0; no < entries; no++)
         {
-            var entry = directory.AsSpan(at0);
+            var entry = directory.AsSpan(entryAt);
             if (entry.Length < 46 || BinaryPrimitives.ReadUInt32LittleEndian(entry) != EntrySignature)
                 throw new InvalidDataException($"Central directory entry {no} is not one.");
 
@@ -128,10 +128,10 @@ public sealed record ZipLayout(IReadOnlyList<ZipRecord> Records, long CentralDir
             while (extras.Length >= 4)
             {
                 var signature = BinaryPrimitives.ReadUInt16LittleEndian(extras);
-                var length0 = BinaryPrimitives.ReadUInt16LittleEndian(extras[2..]);
+                var fieldLength = BinaryPrimitives.ReadUInt16LittleEndian(extras[2..]);
                 // A field that claims more than remains is cut to what remains, so a bad length
                 // never reads past the entry.
-                var field = extras.Slice(4, Math.Min(length0, extras.Length - 4));
+                var field = extras.Slice(4, Math.Min(fieldLength, extras.Length - 4));
 
                 if (signature == 0x0001)
                 {
@@ -144,14 +144,14 @@ public sealed record ZipLayout(IReadOnlyList<ZipRecord> Records, long CentralDir
                     if (field.Length < needed * 8)
                         throw new InvalidDataException($"The ZIP64 field of entry {no} is cut.");
 
-                    var at1 = 0;
-                    if (uncompressed == 4294967295) { uncompressed = BinaryPrimitives.ReadInt64LittleEndian(field[at1..]); at1 += 8; }
-                    if (compressed == 4294967295) { compressed = BinaryPrimitives.ReadInt64LittleEndian(field[at1..]); at1 += 8; }
-                    if (position == 4294967295) position = BinaryPrimitives.ReadInt64LittleEndian(field[at1..]);
+                    var fieldAt = 0;
+                    if (uncompressed == 4294967295) { uncompressed = BinaryPrimitives.ReadInt64LittleEndian(field[fieldAt..]); fieldAt += 8; }
+                    if (compressed == 4294967295) { compressed = BinaryPrimitives.ReadInt64LittleEndian(field[fieldAt..]); fieldAt += 8; }
+                    if (position == 4294967295) position = BinaryPrimitives.ReadInt64LittleEndian(field[fieldAt..]);
                 }
 
                 // Clamped so that an overlong field ends the loop instead of slicing out of range.
-                extras = extras.Slice(Math.Min(extras.Length, 4 + length0));
+                extras = extras.Slice(Math.Min(extras.Length, 4 + fieldLength));
             }
 
             // Every header must start before the central directory, which is where the data ends.
@@ -159,7 +159,7 @@ public sealed record ZipLayout(IReadOnlyList<ZipRecord> Records, long CentralDir
                 throw new InvalidDataException($"Entry {no} starts outside the archive's data.");
 
             raw.Add((name, crc, compressed, uncompressed, position));
-            at0 += 46 + nameBytes + extra + comment;
+            entryAt += 46 + nameBytes + extra + comment;
         }
 
         // Sorted by their position, each entry spanning up to the start of the next one,
@@ -170,13 +170,13 @@ public sealed record ZipLayout(IReadOnlyList<ZipRecord> Records, long CentralDir
         {
             // The span of an entry runs to the next header, so entries sharing a position would
             // give a zero span and are refused.
-            long end0 = no + 1 < ordered.Count ? ordered[no + 1].Item5 : offset;
+            long entryEnd = no + 1 < ordered.Count ? ordered[no + 1].Item5 : offset;
             var (name, crc, compressed, uncompressed, position) = ordered[no];
 
-            if (end0 <= position)
+            if (entryEnd <= position)
                 throw new InvalidDataException($"Two entries of the archive start at {position}.");
 
-            records.Add(new ZipRecord(name, crc, compressed, uncompressed, position, end0 - position));
+            records.Add(new ZipRecord(name, crc, compressed, uncompressed, position, entryEnd - position));
         }
 
         return new ZipLayout(records, offset, length);
