@@ -141,7 +141,7 @@ public static class OverlayLayout
             // Keeps the side if it exists, otherwise takes the right edge.
             Side = Enum.IsDefined(settings.Side) ? settings.Side : DrawerSide.Right,
             AutoCloseSeconds = Math.Clamp(settings.AutoCloseSeconds, 3, 60),
-            Opacity = double.IsFinite(settings.Opacity) ? Math.Clamp(settings.Opacity, MinFit, 1.0) : 0.94,
+            Opacity = double.IsFinite(settings.Opacity) ? Math.Clamp(settings.Opacity, OverlaySettings.MinOpacity, 1.0) : 0.94,
             Panels = panels,
             // The compact strip's placement is normalised like a panel even though it is no kind of its own.
             Strip = settings.Strip is { } strip

@@ -64,14 +64,14 @@ public static class TelemetryBlock
             new WearSnapshot(F32(block, 120), F32(block, 124), F32(block, 128), F32(block, 132), F32(block, 136),
                 F32(block, 140), F32(block, 144), F32(block, 148), F32(block, 152)),
             BinaryPrimitives.ReadInt32LittleEndian(block[160..]), BinaryPrimitives.ReadInt32LittleEndian(block[164..]),
-            (TruckSwitches)U32(block, 168), job, Text(block, 552, SequenceOffset), U32(block, 192), U32(block, 196),
+            (TruckSwitches)U32(block, 168), job, Text(block, 552, 16), U32(block, 192), U32(block, 196),
             Text(block, 568, 32), Text(block, 600, 56), details);
     }
 
     static TruckDetails Details(ReadOnlySpan<byte> block)
     {
         uint flags = U32(block, 664);
-        var make = Text(block, 704, SequenceOffset);
+        var make = Text(block, 704, 16);
         // Fuel and damage are fractions kept within 0 to 1.
         double fuel = Clamp01(F32(block, 672)), damage = Clamp01(F32(block, 676));
         uint axles = U32(block, 680);
