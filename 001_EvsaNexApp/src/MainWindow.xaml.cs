@@ -432,7 +432,7 @@ public partial class MainWindow : Window
         MenuPad.MinHeight = _stackedMenu
             ? 1340
             : (HeaderBlock.Margin.Top + HeaderBlock.ActualHeight + BannerStack.ActualHeight
-               + BodyGrid.Margin.Top + BodyGrid.Margin.Bottom + 560);
+               + BodyGrid.Margin.Top + BodyGrid.Margin.Bottom + BodyRoom);
     }
 
     /// The header tools may take the window's width only as far as the room

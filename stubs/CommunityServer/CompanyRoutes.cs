@@ -274,7 +274,7 @@ public static partial class CompanyRoutes
     {
         name = name?.Trim();
         tag = tag?.Trim();
-        if (name is not { Length: >= 3 and <= 32 })
+        if (name is not { Length: >= CommunityFacts.CompanyNameMinLength and <= CommunityFacts.CompanyNameMaxLength })
             return Api.Invalid("invalid_name");
         if (tag is null || !TagPattern().IsMatch(tag))
             return Api.Invalid("invalid_tag");

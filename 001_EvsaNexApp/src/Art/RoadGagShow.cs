@@ -418,15 +418,15 @@ internal sealed class RoadGagShow
         speeder.X.Cruise(stopX - 90.0, 272.0).Brake(stopX, 272.0);
         patrol.X.Cruise(patrolStop - 120.0, 300.0).Brake(patrolStop, 300.0);
         double stoppedAt = Math.Max(speeder.X.Time, patrol.X.Time);
-        GagWalker officer = new GagWalker(_stage, _stage.Near, Rgb(36, 56, 94), Rgb(20, 35, 61), 0.5, NearGround, patrolStop + 23.1, facesLeft: false, stoppedAt + 0.5);
+        GagWalker officer = new GagWalker(_stage, _stage.Near, Rgb(36, 56, 94), Rgb(20, 35, 61), FigureScale, NearGround, patrolStop + 23.1, facesLeft: false, stoppedAt + 0.5);
         // The driver's window is 88 art units (29.04 stage units) from the car's rear.
         double windowX = stopX + 29.040000000000003;
-        officer.GetOut().WalkTo(windowX - 8.0, 70.0);
+        officer.GetOut().WalkTo(windowX - 8.0, WalkSpeed);
         double now = officer.Now;
         officer.Write(4.6);
         Say(_director.Line(GagCue.Officer), officer.CenterX, officer.HeadTop, now + 0.1, 2.3);
         Say(_director.Line(GagCue.Speeder), windowX + 6.0, 177.48, now + 2.6, 2.2, preferRight: true);
-        officer.WalkTo(patrolStop + 23.1, 70.0).GetIn();
+        officer.WalkTo(patrolStop + 23.1, WalkSpeed).GetIn();
         officer.Commit();
         double departAt = officer.Now + 0.3;
         Leave(speeder.Sync(departAt), Speed(NearScale));
@@ -592,11 +592,11 @@ internal sealed class RoadGagShow
         // from the nose.
         double doorX = (isCar ? (follower.X.Value + 88.0 * scale) : (followerFront - way * DoorFromNose * scale));
         GagWalker driver = Walker(layer, ground, doorX, facesLeft, bumpAt + 0.6);
-        driver.GetOut().WalkTo(followerFront + way * 6.0, 70.0);
+        driver.GetOut().WalkTo(followerFront + way * 6.0, WalkSpeed);
         double now = driver.Now;
         driver.Scratch(3.0);
         Say(_director.Line(GagCue.TrailerFound), driver.CenterX, driver.HeadTop, now + 0.1, 2.8, !facesLeft);
-        driver.WalkTo(doorX, 70.0).GetIn();
+        driver.WalkTo(doorX, WalkSpeed).GetIn();
         driver.Commit();
         // The tractor starts coming back while the driver is still talking.
         double returnAt = now + 2.2;
@@ -827,7 +827,7 @@ internal sealed class RoadGagShow
 
     private GagWalker Walker(Canvas layer, double ground, double x, bool facesLeft, double appearAt)
     {
-        return new GagWalker(_stage, layer, Pick(Shirts), Pick(Caps), 0.5, ground, x, facesLeft, appearAt);
+        return new GagWalker(_stage, layer, Pick(Shirts), Pick(Caps), FigureScale, ground, x, facesLeft, appearAt);
     }
 
     private void Say(string text, double x, double headTop, double at, double seconds, bool preferRight = false)

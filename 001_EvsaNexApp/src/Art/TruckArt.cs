@@ -205,22 +205,22 @@ public sealed class TruckArt : Canvas
             RenderTransformOrigin = new Point(0.5, 0.5),
             RenderTransform = turn,
         };
-        rim.Children.Add(new Ellipse { Fill = Solid(18, 23, 34), Stroke = Solid(74, 87, 112), StrokeThickness = 1.8 });
-        rim.Children.Add(new Ellipse { Margin = new Thickness(6.5), Fill = Solid(141, 153, 170) });
-        rim.Children.Add(new Ellipse { Margin = new Thickness(8.5), Fill = Solid(92, 104, 122) });
+        rim.Children.Add(new Ellipse { Fill = Solid(18, 23, 34), Stroke = Solid(74, 87, 112), StrokeThickness = TruckArtMetrics.TyreStroke });
+        rim.Children.Add(new Ellipse { Margin = new Thickness(TruckArtMetrics.RimMargin), Fill = Solid(141, 153, 170) });
+        rim.Children.Add(new Ellipse { Margin = new Thickness(TruckArtMetrics.HubRingMargin), Fill = Solid(92, 104, 122) });
         var spokes = new Canvas { Width = diameter, Height = diameter };
-        for (var n = 0; n < 5; n++)
+        for (var n = 0; n < TruckArtMetrics.HoleCount; n++)
         {
-            var angle = n * 2 * Math.PI / 5;
+            var angle = n * 2 * Math.PI / TruckArtMetrics.HoleCount;
             var hole = new Ellipse { Width = 3.4, Height = 3.4, Fill = Solid(20, 26, 38) };
             // Five bolt holes on a circle of radius 5.6 about the hub; the −1.7 centres each
             // 3.4-wide hole.
-            Canvas.SetLeft(hole, wheel.Radius + 5.6 * Math.Cos(angle) - 1.7);
-            Canvas.SetTop(hole, wheel.Radius + 5.6 * Math.Sin(angle) - 1.7);
+            Canvas.SetLeft(hole, wheel.Radius + TruckArtMetrics.HoleOrbit * Math.Cos(angle) - TruckArtMetrics.HoleRadius);
+            Canvas.SetTop(hole, wheel.Radius + TruckArtMetrics.HoleOrbit * Math.Sin(angle) - TruckArtMetrics.HoleRadius);
             spokes.Children.Add(hole);
         }
         rim.Children.Add(spokes);
-        rim.Children.Add(new Ellipse { Margin = new Thickness(13.4), Fill = Solid(213, 220, 230) });
+        rim.Children.Add(new Ellipse { Margin = new Thickness(TruckArtMetrics.CapMargin), Fill = Solid(213, 220, 230) });
 
         var center = ToScreen(wheel.Center);
         Canvas.SetLeft(rim, center.X - wheel.Radius);
@@ -233,15 +233,15 @@ public sealed class TruckArt : Canvas
         int direction = _blueprint.FacesLeft ? -1 : 1;
         var from = _blueprint.Headlamp;
         // The beam reaches 470 ahead of the headlamp, toward the way the truck faces.
-        double toX = from.X + direction * 470;
+        double toX = from.X + direction * TruckArtMetrics.BeamLength;
         var warm = Color.FromRgb(0xF4, 0xED, 0xE0);
 
         var wedge = new Polygon
         {
             Points = new PointCollection(new[]
             {
-                new Point2(from.X, from.Y + 4), new Point2(toX, from.Y + 46),
-                new Point2(toX, -8), new Point2(from.X, from.Y - 4),
+                new Point2(from.X, from.Y + TruckArtMetrics.BeamNearHalfWidth), new Point2(toX, from.Y + TruckArtMetrics.BeamFarTop),
+                new Point2(toX, TruckArtMetrics.BeamFarBottom), new Point2(from.X, from.Y - TruckArtMetrics.BeamNearHalfWidth),
             }.Select(ToScreen)),
             Fill = new LinearGradientBrush(new GradientStopCollection
             {
@@ -252,7 +252,7 @@ public sealed class TruckArt : Canvas
         };
         Children.Add(wedge);
         // A wide, flat glow pool on the road, centred 230 ahead of the lamp.
-        Children.Add(Draw(new Disc(Paint.LampGlow, new Point2(from.X + direction * 230, 1), 200, 7)));
+        Children.Add(Draw(new Disc(Paint.LampGlow, new Point2(from.X + direction * TruckArtMetrics.PoolCenterAhead, 1), TruckArtMetrics.PoolRadiusX, TruckArtMetrics.PoolRadiusY)));
     }
 
     private Brush BrushFor(Paint paint) => paint switch

@@ -253,7 +253,7 @@ public sealed partial class CommunityViewModel : ObservableObject
     /// <summary>
     /// Without a company, 3 seats are assumed for the titles, the pitch and the seat grid.
     /// </summary>
-    private int CompanyMax => Me?.Company?.MaxMembers ?? 3;
+    private int CompanyMax => Me?.Company?.MaxMembers ?? CommunityFacts.CompanyMaxMembers;
     public string CompanyKicker => Messages.CompanyKicker(CompanyMax);
     public string CompanyPitch => Messages.CompanyPitch(CompanyMax);
     public string? CompanyNotice => _sampleMembers != null ? null : HasApi
@@ -295,7 +295,7 @@ public sealed partial class CommunityViewModel : ObservableObject
     {
         var me = _me;
         var company = me?.Company;
-        var max = company?.MaxMembers ?? 3;
+        var max = company?.MaxMembers ?? CommunityFacts.CompanyMaxMembers;
         var rows = new List<SeatRow>();
         if (company is not null)
         {

@@ -307,7 +307,7 @@ public sealed partial class CommunityViewModel
         return [.. weeks.Select((week, index) => new TrendBar(
             Messages.DriverWeekLabel(week.Week, index == weeks.Count - 1), Messages.FormatKm(week.DistanceKm),
             Messages.DriverDeliveries(week.Deliveries),
-            best > 0 ? 3 + 51 * week.DistanceKm / best : 3,
+            best > 0 ? TrendBarMinHeight + (TrendBarMaxHeight - TrendBarMinHeight) * week.DistanceKm / best : TrendBarMinHeight,
             index == weeks.Count - 1))];
     }
 

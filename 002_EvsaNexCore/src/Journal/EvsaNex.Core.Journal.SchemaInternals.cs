@@ -78,7 +78,7 @@ public sealed class JournalState
                 DutyDay!.Phase = DayPhase.Driving;
         }
         // Only ever raises the value, so a document marked with a higher format keeps its number.
-        Format = Math.Max(Format, 1);
+        Format = Math.Max(Format, CurrentFormat);
     }
 
     // Raised to at least 1 by Upgrade.

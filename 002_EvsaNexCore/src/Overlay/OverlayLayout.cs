@@ -135,12 +135,12 @@ public static class OverlayLayout
         {
             Hotkey = hotkey,
             TabletHotkey = tablet,
-            BeepVolume = double.IsFinite(settings.BeepVolume) ? Math.Clamp(settings.BeepVolume, 0, 1) : 0.5,
+            BeepVolume = double.IsFinite(settings.BeepVolume) ? Math.Clamp(settings.BeepVolume, 0, 1) : OverlaySettings.DefaultBeepVolume,
             LogbookPage = OverlayLogbook.Normalize(settings.LogbookPage),
             LogbookDriverFile = DriverFileState.Parse(settings.LogbookDriverFile).Key,
             // Keeps the side if it exists, otherwise takes the right edge.
             Side = Enum.IsDefined(settings.Side) ? settings.Side : DrawerSide.Right,
-            AutoCloseSeconds = Math.Clamp(settings.AutoCloseSeconds, 3, 60),
+            AutoCloseSeconds = Math.Clamp(settings.AutoCloseSeconds, OverlaySettings.MinAutoCloseSeconds, OverlaySettings.MaxAutoCloseSeconds),
             Opacity = double.IsFinite(settings.Opacity) ? Math.Clamp(settings.Opacity, OverlaySettings.MinOpacity, 1.0) : 0.94,
             Panels = panels,
             // The compact strip's placement is normalised like a panel even though it is no kind of its own.

@@ -115,7 +115,7 @@ public sealed record OverlaySettings
             // null too; both cases skip this step.
             var duty = result.Panels?.FirstOrDefault(panel => panel?.Id == "conduite");
             if (duty is not null &&
-                System.Math.Abs(duty.X - 0.5) < 1e-6 && System.Math.Abs(duty.Y - 0.0) < 1e-6)
+                System.Math.Abs(duty.X - OverlayLayout.DutyOldDefaultX) < 1e-6 && System.Math.Abs(duty.Y - OverlayLayout.DutyOldDefaultY) < 1e-6)
             {
                 var kind = OverlayLayout.KindOf("conduite");
                 result = result with

@@ -20,18 +20,18 @@ public static class SharedTelemetry
         {
             using var mapping = System.IO.MemoryMappedFiles.MemoryMappedFile.OpenExisting(
                 mappingName, System.IO.MemoryMappedFiles.MemoryMappedFileRights.Read);
-            using var view = mapping.CreateViewAccessor(0, 1024,
+            using var view = mapping.CreateViewAccessor(0, TelemetryBlock.MappingSize,
                 System.IO.MemoryMappedFiles.MemoryMappedFileAccess.Read);
             // The block is the first 960 bytes of the 1024-byte view and includes the sequence
             // number at offset 16.
-            var block = new byte[960];
+            var block = new byte[TelemetryBlock.FullSize];
             for (var attempt = 0; attempt < Attempts; attempt++)
             {
                 // The sequence is read before and after the copy; an odd value means a write is in
                 // progress, a changed one means the copy may mix two states.
-                var before = view.ReadInt32(16);
+                var before = view.ReadInt32(TelemetryBlock.SequenceOffset);
                 view.ReadArray(0, block, 0, block.Length);
-                if ((before & 1) == 0 && view.ReadInt32(16) == before)
+                if ((before & 1) == 0 && view.ReadInt32(TelemetryBlock.SequenceOffset) == before)
                     return TelemetryBlock.Parse(block);
             }
         }
