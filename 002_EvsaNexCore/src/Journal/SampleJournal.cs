@@ -277,7 +277,7 @@ public static class SampleJournal
 
         // La journée de service en cours, en minutes depuis le début du jour. En temps réel, les
         // segments sont ramenés à la durée déjà écoulée du jour.
-        var scale = realHours ? Math.Max(1, logbook.NowMinute - logbook.CurrentDay * (long)MinutesPerDay) / 1090d : 1;
+        var scale = realHours ? Math.Max(1, logbook.NowMinute - logbook.CurrentDay * MinutesPerDay) / 1090d : 1;
         (int Start, int End, DutyStatus Status)[] times =
         [
             (0, 360, DutyStatus.Rest),
@@ -292,8 +292,8 @@ public static class SampleJournal
         // zero after scaling.
         state.Duty = times.Select(segment => new DutySegment
         {
-            Start = logbook.CurrentDay * (long)MinutesPerDay + (long)(segment.Start * scale),
-            End = logbook.CurrentDay * (long)MinutesPerDay + (long)(segment.End * scale),
+            Start = logbook.CurrentDay * MinutesPerDay + (long)(segment.Start * scale),
+            End = logbook.CurrentDay * MinutesPerDay + (long)(segment.End * scale),
             Status = segment.Status,
         }).ToList();
 
