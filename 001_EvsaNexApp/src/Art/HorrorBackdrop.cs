@@ -34,10 +34,10 @@ public sealed class HorrorBackdrop : HorrorLayer
         // The moon centre stays at least 2.2 radii from the left edge so its disc and bats are not
         // clipped.
         var moveX = Math.Max(scale * 2.2, margin * 0.42);
-        var cost = height * 0.18;
+        var moveY = height * 0.18;
 
         double X(double unitsX) => moveX + (unitsX * scale);
-        double Y(double unitsY) => cost + (unitsY * scale);
+        double Y(double unitsY) => moveY + (unitsY * scale);
 
         // The moon: a wide haze, a softer glow, the disc and a few shaded craters
         var aureole = new Ellipse { Width = scale * 7, Height = scale * 7 };

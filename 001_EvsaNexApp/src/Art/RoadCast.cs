@@ -174,14 +174,14 @@ public static class RoadCast
   public static Canvas TowGear(out Shape beacon)
   {
     var canvas = new Canvas { Width = 308, Height = 140, IsHitTestVisible = false };
-    var amber = Solid(141, 153, 170);
+    var steel = Solid(141, 153, 170);
 
     var arm = new Polygon { Points = [new(104, 104), new(108, 96), new(12, 56), new(6, 64)], Fill = Solid(92, 104, 122) };
     Put(canvas, arm, 0, 0);
-    var cable = new Rectangle { Width = 2, Height = 34, Fill = amber };
+    var cable = new Rectangle { Width = 2, Height = 34, Fill = steel };
     Put(canvas, cable, 7, 62);
 
-    var hook = new Polygon { Points = [new(4, 96), new(12, 96), new(12, 100), new(6, 100), new(6, 104), new(2, 100)], Fill = amber };
+    var hook = new Polygon { Points = [new(4, 96), new(12, 96), new(12, 100), new(6, 100), new(6, 104), new(2, 100)], Fill = steel };
     Put(canvas, hook, 0, 0);
     var plate = new Rectangle { Width = 40, Height = 5, Fill = Solid(36, 45, 64) };
     // The plate starts at x -26, left of the canvas. Canvas does not clip children by default, so

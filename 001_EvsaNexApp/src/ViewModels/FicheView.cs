@@ -178,10 +178,10 @@ public sealed class FicheView
             subtitle.Add(t.MemberSince(since));
         }
 
-        var weekWeeks = card.RecentWeeks ?? Array.Empty<DriverWeek>();
+        var recentWeeks = card.RecentWeeks ?? Array.Empty<DriverWeek>();
         // An empty list gives a best week of zero rather than letting Max throw on an empty
         // sequence.
-        var bestWeek = weekWeeks.Count == 0 ? 0d : weekWeeks.Max(week => week.DistanceKm);
+        var bestWeek = recentWeeks.Count == 0 ? 0d : recentWeeks.Max(week => week.DistanceKm);
 
         return new FicheView(t)
         {
@@ -215,10 +215,10 @@ public sealed class FicheView
             SeasonPlaces = new List<RankChip>(
                 (card.Seasons ?? Array.Empty<DriverSeasonPlace>())
                     .Select(place => new RankChip(t.Place(place.Place), t.SeasonPlace(place)))),
-            Trend = new List<TrendBar>(weekWeeks.Select((week, index) => new TrendBar(
-                t.WeekLabel(week.Week, index == weekWeeks.Count - 1), t.Km(week.DistanceKm), t.Deliveries(week.Deliveries),
+            Trend = new List<TrendBar>(recentWeeks.Select((week, index) => new TrendBar(
+                t.WeekLabel(week.Week, index == recentWeeks.Count - 1), t.Km(week.DistanceKm), t.Deliveries(week.Deliveries),
                 bestWeek > 0 ? 3 + 51 * week.DistanceKm / bestWeek : 3,
-                index == weekWeeks.Count - 1))),
+                index == recentWeeks.Count - 1))),
             Road = card.Habits is { } habits ? RoadOf(habits, t) : new List<StatRow>(),
             Best = new List<StatRow>((card.BestDeliveries ?? Array.Empty<DriverBestDelivery>())
                 .Select(trip => new StatRow(

@@ -1026,12 +1026,12 @@ public sealed class OverlayViewModel : ObservableObject
     /// </summary>
     public void OpenForCapture(string mode, string? page)
     {
-        string? sign = null;
+        string? driver = null;
         var divider = page?.IndexOf(':');
         // A colon at position 0 is not split, so ":x" stays whole as the page id.
         if (divider is > 0)
         {
-            sign = page![(divider.Value + 1)..];
+            driver = page![(divider.Value + 1)..];
             page = page[..divider.Value];
         }
         if (page is not null || mode == "compact")
@@ -1042,7 +1042,7 @@ public sealed class OverlayViewModel : ObservableObject
             {
                 LogbookPage = page ?? _settings.LogbookPage,
                 LogbookCompact = mode == "compact",
-                LogbookDriverFile = sign ?? (page is null
+                LogbookDriverFile = driver ?? (page is null
                     ? _settings.LogbookDriverFile
                     : DriverFileState.Roster.Key),
             });

@@ -19,14 +19,14 @@ public static class OptionalMods
         // A mod is offered only when the member's access lists a file with its name and its hash.
         var files = access.OptionalMods;
 
-        var rooms = new List<ModEntry>();
+        var offered = new List<ModEntry>();
         // Names match exactly, while hashes match without case, as hex digests may be written in
         // either case.
-        rooms.AddRange(manifest.OptionalMods.Where(mod => ModAccess.IsMembersOnly(mod, manifest.ApiUrl, origins) &&
+        offered.AddRange(manifest.OptionalMods.Where(mod => ModAccess.IsMembersOnly(mod, manifest.ApiUrl, origins) &&
             ModAccess.WebName(mod) is { } name && mod.Sha256 is { } sha &&
             files.Any(file => string.Equals(file.Name, name, StringComparison.Ordinal) &&
                 string.Equals(file.Sha256, sha, StringComparison.OrdinalIgnoreCase))));
-        return rooms;
+        return offered;
     }
 
     /// <summary>The state of an optional mod on the disk of the client.</summary>

@@ -197,12 +197,12 @@ public static class StaffPack
             return false;
         }
 
-        var parent = Path.GetFullPath(path);
+        var fullPath = Path.GetFullPath(path);
         // The trailing separator stops "C:\Games\ATS2" from counting as inside "C:\Games\ATS"; the
         // comparison ignores case as Windows paths do.
-        var place = Path.TrimEndingDirectorySeparator(Path.GetFullPath(folder)) + Path.DirectorySeparatorChar;
+        var folderPrefix = Path.TrimEndingDirectorySeparator(Path.GetFullPath(folder)) + Path.DirectorySeparatorChar;
         // A path equal to the folder itself, without a separator, is not counted as under it.
-        return parent.StartsWith(place, StringComparison.OrdinalIgnoreCase);
+        return fullPath.StartsWith(folderPrefix, StringComparison.OrdinalIgnoreCase);
     }
 
     /// <summary>
