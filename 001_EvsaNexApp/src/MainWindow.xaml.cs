@@ -1039,7 +1039,7 @@ public partial class MainWindow : Window
                 if (_viewModel is { } journalOwner)
                 {
                     // The tab wraps after eight: from tab 7 it goes back to 0.
-                    journalOwner.Journal.Tab = (journalOwner.Journal.Tab + 1) % 8;
+                    journalOwner.Journal.Tab = (journalOwner.Journal.Tab + 1) % JournalViewModel.TabCount;
                     return TimeSpan.FromMilliseconds(110);
                 }
                 break;

@@ -284,7 +284,7 @@ public sealed class TabletDutyGrid : FrameworkElement
             context.DrawText(text, new Point(LabelWidth - 14 - text.Width, RowY(status) - text.Height / 2));
             // Band lengths are day fractions, so ×1440 gives minutes; e.g. a band from 0.25 to 0.5
             // counts 0.25 × 1440 = 360 minutes. Overlapping bands of one status are counted twice.
-            long minutes = (long)Math.Round(ruled.Where(band => band.Status == status).Sum(band => band.To - band.From) * 1440);
+            long minutes = (long)Math.Round(ruled.Where(band => band.Status == status).Sum(band => band.To - band.From) * Logbook.MinutesPerDay);
             var sum = JournalPaint.Text(this, Messages.FormatGameDuration(minutes), 21, isDriving ? totalInk : ink, FontWeights.ExtraBold, nameof(PaperLedger.DisplayFont));
             context.DrawText(sum, new Point(ActualWidth - sum.Width, RowY(status) - sum.Height / 2));
         }
@@ -314,7 +314,7 @@ public sealed class TabletDutyGrid : FrameworkElement
             context.DrawRectangle(JournalPaint.Brush(nameof(PaperLedger.NightDeepBrush)), null, new Rect(nowX, HeaderHeight + 1, LabelWidth + plotWidth - nowX, plotBottom - HeaderHeight - 1));
             context.DrawRectangle(JournalPaint.Brush(nameof(PaperLedger.SignalBrush)), null, new Rect(nowX - 1, HeaderHeight - 4, 2, plotBottom - HeaderHeight + 8));
             // Now is a fraction of the day, so 0.5 gives 720 minutes for the label.
-            var stamp = (long)Math.Round(Now * 1440);
+            var stamp = (long)Math.Round(Now * Logbook.MinutesPerDay);
             var flag = JournalPaint.Text(this, "MAINTENANT  ·  " + Messages.FormatGameDuration(stamp), 14, JournalPaint.Brush(nameof(PaperLedger.SignalBrush)), FontWeights.ExtraBold, nameof(PaperLedger.DisplayFont));
             // The flag is centred on the marker but kept between the label column and the totals
             // column.

@@ -97,8 +97,8 @@ public sealed class DutySegment
     public static List<DutySegment> OfDay(IEnumerable<DutySegment> log, long day)
     {
         // A game day is 1440 minutes; day 2 covers game minutes 2880 up to but not including 4320.
-        var dayStart = day * 1440L;
-        var dayEnd = dayStart + 1440L;
+        var dayStart = day * Logbook.MinutesPerDay;
+        var dayEnd = dayStart + Logbook.MinutesPerDay;
         // The bounds are half-open, so a stretch that ends exactly at midnight is left out of the
         // next day. Stretches that cross midnight are clipped to the day, e.g. 1400–1500 on day 0
         // gives 1400–1440 and on day 1 gives 0–60. The results are new objects, so the stored log

@@ -105,7 +105,7 @@ public static partial class Messages
     /// gameMinute counts game minutes from the start, so dividing by 1440 gives the whole game day;
     /// minute 4320 is day 3, and the same day number picks the weekday name.
     /// </summary>
-    public static string TruckSince(long gameMinute) => $"depuis le jour {gameMinute / 1440L}  ·  {WeekDayName(gameMinute / 1440L)}";
+    public static string TruckSince(long gameMinute) => $"depuis le jour {gameMinute / Logbook.MinutesPerDay}  ·  {WeekDayName(gameMinute / Logbook.MinutesPerDay)}";
 
     public static string LoansUnavailable =>
         "Ton échéancier : Ton bilan, tes prêts et tes chauffeurs se lisent dans ta propre sauvegarde. Active « Compte en banque réel » dans la ronde de sécurité, puis sauvegarde dans le jeu : le lanceur lit alors, sans rien écrire, ton solde, tes prêts, tes camions, tes remorques, tes garages et tes chauffeurs.";

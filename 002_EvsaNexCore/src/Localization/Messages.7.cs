@@ -229,14 +229,14 @@ public static partial class Messages
         // Game minute 0 is Monday 00:00; minute 1440 × 8 + 75 is "mardi 01:15". Negative values
         // would index out of range.
         string[] days = ["lundi", "mardi", "mercredi", "jeudi", "vendredi", "samedi", "dimanche"];
-        return $"{days[gameMinutes / 1440 % 7]} {FormatClock(gameMinutes)}";
+        return $"{days[gameMinutes / Logbook.MinutesPerDay % 7]} {FormatClock(gameMinutes)}";
     }
     /// <summary>
     /// The time of day of a game minute, without its day: minute 1440 × 3 + 75 is "01:15".
     /// </summary>
     public static string FormatClock(long gameMinute)
     {
-        var minuteOfDay = gameMinute % 1440;
+        var minuteOfDay = gameMinute % Logbook.MinutesPerDay;
         return $"{minuteOfDay / 60:00}:{minuteOfDay % 60:00}";
     }
     /// <summary>
