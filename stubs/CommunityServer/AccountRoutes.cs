@@ -128,7 +128,7 @@ public static class AccountRoutes
     public static DiscordLinkCode LinkCode(Driver driver)
     {
         driver.DiscordLinked = true;
-        return new DiscordLinkCode(Api.Token()[..8].ToUpperInvariant(), DateTimeOffset.UtcNow.AddMinutes(10));
+        return new DiscordLinkCode(Api.Token()[..8].ToUpperInvariant(), DateTimeOffset.UtcNow.AddMinutes(CommunityFacts.LinkCodeMinutes));
     }
 
     private static AccessView AccessOf(Driver driver, DateTimeOffset now)

@@ -308,7 +308,7 @@ public sealed class Community
         var company = Companies.FirstOrDefault(known => known.Id == invitation.CompanyId);
         return new(invitation.Id, invitation.CompanyId, company?.Name ?? string.Empty, company?.Tag ?? string.Empty,
             invitation.FromName, Find(invitation.ToPublicId)?.Name ?? string.Empty, invitation.Status,
-            invitation.CreatedAt, invitation.CreatedAt.AddDays(7));
+            invitation.CreatedAt, invitation.CreatedAt.AddDays(CommunityFacts.CompanyInvitationDays));
     }
 
     public JoinRequestView ViewOf(JoinRequest request)

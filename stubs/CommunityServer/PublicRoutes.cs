@@ -64,7 +64,7 @@ public static class PublicRoutes
         open.MapPost("auth/challenge", () =>
         {
             var state = Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(16));
-            var expires = DateTimeOffset.UtcNow.AddMinutes(10);
+            var expires = DateTimeOffset.UtcNow.AddMinutes(CommunityFacts.SteamSignInMinutes);
             community.Challenges[state] = expires;
             return Results.Ok(new SignInChallenge(state, expires));
         });
