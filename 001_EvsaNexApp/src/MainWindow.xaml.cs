@@ -276,7 +276,7 @@ public partial class MainWindow : Window
     public const double NarrowBelow = 1240;
     public const double ShortBelow = 660;
     public const double CompactBelow = 760;
-    public const double CompactMenuHeight = 820;
+    public const double SmallestTabsBelow = 820;
     public const double BodyRoom = 560;
     public const double TitleRoomWide = 560;
     public const double TitleRoomNarrow = 430;
@@ -308,7 +308,7 @@ public partial class MainWindow : Window
         ArrangeFooter(size.Width, isCompact);
 
         // The journal's tab size steps down with the window's width.
-        var tabSize = size.Width < CompactMenuHeight ? 10.5
+        var tabSize = size.Width < SmallestTabsBelow ? 10.5
             : size.Width < StackedBelow ? 13.0
             : size.Width < NarrowBelow ? 15.5
             : 17.0;
@@ -432,7 +432,7 @@ public partial class MainWindow : Window
         MenuPad.MinHeight = _stackedMenu
             ? 1340
             : (HeaderBlock.Margin.Top + HeaderBlock.ActualHeight + BannerStack.ActualHeight
-               + BodyGrid.Margin.Top + BodyGrid.Margin.Bottom + 560);
+               + BodyGrid.Margin.Top + BodyGrid.Margin.Bottom + BodyRoom);
     }
 
     /// The header tools may take the window's width only as far as the room
@@ -1039,7 +1039,7 @@ public partial class MainWindow : Window
                 if (_viewModel is { } journalOwner)
                 {
                     // The tab wraps after eight: from tab 7 it goes back to 0.
-                    journalOwner.Journal.Tab = (journalOwner.Journal.Tab + 1) % 8;
+                    journalOwner.Journal.Tab = (journalOwner.Journal.Tab + 1) % JournalViewModel.TabCount;
                     return TimeSpan.FromMilliseconds(110);
                 }
                 break;
