@@ -100,9 +100,9 @@ public sealed partial class CommunityViewModel : ObservableObject
     public bool HasSeasonCompanies => SeasonCompanyBoards.Count > 0;
 
     /// <summary>Tout l'habillage de la fiche dépend des mêmes deux réponses ; on les dit ensemble.</summary>
-    private void RaisePhase1()
+    private void RaiseRolesAndIdentity()
     {
-        Raise(nameof(IsPhase1));
+        Raise(nameof(HasRolesAndIdentity));
         Raise(nameof(IsDeputy));
         Raise(nameof(CanManage));
         Raise(nameof(ManagementLead));

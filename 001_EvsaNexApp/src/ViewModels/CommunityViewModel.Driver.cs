@@ -99,7 +99,7 @@ public sealed partial class CommunityViewModel
         Raise(nameof(HasReceived));
         Raise(nameof(HasPending));
         Raise(nameof(HasCandidates));
-        RaisePhase1();
+        RaiseRolesAndIdentity();
         RaiseManagement();
         CommandManager.InvalidateRequerySuggested();
     }

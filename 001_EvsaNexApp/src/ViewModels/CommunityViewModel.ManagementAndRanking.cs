@@ -17,8 +17,8 @@ public sealed partial class CommunityViewModel : ObservableObject
     private void FillManagement(MeView me, CompanyView? company)
     {
         var isManager = company != null && company.CreatorPublicId == me.PublicId;
-        // Deputies exist only with HasPhase1; without it nobody is deputy even if a role reads so.
-        var isDeputy = company != null && company.HasPhase1
+        // Deputies exist only with HasRolesAndIdentity; without it nobody is deputy even if a role reads so.
+        var isDeputy = company != null && company.HasRolesAndIdentity
             && company.Members.Any(member => member.PublicId == me.PublicId && member.Role == "deputy");
         var canManage = isManager || isDeputy;
 
@@ -64,7 +64,7 @@ public sealed partial class CommunityViewModel : ObservableObject
                     : null,
                 isManager,
                 isManager || member.Role == "driver",
-                isManager && company!.HasPhase1 ? RoleCommandFor(member) : null,
+                isManager && company!.HasRolesAndIdentity ? RoleCommandFor(member) : null,
                 member.Role == "deputy"
                     ? Messages.CompanyRemoveDeputy(UiEnglish)
                     : Messages.CompanyMakeDeputy(UiEnglish))));

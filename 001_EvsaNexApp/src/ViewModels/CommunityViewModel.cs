@@ -17,7 +17,7 @@ namespace EvsaNex.App.ViewModels;
 /// <summary>
 /// The Community tab: the leaderboard, the signed-in driver's own standing, the drivers' and companies'
 /// cards, and the access area. It talks to the service through the caller's Steam login. When the
-/// driver's company has Phase 1, the company's colour and emblem, its renaming and the deputy's corner
+/// driver's company has its roles and identity, the company's colour and emblem, its renaming and the deputy's corner
 /// open as well.
 /// </summary>
 public sealed partial class CommunityViewModel : ObservableObject
@@ -442,15 +442,15 @@ public sealed partial class CommunityViewModel : ObservableObject
     /// <summary>A word about the rankings from elsewhere in the launcher, shown as the page's message.</summary>
     public void NotifyRankings(string message) => Message = message;
 
-    // ---- The company system (Phase 1): roles, identity and renaming. ---------------------------------
+    // ---- The company system: roles, identity and renaming. -------------------------------------------
 
-    public bool IsPhase1 => Me?.Company?.HasPhase1 ?? false;
+    public bool HasRolesAndIdentity => Me?.Company?.HasRolesAndIdentity ?? false;
 
     /// <summary>
-    /// The null-forgiving accesses rely on IsPhase1 being true only when Me and its company are
+    /// The null-forgiving accesses rely on HasRolesAndIdentity being true only when Me and its company are
     /// present, and on &amp;&amp; short-circuiting.
     /// </summary>
-    public bool IsDeputy => IsPhase1
+    public bool IsDeputy => HasRolesAndIdentity
         && Me!.Company!.Members.Any(member => member.PublicId == Me.PublicId && member.Role == "deputy");
 
     public bool CanManage => IsCreator || IsDeputy;
@@ -459,7 +459,7 @@ public sealed partial class CommunityViewModel : ObservableObject
         ? Messages.CompanyDeputyYou(UiEnglish)
         : Messages.CompanyManagerLead(UiEnglish);
 
-    public string? DeputyLead => IsPhase1 && IsCreator ? Messages.CompanyDeputyLead(UiEnglish) : null;
+    public string? DeputyLead => HasRolesAndIdentity && IsCreator ? Messages.CompanyDeputyLead(UiEnglish) : null;
 
     /// <summary>The company's colour; without one, the application's sodium brush.</summary>
     public Brush CompanyAccent => Me?.Company?.Colour is { } colour
@@ -470,7 +470,7 @@ public sealed partial class CommunityViewModel : ObservableObject
 
     public bool HasCompanyEmblem => CompanyEmblem is not null;
 
-    public bool CanEditIdentity => IsPhase1 && IsCreator;
+    public bool CanEditIdentity => HasRolesAndIdentity && IsCreator;
 
     public ObservableCollection<IdentityChoiceRow> IdentityColours { get; }
     public ObservableCollection<IdentityChoiceRow> IdentityEmblems { get; }
@@ -482,7 +482,7 @@ public sealed partial class CommunityViewModel : ObservableObject
     public string IdentitySaveText => Messages.CompanyIdentitySave(UiEnglish);
 
     /// <summary>
-    /// Saving is enabled only for a Phase 1 creator when the chosen colour or emblem differs from
+    /// Saving is enabled only for a creator with roles and identity when the chosen colour or emblem differs from
     /// what the company already has, so an unchanged identity is never sent.
     /// </summary>
     public System.Windows.Input.ICommand SaveIdentityCommand => _saveIdentity ??= new RelayCommand(
@@ -495,7 +495,7 @@ public sealed partial class CommunityViewModel : ObservableObject
     /// <summary>
     /// A missing RenameRequired counts as false.
     /// </summary>
-    public bool IsRenameRequired => IsPhase1 && Me!.Company!.RenameRequired.GetValueOrDefault();
+    public bool IsRenameRequired => HasRolesAndIdentity && Me!.Company!.RenameRequired.GetValueOrDefault();
 
     public bool CanRename => IsRenameRequired && IsCreator;
 
@@ -533,12 +533,12 @@ public sealed partial class CommunityViewModel : ObservableObject
         () => !IsBusy && CanRename && RenameName.Trim().Length > 0 && RenameTag.Trim().Length > 0);
 
     /// <summary>
-    /// Without a company or without Phase 1, the chosen colour and emblem are reset and both choice
+    /// Without a company or without roles and identity, the chosen colour and emblem are reset and both choice
     /// lists emptied, so no identity choices from an earlier company remain.
     /// </summary>
     private void FillIdentity(CompanyView? company)
     {
-        if (company is null || !company.HasPhase1)
+        if (company is null || !company.HasRolesAndIdentity)
         {
             _chosenColour = _chosenEmblem = null;
             Replace(IdentityColours, Array.Empty<IdentityChoiceRow>());

@@ -407,8 +407,8 @@ public static class StaffPermissions
         DiscordUnblock,
     ];
 
-    /// <summary>The rights of the first companies phase.</summary>
-    public static IReadOnlyList<string> CompaniesPhase1 { get; } = [CompanyRename];
+    /// <summary>The rights of the company system.</summary>
+    public static IReadOnlyList<string> CompanyRights { get; } = [CompanyRename];
 
     /// <summary>Rights no staff role can ever give out.</summary>
     public static IReadOnlyList<string> OwnerOnly { get; } =

@@ -371,7 +371,7 @@ public static partial class Messages
 	/// <summary>The company endpoints' refusals: each reason code the backend writes for
 	/// them, turned into wording a driver can act on. Null when the code is none of these,
 	/// the caller's generic wording still applies.</summary>
-	public static string? CompanyPhase1Refusal(string code, bool en) => code switch
+	public static string? CompanyRefusal(string code, bool en) => code switch
 	{
 		"reserved_name" => en ? "This name is reserved (staff or Overdrive words): pick another one." : "Ce nom est réservé (mots du staff ou d'Overdrive) : choisis-en un autre.",
 		"reserved_tag" => en ? "This tag is reserved (staff or Overdrive words): pick another one." : "Ce sigle est réservé (mots du staff ou d'Overdrive) : choisis-en un autre.",

@@ -66,7 +66,7 @@ public static partial class Messages
             : CommunityRefusal(code, en);
 
     public static string CommunityRefusal(string? code, bool en = false)
-        => CompanyPhase1Refusal(code, en) ?? code switch
+        => CompanyRefusal(code, en) ?? code switch
         {
             "already_in_company" => "Tu fais déjà partie d'une compagnie.",
             "name_taken" => "Ce nom de compagnie est déjà pris.",
