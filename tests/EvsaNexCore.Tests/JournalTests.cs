@@ -354,4 +354,21 @@ public sealed class JournalTests
 
         Assert.Equal((4, 0L), (fine.Points, book.Week(T0.AddHours(2)).Bonus));
     }
+
+    [Fact]
+    public void Two_forbidding_defects_charged_on_one_reading_are_booked_as_two_offences()
+    {
+        var wear = new WearSnapshot(0.5, 0, 0, 0, 0.5, 0, 0, 0, 0);
+        var day = new DutyDay(Rules, new DutyDayState
+        {
+            Phase = DayPhase.Driving, DayNumber = 1, DayStartedAt = T0,
+            Defects = [new() { Part = "engine", Severity = DefectSeverity.Major }, new() { Part = "wheels", Severity = DefectSeverity.Major }],
+        });
+        DutyReading Reading(int second) => new(T0.AddSeconds(second), 7, false, 600, 25, 1000, 0, 0, 0, TruckSwitches.Engine, null, null, wear, true);
+
+        day.Take(Reading(1));
+        day.Take(Reading(2));
+
+        Assert.Equal(["engine", "wheels"], day.State.Offences.Select(offence => offence.Detail));
+    }
 }

@@ -544,7 +544,7 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
             if (defect.ChargedDay == State.DayNumber) continue;
             defect.ChargedDay = State.DayNumber;
             State.DefectiveVehicleToday++;
-            AddOffence(reading, "defective_vehicle", defect.Severity == DefectSeverity.Major ? DutyReason.MajorDefect : DutyReason.MinorDefectOverdue, defect.Part, defect.Wear);
+            AddOffence(reading, "defective_vehicle", defect.Severity == DefectSeverity.Major ? DutyReason.MajorDefect : DutyReason.MinorDefectOverdue, defect.Part, defect.Wear, State.DefectiveVehicleToday);
         }
     }
 
@@ -1023,7 +1023,8 @@ public sealed partial class DutyDay(JournalRules rules, DutyDayState state)
         if (!IsFinesOn) return;
         const string prefix = "duty-";
         // The id is built from the session and the wall time in milliseconds, so a repeated call
-        // for the same reading adds nothing. Interval offences add their count so they stay apart.
+        // for the same reading adds nothing. Interval and defect offences add their count so they
+        // stay apart.
         var id = $"{prefix}{type}-{reading.Session}-{reading.Wall.ToUnixTimeMilliseconds()}" + (count > 0 ? $"-{count}" : string.Empty);
         if (State.Offences.Any(offence => offence.Id == id)) return;
 
