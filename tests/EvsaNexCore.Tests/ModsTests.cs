@@ -126,8 +126,10 @@ public sealed class ModsTests
         Assert.Equal(code, refused.Code);
     }
 
-    [Fact]
-    public async Task VerifiedDownloader_starts_over_when_a_resume_is_answered_with_the_whole_file()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task VerifiedDownloader_starts_over_when_a_resume_is_answered_with_the_whole_file(bool recheckOutlastsIdle)
     {
         using var folder = new TempFolder();
         using var server = new LoopbackHttpServer();
@@ -136,8 +138,9 @@ public sealed class ModsTests
         folder.Write("a.scs.part", Payload[..1000].Reverse().ToArray());
         folder.Write("a.scs.part.resume", JsonSerializer.SerializeToUtf8Bytes(new VerifiedDownloader.ResumeMarker(Hex(Payload), Payload.Length)));
 
-        await new VerifiedDownloader(http).DownloadAsync(
-            server.Serve("mods/a.scs", Payload), target, Payload.Length, Hex(Payload), null, CancellationToken.None, resumable: true);
+        // The kept part's recheck is held past the idle timeout at its progress report, as a slow disk would hold it.
+        await new VerifiedDownloader(http, TimeSpan.FromSeconds(1)).DownloadAsync(server.Serve("mods/a.scs", Payload), target,
+            Payload.Length, Hex(Payload), recheckOutlastsIdle ? new SlowFirstReport() : null, CancellationToken.None, resumable: true);
 
         Assert.Equal(Payload, File.ReadAllBytes(target));
         Assert.Equal(["a.scs"], Directory.GetFiles(folder.Path).Select(Path.GetFileName));
@@ -431,6 +434,17 @@ public sealed class ModsTests
     private sealed class Probe(bool running) : IProcessProbe
     {
         public bool IsRunning(string processName) => running;
+    }
+
+    private sealed class SlowFirstReport : IProgress<DownloadProgress>
+    {
+        private bool _held;
+
+        public void Report(DownloadProgress value)
+        {
+            if (!_held) Thread.Sleep(TimeSpan.FromSeconds(1.5));
+            _held = true;
+        }
     }
 
     private sealed class Recorder<T> : IProgress<T>

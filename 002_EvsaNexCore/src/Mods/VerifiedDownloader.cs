@@ -383,8 +383,6 @@ public sealed class VerifiedDownloader
         // with it. Arming it again on every read bounds the silence of each one; a
         // cancellation of the consumer remains its own.
         using var idle = CancellationTokenSource.CreateLinkedTokenSource(cancellation);
-        // The timer starts before SendAsync, so a server that never sends headers is also bounded.
-        idle.CancelAfter(this.IdleTimeout);
 
         try
         {
@@ -433,6 +431,9 @@ public sealed class VerifiedDownloader
             }
         }
 
+        // The timer starts after the kept part is hashed again, as no server is waited for then.
+        // The timer starts before SendAsync, so a server that never sends headers is also bounded.
+        idle.CancelAfter(this.IdleTimeout);
         var stall = idle.Token;
 
         using var request = new HttpRequestMessage(HttpMethod.Get, url)
